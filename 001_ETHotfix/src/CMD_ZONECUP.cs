@@ -1,0 +1,120 @@
+using ETModel;
+using Json;
+
+namespace ETHotfix
+{
+    /// <summary>
+    /// 跨服投票
+    /// </summary>
+    public class CMD_ZONECUP_VOTE : RoleCommand
+    {
+        public override ushort GetMsgID()
+        {
+            return 8250;
+        }
+
+        public override ETTask<DData> ProcessCommand(Role role, DData args)
+        {
+            return CupMatchSystem.CMD_ZONECUP_VOTE(SingleComponent<CupMatchComponent>.Instance, role, args);
+        }
+    }
+
+    /// <summary>
+    /// 跨服投票列表
+    /// </summary>
+    public class CMD_ZONECUP_VOTE_LIST : RoleCommand
+    {
+        public override ushort GetMsgID()
+        {
+            return 8251;
+        }
+        public override ETTask<DData> ProcessCommand(Role role, DData args)
+        {
+            return CupMatchSystem.CMD_ZONECUP_VOTE_LIST(SingleComponent<CupMatchComponent>.Instance, role, args);
+        }
+    }
+    /// <summary>
+    /// 跨服投票对阵
+    /// </summary>
+    public class CMD_ZONECUP_VOTE_MATCH : RoleCommand
+    {
+        public override ushort GetMsgID()
+        {
+            return 8252;
+        }
+        public override ETTask<DData> ProcessCommand(Role role, DData args)
+        {
+            return CupMatchSystem.CMD_ZONECUP_VOTE_MATCH(SingleComponent<CupMatchComponent>.Instance, role, args);
+        }
+    }
+    /// <summary>
+    /// 跨服我投票的对阵
+    /// </summary>
+    public class CMD_ZONECUP_MY_MATCH : RoleCommand
+    {
+        public override ushort GetMsgID()
+        {
+            return 8254;
+        }
+        public override ETTask<DData> ProcessCommand(Role role, DData args)
+        {
+            return CupMatchSystem.CMD_ZONECUP_MY_MATCH(SingleComponent<CupMatchComponent>.Instance, role, args);
+        }
+    }
+    /// <summary>
+    /// 跨服更新玩家队伍
+    /// </summary>
+    public class CMD_ZONECUP_UPDATE_TEAM : RoleCommand
+    {
+        public override ushort GetMsgID()
+        {
+            return 8255;
+        }
+        public override ETTask<DData> ProcessCommand(Role role, DData args)
+        {
+            return CupMatchSystem.CMD_ZONECUP_UPDATE_TEAM(SingleComponent<CupMatchComponent>.Instance, role, args);
+        }
+    }
+    /// <summary>
+    /// 加载
+    /// </summary>
+    public class CMD_ZONECUP_LOAD_GROUPS : RoleCommand
+    {
+        public override ushort GetMsgID()
+        {
+            return 8253;
+        }
+        public override ETTask<DData> ProcessCommand(Role role, DData args)
+        {
+            return CupMatchSystem.CMD_ZONECUP_LOAD_GROUPS(SingleComponent<CupMatchComponent>.Instance, role, args);
+        }
+    }
+    /// <summary>
+    /// 跨服挑战预加载
+    /// </summary>
+    public class CMD_ZONECUP_LOAD_MATCH : RoleCommand
+    {
+        public override ushort GetMsgID()
+        {
+            return 8256;
+        }
+        public override ETTask<DData> ProcessCommand(Role role, DData args)
+        {
+            return CupMatchSystem.CMD_ZONECUP_LOAD_MATCH(SingleComponent<CupMatchComponent>.Instance, role, args);
+        }
+    }
+    /// <summary>
+    /// 跨服排行版
+    /// </summary>
+    public class CMD_ZONECUP_DAN_RANK : RoleCommand
+    {
+        public override ushort GetMsgID()
+        {
+            return 8257;
+        }
+        public override ETTask<DData> ProcessCommand(Role role, DData args)
+        {
+            return CupMatchSystem.CMD_ZONECUP_DAN_RANK(SingleComponent<CupMatchComponent>.Instance, role, args);
+        }
+    }
+}

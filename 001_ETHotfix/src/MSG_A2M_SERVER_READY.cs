@@ -1,0 +1,20 @@
+using ETModel;
+
+namespace ETHotfix
+{
+    /// <summary>
+    /// Admin服务器状态
+    /// </summary>
+    public class MSG_A2M_SERVER_READY : AInnerMessage
+    {
+        public override ushort MsgID => 1003;
+
+		/// <summary>
+		/// Handled by server state tracking, not the manager component. No reply.
+		/// </summary>
+		protected override ETTask Process(DData args)
+        {
+            return ServerStateComponentSystem.MSG_A2M_SERVER_READY(SingleComponent<ServerStateComponent>.Instance, args);
+        }
+    }
+}

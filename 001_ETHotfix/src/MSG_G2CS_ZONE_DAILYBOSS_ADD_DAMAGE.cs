@@ -1,0 +1,17 @@
+using ETModel;
+
+namespace ETHotfix
+{
+    /// <summary>
+    /// One-way message, so the sender gets no reply or confirmation that the damage was added.
+    /// </summary>
+    public class MSG_G2CS_ZONE_DAILYBOSS_ADD_DAMAGE : AInnerMessage
+    {
+        public override ushort MsgID => 17103;
+
+        protected override ETTask Process(DData args)
+        {
+            return ZoneDailyBossComponentSystem.MSG_G2CS_ZONE_DAILYBOSS_ADD_DAMAGE(SingleComponent<ZoneDailyBossComponent>.Instance, args);
+        }
+    }
+}

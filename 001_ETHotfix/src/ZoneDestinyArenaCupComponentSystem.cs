@@ -1,0 +1,144 @@
+using ETModel;
+
+namespace ETHotfix
+{
+    /// <summary>
+    /// 17205 and 17206 share the SYNC_REMOTE name but go to different components. 17205 goes to
+    /// ZoneDestinyArenaCupComponent and 17206 to DestinyArenaCupMatchComponent.
+    /// </summary>
+    public class MSG_G2CS_ZONEDESTINYARENACUP_SYNC_REMOTE : AInnerMessage
+    {
+        public override ushort MsgID => 17205;
+
+        protected override ETTask Process(DData args)
+        {
+            return ZoneDestinyArenaCupComponentSystem.MSG_G2CS_ZONEDESTINYARENACUP_SYNC_REMOTE(SingleComponent<ZoneDestinyArenaCupComponent>.Instance, args);
+        }
+    }
+    
+    /// <summary>
+    /// Handled by the match component, not the zone cup component, so state changed here is
+    /// separate from what 17205 touches.
+    /// </summary>
+    public class MSG_CS2G_ZONEDESTINYARENACUP_SYNC_REMOTE : AInnerMessage
+    {
+        public override ushort MsgID => 17206;
+
+        protected override ETTask Process(DData args)
+        {
+            return DestinyArenaCupMatchSystem.MSG_CS2G_ZONEDESTINYARENACUP_SYNC_REMOTE(SingleComponent<DestinyArenaCupMatchComponent>.Instance, args);
+        }
+    }
+    
+    /// <summary>
+    /// Reset is one-way. Whoever sends it gets no reply telling it the reset was applied.
+    /// </summary>
+    public class MSG_CS2G_ZONEDESTINYARENACUP_RESET : AInnerMessage
+    {
+        public override ushort MsgID => 17215;
+
+        protected override ETTask Process(DData args)
+        {
+            return DestinyArenaCupMatchSystem.MSG_CS2G_ZONEDESTINYARENACUP_RESET(SingleComponent<DestinyArenaCupMatchComponent>.Instance, args);
+        }
+    }
+    
+    /// <summary>
+    /// The vote, list, match, group, my-match, team and rank commands use IDs 17207 to 17216,
+    /// leaving out 17210 and 17215. Those two belong to the vote and reset handled by the match
+    /// component.
+    /// </summary>
+    public class CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE: AInnerCommand
+    {
+        public override ushort MsgID => 17207;
+
+        public override ETTask<DData> Handle(DData args)
+        {
+            return ZoneDestinyArenaCupComponentSystem.CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE(SingleComponent<ZoneDestinyArenaCupComponent>.Instance, args);
+        }
+    }
+    public class CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE_LIST: AInnerCommand
+    {
+        public override ushort MsgID => 17208;
+
+        public override ETTask<DData> Handle(DData args)
+        {
+            return ZoneDestinyArenaCupComponentSystem.CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE_LIST(SingleComponent<ZoneDestinyArenaCupComponent>.Instance, args);
+        }
+    }
+
+    public class CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE_MATCH: AInnerCommand
+    {
+        public override ushort MsgID => 17209;
+
+        public override ETTask<DData> Handle(DData args)
+        {
+            return ZoneDestinyArenaCupComponentSystem.CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE_MATCH(SingleComponent<ZoneDestinyArenaCupComponent>.Instance, args);
+        }
+    }
+    
+    public class CMD_G2CS_ZONE_DESTINYARENA_CUP_LOAD_GROUPS: AInnerCommand
+    {
+        public override ushort MsgID => 17211;
+
+        public override ETTask<DData> Handle(DData args)
+        {
+            return ZoneDestinyArenaCupComponentSystem.CMD_G2CS_ZONE_DESTINYARENA_CUP_LOAD_GROUPS(SingleComponent<ZoneDestinyArenaCupComponent>.Instance, args);
+        }
+    }
+    public class CMD_G2CS_ZONE_DESTINYARENA_CUP_LOAD_MATCH: AInnerCommand
+    {
+        public override ushort MsgID => 17212;
+
+        public override ETTask<DData> Handle(DData args)
+        {
+            return ZoneDestinyArenaCupComponentSystem.CMD_G2CS_ZONE_DESTINYARENA_CUP_LOAD_MATCH(SingleComponent<ZoneDestinyArenaCupComponent>.Instance, args);
+        }
+    }
+    public class CMD_G2CS_ZONE_DESTINYARENA_CUP_MY_MATCH: AInnerCommand
+    {
+        public override ushort MsgID => 17213;
+
+        public override ETTask<DData> Handle(DData args)
+        {
+            return ZoneDestinyArenaCupComponentSystem.CMD_G2CS_ZONE_DESTINYARENA_CUP_MY_MATCH(SingleComponent<ZoneDestinyArenaCupComponent>.Instance, args);
+        }
+    }
+    
+    /// <summary>
+    /// Like the other commands here, this one goes straight to the zone cup system. Any validation
+    /// of the team must happen there.
+    /// </summary>
+    public class CMD_G2CS_ZONE_DESTINYARENA_CUP_UPDATE_TEAM: AInnerCommand
+    {
+        public override ushort MsgID => 17214;
+
+        public override ETTask<DData> Handle(DData args)
+        {
+            return ZoneDestinyArenaCupComponentSystem.CMD_G2CS_ZONE_DESTINYARENA_CUP_UPDATE_TEAM(SingleComponent<ZoneDestinyArenaCupComponent>.Instance, args);
+        }
+    }
+    
+    public class CMD_G2CS_ZONE_DESTINYARENA_CUP_RANK: AInnerCommand
+    {
+        public override ushort MsgID => 17216;
+
+        public override ETTask<DData> Handle(DData args)
+        {
+            return ZoneDestinyArenaCupComponentSystem.CMD_G2CS_ZONE_DESTINYARENA_CUP_RANK(SingleComponent<ZoneDestinyArenaCupComponent>.Instance, args);
+        }
+    }
+    
+    /// <summary>
+    /// Handled by DestinyArenaCupMatchComponent with a Role and the me string supplied by the base
+    /// class. It is the counterpart of the zone-side vote command 17207.
+    /// </summary>
+    public class CMD_CS2G_ZONEDESTINYARENACUP_VOTE : AInnerZoneRoleCommand
+    {
+        public override ushort MsgID => 17210;
+        protected override ETTask<DData> Process(Role role, string me, DData args)
+        {
+            return DestinyArenaCupMatchSystem.CMD_CS2G_ZONEDESTINYARENACUP_VOTE(SingleComponent<DestinyArenaCupMatchComponent>.Instance, role, me, args);
+        }
+    }
+}

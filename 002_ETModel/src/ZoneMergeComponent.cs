@@ -1,0 +1,8 @@
+namespace ETModel;
+
+/// <summary>
+/// Declares no members; everything comes from SingleComponent.
+/// </summary>
+public class ZoneMergeComponent : SingleComponent<ZoneMergeComponent>
+{
+}
