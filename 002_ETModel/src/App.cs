@@ -1,0 +1,103 @@
+namespace ETModel
+{
+	/// <summary>
+	/// Every server role; one process runs one or more of them.
+	/// </summary>
+	[Flags]
+	public enum AppType
+	{
+		None = 0,
+		Manager = 1,
+		Admin = 1 << 1,
+		Login = 1 << 2,
+		Game = 1 << 3,
+		CenterServer = 1 << 4,
+		AreaServer = 1 << 5,
+		DB = 1 << 6,
+		Battle = 1 << 7,
+		Robot = 1 << 8,
+		AllServer = Manager | Admin | Login | Game | CenterServer | AreaServer | DB | Battle | Robot,
+	}
+
+	public static class AppTypeHelper
+	{
+		public static bool Is(this AppType a, AppType b) => (a & b) != 0;
+	}
+
+	public class Settings
+	{
+		public bool DisableGooglePush;
+	}
+
+	public class Options
+	{
+		public Settings Settings = new Settings();
+	}
+
+	/// <summary>
+	/// The process's start options, read from --Key=Value arguments.
+	/// </summary>
+	public static class App
+	{
+		public static AppType AppType = AppType.AllServer;
+		public static int AppId = 1;
+		public static int DistId = 1;
+		public static string InnerAddress = "127.0.0.1:20001";
+		public static string OuterAddress = "127.0.0.1:20002";
+		public static List<string> HttpUrls = new List<string>();
+		public static string Redis = "127.0.0.1:6379";
+		public static string ConfigDir = "Config";
+		public static bool Debug;
+		public static bool EnableHttpTrace;
+		public static bool EnableHttpProfiler;
+		public static Options Options = new Options();
+
+		public static bool DebugTrue() => Debug;
+
+		public static void Parse(string[] args)
+		{
+			foreach (string arg in args)
+			{
+				int eq = arg.IndexOf('=');
+				if (!arg.StartsWith("--") || eq < 0)
+				{
+					throw new ArgumentException($"bad option: {arg}, expected --Key=Value");
+				}
+				string key = arg.Substring(2, eq - 2);
+				string value = arg.Substring(eq + 1);
+				switch (key)
+				{
+					case nameof(AppType):
+						AppType = Enum.Parse<AppType>(value.Replace('|', ','));
+						break;
+					case nameof(AppId):
+						AppId = int.Parse(value);
+						break;
+					case nameof(DistId):
+						DistId = int.Parse(value);
+						break;
+					case nameof(InnerAddress):
+						InnerAddress = value;
+						break;
+					case nameof(OuterAddress):
+						OuterAddress = value;
+						break;
+					case nameof(HttpUrls):
+						HttpUrls = value.Split(';', StringSplitOptions.RemoveEmptyEntries).ToList();
+						break;
+					case nameof(Redis):
+						Redis = value;
+						break;
+					case nameof(ConfigDir):
+						ConfigDir = value;
+						break;
+					case nameof(Debug):
+						Debug = bool.Parse(value);
+						break;
+					default:
+						throw new ArgumentException($"unknown option: {key}");
+				}
+			}
+		}
+	}
+}
