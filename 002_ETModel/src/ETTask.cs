@@ -7,53 +7,38 @@ namespace ETModel
 	/// An awaitable that completes once. Continuations run on the thread that completes it, which
 	/// is the game thread; awaited BCL tasks come back through the game thread's context.
 	/// </summary>
-	[AsyncMethodBuilder(typeof(ETAsyncTaskMethodBuilder))]
-	public class ETTask : ICriticalNotifyCompletion
+	public abstract class ETTaskCompletion : ICriticalNotifyCompletion
 	{
-		public static ETTask CompletedTask { get; } = new ETTask { state = 1 };
-
-		private int state; // 0 pending, 1 done, 2 faulted
+		protected int state; // 0 pending, 1 done, 2 faulted
 		private Action continuation;
 		private ExceptionDispatchInfo exception;
 
-		public ETTask GetAwaiter() => this;
-
 		public bool IsCompleted => state != 0;
 
-		public void GetResult()
+		protected void Complete(int result)
+		{
+			if (state != 0)
+			{
+				throw new InvalidOperationException("ETTask already completed");
+			}
+			state = result;
+			var c = continuation;
+			continuation = null;
+			c?.Invoke();
+		}
+
+		public void SetException(Exception e)
+		{
+			exception = ExceptionDispatchInfo.Capture(e);
+			Complete(2);
+		}
+
+		protected void ThrowIfFaulted()
 		{
 			if (state == 2)
 			{
 				exception.Throw();
 			}
-		}
-
-		public void SetResult()
-		{
-			if (state != 0)
-			{
-				throw new InvalidOperationException("ETTask already completed");
-			}
-			state = 1;
-			Continue();
-		}
-
-		public void SetException(Exception e)
-		{
-			if (state != 0)
-			{
-				throw new InvalidOperationException("ETTask already completed");
-			}
-			state = 2;
-			exception = ExceptionDispatchInfo.Capture(e);
-			Continue();
-		}
-
-		private void Continue()
-		{
-			var c = continuation;
-			continuation = null;
-			c?.Invoke();
 		}
 
 		public void OnCompleted(Action action)
@@ -83,79 +68,37 @@ namespace ETModel
 		}
 	}
 
-	[AsyncMethodBuilder(typeof(ETAsyncTaskMethodBuilder<>))]
-	public class ETTask<T> : ICriticalNotifyCompletion
+	[AsyncMethodBuilder(typeof(ETAsyncTaskMethodBuilder))]
+	public class ETTask : ETTaskCompletion
 	{
-		private int state;
+		public static ETTask CompletedTask { get; } = new ETTask { state = 1 };
+
+		public ETTask GetAwaiter() => this;
+
+		public void GetResult() => ThrowIfFaulted();
+
+		public void SetResult() => Complete(1);
+	}
+
+	[AsyncMethodBuilder(typeof(ETAsyncTaskMethodBuilder<>))]
+	public class ETTask<T> : ETTaskCompletion
+	{
 		private T result;
-		private Action continuation;
-		private ExceptionDispatchInfo exception;
 
 		public static ETTask<T> FromResult(T value) => new ETTask<T> { state = 1, result = value };
 
 		public ETTask<T> GetAwaiter() => this;
 
-		public bool IsCompleted => state != 0;
-
 		public T GetResult()
 		{
-			if (state == 2)
-			{
-				exception.Throw();
-			}
+			ThrowIfFaulted();
 			return result;
 		}
 
 		public void SetResult(T value)
 		{
-			if (state != 0)
-			{
-				throw new InvalidOperationException("ETTask already completed");
-			}
 			result = value;
-			state = 1;
-			Continue();
-		}
-
-		public void SetException(Exception e)
-		{
-			if (state != 0)
-			{
-				throw new InvalidOperationException("ETTask already completed");
-			}
-			state = 2;
-			exception = ExceptionDispatchInfo.Capture(e);
-			Continue();
-		}
-
-		private void Continue()
-		{
-			var c = continuation;
-			continuation = null;
-			c?.Invoke();
-		}
-
-		public void OnCompleted(Action action)
-		{
-			if (state != 0)
-			{
-				action();
-				return;
-			}
-			continuation += action;
-		}
-
-		public void UnsafeOnCompleted(Action action) => OnCompleted(action);
-
-		public void Coroutine()
-		{
-			OnCompleted(() =>
-			{
-				if (state == 2)
-				{
-					Log.Error(exception.SourceException);
-				}
-			});
+			Complete(1);
 		}
 	}
 

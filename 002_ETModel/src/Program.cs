@@ -1,0 +1,71 @@
+namespace ETModel
+{
+	/// <summary>
+	/// The start: options, the game thread, the registered assembly, Redis and the components of
+	/// each role in App.AppType, then the main loop until Ctrl+C or the end of input.
+	/// </summary>
+	public static class Program
+	{
+		private static volatile bool stopping;
+
+		public static void Main(string[] args)
+		{
+			App.Parse(args);
+			Start();
+			Console.CancelKeyPress += (_, e) =>
+			{
+				e.Cancel = true;
+				stopping = true;
+			};
+			new Thread(() =>
+			{
+				while (Console.In.ReadLine() != null)
+				{
+				}
+				stopping = true;
+			}) { IsBackground = true }.Start();
+
+			while (!stopping)
+			{
+				Update();
+				Thread.Sleep(1);
+			}
+			Stop();
+		}
+
+		public static void Start()
+		{
+			OneThreadSynchronizationContext.Instance.Install();
+			Game.EventSystem.Add(typeof(Program).Assembly);
+			InnerCommand.Load();
+			Redis.Connect(App.Redis);
+
+			Game.Scene = new Entity();
+			Game.Scene.AddComponent<NetworkComponent, string>(App.InnerAddress);
+			Game.Scene.AddComponent<HttpComponent>();
+			if (App.AppType.Is(AppType.Manager | AppType.Admin | AppType.Game))
+			{
+				Game.Scene.AddComponent<ServerStateComponent>();
+			}
+			Log.Info($"{App.AppType} {App.AppId} started, inner {Game.Scene.GetComponent<NetworkComponent>().ListenEndPoint}, http {string.Join(" ", App.HttpUrls)}");
+		}
+
+		/// <summary>
+		/// One turn of the game thread: posted continuations, update systems, due timers.
+		/// </summary>
+		public static void Update()
+		{
+			OneThreadSynchronizationContext.Instance.Update();
+			Game.EventSystem.Update();
+			TimerComponent.Update();
+		}
+
+		public static void Stop()
+		{
+			Game.Scene?.Dispose();
+			Game.Scene = null;
+			Redis.Close();
+			Log.Info("stopped");
+		}
+	}
+}

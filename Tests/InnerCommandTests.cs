@@ -1,0 +1,65 @@
+using ETModel;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The inner commands through the started program's real listener and dispatcher.
+	/// </summary>
+	[Collection("Program")]
+	public class InnerCommandTests
+	{
+		private readonly ProgramFixture fixture;
+
+		public InnerCommandTests(ProgramFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		private static void Notify(string address, ushort msgId, DData args)
+		{
+			Session session = Game.Scene.GetComponent<NetworkComponent>().Get(address);
+			session.Send(new InnerRequest { MsgID = msgId, Data = args.ToBytes() });
+		}
+
+		[Fact]
+		public async Task QueryStateAnswersWithTheReadyNoticesSentBefore()
+		{
+			DData state = await this.fixture.Run(async () =>
+			{
+				Notify(this.fixture.InnerAddress, 1003, new DData("id", 11));
+				Notify(this.fixture.InnerAddress, 1004, new DData("id", 12));
+				Notify(this.fixture.InnerAddress, 4009, new DData("id", 13));
+				return await InnerCommand.Send(this.fixture.InnerAddress, 1002, new DData());
+			});
+
+			DData ready = state.QueryData("ready");
+			Assert.Equal(11, ready.QueryData("admin").QueryInt("id"));
+			Assert.Equal(12, ready.QueryData("manager").QueryInt("id"));
+			Assert.Equal(13, ready.QueryData("login").QueryInt("id"));
+			Assert.True(ready.QueryData("login").QueryLong("at") > 0);
+			Assert.Equal(App.AppId, state.QueryInt("appId"));
+		}
+
+		[Fact]
+		public async Task UnknownMsgIdGetsAnErrorReply()
+		{
+			var e = await Assert.ThrowsAsync<RpcException>(() => this.fixture.Run(() => InnerCommand.Send(this.fixture.InnerAddress, 999, new DData())));
+			Assert.Equal(InnerCommand.ERR_UnknownMsgID, e.Error);
+		}
+
+		[Fact]
+		public async Task RequestTooBigForOneFrameIsJoinedAndAnswered()
+		{
+			string blob = new string('x', AChannel.MaxFrameSize * 3);
+			DData state = await this.fixture.Run(async () =>
+			{
+				DData reply = await InnerCommand.Send(this.fixture.InnerAddress, 1003, new DData("blob", blob));
+				Assert.Equal(0, reply.Count);
+				return await InnerCommand.Send(this.fixture.InnerAddress, 1002, new DData());
+			});
+
+			Assert.Equal(blob, state.QueryData("ready").QueryData("admin").QueryString("blob"));
+		}
+	}
+}
