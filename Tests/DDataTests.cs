@@ -49,7 +49,9 @@ namespace Tests
 		[Fact]
 		public void JsonRoundTripKeepsValuesReadableAsTheTypeAsked()
 		{
-			AssertSample(DData.RestoreJson(Sample().ToRedis()));
+			DData data = DData.RestoreJson(Sample().ToRedis());
+			AssertSample(data);
+			Assert.IsType<long>(data["i"]);
 		}
 
 		[Fact]

@@ -17,15 +17,6 @@ namespace Tests
 			this.fixture = fixture;
 		}
 
-		private static void DeleteKeys(string pattern)
-		{
-			using var redis = ConnectionMultiplexer.Connect("127.0.0.1:6379");
-			foreach (RedisKey key in redis.GetServer("127.0.0.1:6379").Keys(pattern: pattern))
-			{
-				redis.GetDatabase().KeyDelete(key);
-			}
-		}
-
 		[Fact]
 		public async Task ZoneCupSavedChangesAreLoadedAgain()
 		{
@@ -55,7 +46,7 @@ namespace Tests
 			}
 			finally
 			{
-				DeleteKeys($"ZoneCup:{id}:*");
+				ProgramFixture.DeleteKeys($"ZoneCup:{id}:*");
 			}
 		}
 

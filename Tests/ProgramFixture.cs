@@ -16,6 +16,8 @@ namespace Tests
 
 		public string InnerAddress { get; private set; }
 
+		public string OuterAddress { get; private set; }
+
 		public string HttpUrl { get; } = $"http://127.0.0.1:{FreePort()}/";
 
 		public ProgramFixture()
@@ -26,9 +28,10 @@ namespace Tests
 			{
 				try
 				{
-					App.Parse(new[] { "--AppType=AllServer", "--InnerAddress=127.0.0.1:0", $"--HttpUrls={this.HttpUrl}" });
+					App.Parse(new[] { "--AppType=AllServer", "--InnerAddress=127.0.0.1:0", "--OuterAddress=127.0.0.1:0", $"--HttpUrls={this.HttpUrl}" });
 					Program.Start();
 					this.InnerAddress = Game.Scene.GetComponent<NetworkComponent>().ListenEndPoint.ToString();
+					this.OuterAddress = Game.Scene.GetComponent<NetworkOuterComponent>().ListenEndPoint.ToString();
 				}
 				catch (Exception e)
 				{
@@ -84,6 +87,46 @@ namespace Tests
 			catch (Exception e)
 			{
 				tcs.SetException(e);
+			}
+		}
+
+		/// <summary>
+		/// A new game client connection logged in as guid (on the game thread).
+		/// </summary>
+		public async ETTask<Session> Login(string guid)
+		{
+			Session session = Game.Scene.GetComponent<NetworkComponent>().Create(this.OuterAddress);
+			await Reply(session, new C2G_Login { Guid = guid });
+			return session;
+		}
+
+		/// <summary>
+		/// Runs a player command over the client connection and returns its reply.
+		/// </summary>
+		public static ETTask<DData> Command(Session session, ushort msgId, DData args)
+		{
+			return Reply(session, new C2G_Command { MsgID = msgId, Data = args.ToBytes() });
+		}
+
+		private static async ETTask<DData> Reply(Session session, IRequest request)
+		{
+			InnerResponse response = await session.Call(request);
+			if (response.Error != 0)
+			{
+				throw new RpcException(response.Error, response.Message);
+			}
+			return response.Data is { Length: > 0 } data ? DData.FromBytes(data) : null;
+		}
+
+		/// <summary>
+		/// Removes the Redis keys a test wrote.
+		/// </summary>
+		public static void DeleteKeys(string pattern)
+		{
+			using var redis = StackExchange.Redis.ConnectionMultiplexer.Connect("127.0.0.1:6379");
+			foreach (var key in redis.GetServer("127.0.0.1:6379").Keys(pattern: pattern))
+			{
+				redis.GetDatabase().KeyDelete(key);
 			}
 		}
 

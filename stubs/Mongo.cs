@@ -12,6 +12,23 @@ namespace ETModel
 	{
 		private readonly Dictionary<Type, List<object>> collections = new Dictionary<Type, List<object>>();
 
+		public ETTask InsertAsync<T>(T document)
+		{
+			if (!collections.TryGetValue(typeof(T), out var documents))
+			{
+				collections[typeof(T)] = documents = new List<object>();
+			}
+			documents.Add(document);
+			return ETTask.CompletedTask;
+		}
+
+		public ETTask<List<T>> FindAsync<T>(Expression<Func<T, bool>> filter)
+		{
+			Func<T, bool> match = filter.Compile();
+			List<T> found = collections.TryGetValue(typeof(T), out var documents) ? documents.Cast<T>().Where(match).ToList() : new List<T>();
+			return ETTask<List<T>>.FromResult(found);
+		}
+
 		/// <summary>
 		/// Removes every document of T's collection that matches the filter.
 		/// </summary>

@@ -23,9 +23,9 @@ namespace ETHotfix
             }
             foreach (var data in wData.Values)
             {
-                if (data is int)
+                if (data is int or long)
                 {
-                    harvest += (int)data;
+                    harvest += Convert.ToInt32(data);
                 }
             }
             wData.Clear();

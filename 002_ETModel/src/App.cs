@@ -1,7 +1,8 @@
 namespace ETModel
 {
 	/// <summary>
-	/// Every server role; one process runs one or more of them.
+	/// Every server role; one process runs one or more of them. The bits of Game (8), CenterServer
+	/// (30) and Robot (31) are those the config tables' ConfigAttribute masks name.
 	/// </summary>
 	[Flags]
 	public enum AppType
@@ -10,13 +11,13 @@ namespace ETModel
 		Manager = 1,
 		Admin = 1 << 1,
 		Login = 1 << 2,
-		Game = 1 << 3,
-		CenterServer = 1 << 4,
-		AreaServer = 1 << 5,
-		DB = 1 << 6,
-		Battle = 1 << 7,
-		Robot = 1 << 8,
-		AllServer = Manager | Admin | Login | Game | CenterServer | AreaServer | DB | Battle | Robot,
+		DB = 1 << 3,
+		AreaServer = 1 << 4,
+		Battle = 1 << 5,
+		Game = 1 << 8,
+		CenterServer = 1 << 30,
+		Robot = 1 << 31,
+		AllServer = Manager | Admin | Login | DB | AreaServer | Battle | Game | CenterServer | Robot,
 	}
 
 	public static class AppTypeHelper
@@ -51,6 +52,18 @@ namespace ETModel
 		public static bool EnableHttpTrace;
 		public static bool EnableHttpProfiler;
 		public static Options Options = new Options();
+
+		private static string webAdminUrl;
+
+		/// <summary>
+		/// Base URL of the web admin backend; unset, this program's first HttpUrls plus the
+		/// stand-in's root "webadmin/".
+		/// </summary>
+		public static string WebAdminUrl
+		{
+			get => webAdminUrl ?? (HttpUrls.Count > 0 ? HttpUrls[0] + "webadmin/" : null);
+			set => webAdminUrl = value;
+		}
 
 		public static bool DebugTrue() => Debug;
 
@@ -93,6 +106,9 @@ namespace ETModel
 						break;
 					case nameof(Debug):
 						Debug = bool.Parse(value);
+						break;
+					case nameof(WebAdminUrl):
+						WebAdminUrl = value;
 						break;
 					default:
 						throw new ArgumentException($"unknown option: {key}");

@@ -650,7 +650,7 @@ namespace ETModel
 				case JsonValueKind.String:
 					return element.GetString();
 				case JsonValueKind.Number:
-					return element.TryGetInt64(out long l) ? l : element.GetDouble();
+					return element.TryGetInt64(out long l) ? (object)l : element.GetDouble();
 				case JsonValueKind.True:
 					return true;
 				case JsonValueKind.False:

@@ -39,19 +39,27 @@ namespace ETModel
 		{
 			var domain = new T();
 			domain.Id = id;
-			domain.DomainKey = RedisConst.GenerateKey(domain.name, domain.KeyId(id).ToString());
+			await domain.LoadSectionsAsync(domain.KeyId(id).ToString());
+			return domain;
+		}
+
+		/// <summary>
+		/// Loads the sections of the domain named name:key.
+		/// </summary>
+		protected async ETTask LoadSectionsAsync(string key)
+		{
+			DomainKey = RedisConst.GenerateKey(name, key);
 			var data = new DData();
-			foreach (string section in domain.DataKeys)
+			foreach (string section in DataKeys)
 			{
 				var values = new DData();
-				foreach (var kv in await domain.Redis.GetHashAllAsync(domain.GenerateKey(section)))
+				foreach (var kv in await Redis.GetHashAllAsync(GenerateKey(section)))
 				{
 					values.Set(kv.Key, DData.RestoreJsonValue(kv.Value));
 				}
 				data.SetData(section, values);
 			}
-			domain.Import(data);
-			return domain;
+			Import(data);
 		}
 
 		/// <summary>
@@ -169,6 +177,17 @@ namespace ETModel
 		public void SetInt(string key, int value) => Set(key, value);
 
 		public int[] GetIntArray(string key) => db.QueryIntArray(key);
+
+		public string GetString(string key) => db.QueryString(key);
+
+		public void SetString(string key, string value) => Set(key, value);
+
+		public DData GetData(string key) => db.QueryData(key);
+
+		/// <summary>
+		/// Call again after changing the DData in place, so the change is saved.
+		/// </summary>
+		public void SetData(string key, DData value) => Set(key, value);
 
 		public void Set(string key, object value)
 		{

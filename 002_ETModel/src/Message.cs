@@ -16,14 +16,23 @@ namespace ETModel
 	}
 
 	/// <summary>
+	/// A message that asks for a reply: Session.Call sets its RpcId and waits for the
+	/// InnerResponse with the same RpcId.
+	/// </summary>
+	public interface IRequest
+	{
+		int RpcId { get; set; }
+	}
+
+	/// <summary>
 	/// A command envelope: Data is the args DData as bytes. RpcId 0 asks for no reply.
 	/// </summary>
 	[Message(1)]
 	[ProtoContract]
-	public class InnerRequest
+	public class InnerRequest : IRequest
 	{
 		[ProtoMember(1)]
-		public int RpcId;
+		public int RpcId { get; set; }
 
 		[ProtoMember(2)]
 		public ushort MsgID;
@@ -62,6 +71,52 @@ namespace ETModel
 	public class RPC_MultiPacketBody
 	{
 		[ProtoMember(1)]
+		public byte[] Data;
+	}
+
+	/// <summary>
+	/// A game client's first frame: the role it plays. Answered by an InnerResponse.
+	/// </summary>
+	[Message(10)]
+	[ProtoContract]
+	public class C2G_Login : IRequest
+	{
+		[ProtoMember(1)]
+		public int RpcId { get; set; }
+
+		[ProtoMember(2)]
+		public string Guid;
+	}
+
+	/// <summary>
+	/// A game client's command: the RoleCommand with GetMsgID() == MsgID gets Data as its args;
+	/// the InnerResponse carries the DData it returns.
+	/// </summary>
+	[Message(11)]
+	[ProtoContract]
+	public class C2G_Command : IRequest
+	{
+		[ProtoMember(1)]
+		public int RpcId { get; set; }
+
+		[ProtoMember(2)]
+		public ushort MsgID;
+
+		[ProtoMember(3)]
+		public byte[] Data;
+	}
+
+	/// <summary>
+	/// Pushed by the server to a game client.
+	/// </summary>
+	[Message(12)]
+	[ProtoContract]
+	public class G2C_Push
+	{
+		[ProtoMember(1)]
+		public int Type;
+
+		[ProtoMember(2)]
 		public byte[] Data;
 	}
 }

@@ -73,10 +73,15 @@ namespace ETModel
 			{
 				return session;
 			}
-			session = this.Add(new TChannel(address));
+			session = this.Create(address);
 			this.addressSessions.Add(address, session);
 			return session;
 		}
+
+		/// <summary>
+		/// A new session to "ip:port".
+		/// </summary>
+		public Session Create(string address) => this.Add(new TChannel(address));
 
 		public void Remove(long instanceId)
 		{

@@ -38,6 +38,7 @@ namespace ETModel
 			OneThreadSynchronizationContext.Instance.Install();
 			Game.EventSystem.Add(typeof(Program).Assembly);
 			InnerCommand.Load();
+			ACategory.LoadAll();
 			Redis.Connect(App.Redis);
 
 			Game.Scene = new Entity();
@@ -47,6 +48,39 @@ namespace ETModel
 			{
 				Game.Scene.AddComponent<ServerStateComponent>();
 			}
+			if (App.AppType.Is(AppType.Manager))
+			{
+				Game.Scene.AddComponent<ManagerServerComponent>();
+				Game.Scene.AddComponent<WhiteListComponent>();
+				Game.Scene.AddComponent<WordFilterComponent>();
+				Game.Scene.AddComponent<DistAliasComponent>();
+			}
+			if (App.AppType.Is(AppType.Admin))
+			{
+				Game.Scene.AddComponent<AdminComponent>();
+			}
+			if (App.AppType.Is(AppType.Manager | AppType.Admin))
+			{
+				Game.Scene.AddComponent<WebAdminComponent>();
+			}
+			if (App.AppType.Is(AppType.Login))
+			{
+				Game.Scene.AddComponent<LoginServerComponent>();
+			}
+			if (App.AppType.Is(AppType.AreaServer))
+			{
+				Game.Scene.AddComponent<AreaFigureComponent>();
+			}
+			if (App.AppType.Is(AppType.CenterServer))
+			{
+				Game.Scene.AddComponent<ZoneDailyBossComponent>();
+			}
+			if (App.AppType.Is(AppType.Game))
+			{
+				Game.Scene.AddComponent<PlayerComponent>();
+				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
+			}
+			ScheduleHourly();
 			Log.Info($"{App.AppType} {App.AppId} started, inner {Game.Scene.GetComponent<NetworkComponent>().ListenEndPoint}, http {string.Join(" ", App.HttpUrls)}");
 		}
 
@@ -58,6 +92,19 @@ namespace ETModel
 			OneThreadSynchronizationContext.Instance.Update();
 			Game.EventSystem.Update();
 			TimerComponent.Update();
+		}
+
+		/// <summary>
+		/// Raises the "Hourly" event with (now, hour of the day) at the start of every hour.
+		/// </summary>
+		private static void ScheduleHourly()
+		{
+			long next = (DateMgr.Game.Now / 3600 + 1) * 3600;
+			TimerComponent.Add(next * 1000, () =>
+			{
+				ScheduleHourly();
+				Game.EventSystem.Run("Hourly", next, DateMgr.Game.GetDate(next).Hour);
+			});
 		}
 
 		public static void Stop()

@@ -120,6 +120,27 @@ namespace ETModel
 		}
 
 		/// <summary>
+		/// Adds member with score, or raises its score when greater; a lower score is ignored.
+		/// </summary>
+		public async ETTask SortedSetAddGreaterAsync(string key, string member, double score)
+		{
+			await db.SortedSetAddAsync(key, member, score, SortedSetWhen.GreaterThan);
+		}
+
+		public async ETTask<long> SortedSetLengthAsync(string key)
+		{
+			return await db.SortedSetLengthAsync(key);
+		}
+
+		/// <summary>
+		/// The member's place counted from the highest score, from 0; null when absent.
+		/// </summary>
+		public async ETTask<long?> SortedSetRankDescendingAsync(string key, string member)
+		{
+			return await db.SortedSetRankAsync(key, member, Order.Descending);
+		}
+
+		/// <summary>
 		/// Runs the script of the [RedisLua] class named scriptName and reads its reply as an integer.
 		/// </summary>
 		public async ETTask<long> EvalAsIntAsync(string scriptName, string[] keys, string[] argv)

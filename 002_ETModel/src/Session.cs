@@ -86,7 +86,7 @@ namespace ETModel
 		/// <summary>
 		/// Sends the request and waits for the reply with the same RpcId.
 		/// </summary>
-		public ETTask<InnerResponse> Call(InnerRequest request)
+		public ETTask<InnerResponse> Call(IRequest request)
 		{
 			request.RpcId = Interlocked.Increment(ref rpcId);
 			var call = new ETTask<InnerResponse>();

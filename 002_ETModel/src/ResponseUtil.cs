@@ -1,0 +1,35 @@
+namespace ETModel
+{
+	/// <summary>
+	/// Replies to game clients: success is a DData without "err"; an error carries its Localize key
+	/// under "err".
+	/// </summary>
+	public static class ResponseUtil
+	{
+		public static DData Success => new DData();
+
+		public static DData CommonError(string errKey) => new DData("err", errKey);
+	}
+
+	public static class ErrType
+	{
+		public const string Data_Error = nameof(Data_Error);
+		public const string Activity_Over = nameof(Activity_Over);
+
+		public static bool IsSuccess(DData reply) => reply != null && !reply.ContainsKey("err");
+	}
+
+	/// <summary>
+	/// The keys of the client's localized texts.
+	/// </summary>
+	public static class Localize
+	{
+		public const string Data_Error = nameof(Data_Error);
+		public const string NotEnough_Item = nameof(NotEnough_Item);
+		public const string Battle_NotMatch = nameof(Battle_NotMatch);
+	}
+}
+
+namespace Json
+{
+}

@@ -1,0 +1,208 @@
+namespace ETModel
+{
+	/// <summary>
+	/// A persistent character: its sections are the Redis hashes Role:{guid}:{section}, loaded at
+	/// login and saved after each command.
+	/// </summary>
+	public class Role : GameplayDomain
+	{
+		public class SaveKey
+		{
+			public const string Profile = "profile";
+			public const string SerProfile = "server";
+			public const string Items = "items";
+			public const string Tasks = "tasks";
+			public static readonly string[] All = { Profile, SerProfile, Items, Tasks };
+		}
+
+		public string Guid { get; private set; }
+
+		public PlayerProfile Profile;
+
+		public ServerProfile SerProfile;
+
+		public RoleItems Items;
+
+		public RoleTasks Tasks;
+
+		public CultivateData CultivateData;
+
+		/// <summary>
+		/// What GiveBonus gave since the last ExportBonus, by item id.
+		/// </summary>
+		private readonly DData givenBonus = new DData();
+
+		/// <summary>
+		/// The role value each state-based task follows; RefreshTaskProg copies it to the task.
+		/// </summary>
+		private static readonly Dictionary<int, Func<Role, long>> taskSources = new Dictionary<int, Func<Role, long>>
+		{
+			{ 1090, role => role.Profile.WorldTreeLevel },
+		};
+
+		protected override string[] DataKeys => SaveKey.All;
+
+		public Role() : base(nameof(Role))
+		{
+		}
+
+		/// <summary>
+		/// The saved role, or an empty one when the guid is new.
+		/// </summary>
+		public static async ETTask<Role> LoadAsync(string guid)
+		{
+			var role = new Role { Guid = guid };
+			await role.LoadSectionsAsync(guid);
+			return role;
+		}
+
+		protected override void Import(DData data)
+		{
+			Profile = AddDObject(new PlayerProfile(this, data));
+			SerProfile = AddDObject(new ServerProfile(this, data));
+			Items = AddDObject(new RoleItems(this, data));
+			Tasks = AddDObject(new RoleTasks(this, data));
+			CultivateData = new CultivateData(this);
+			CultivateData.RefreshWorldTreeAttr();
+		}
+
+		public long GetItemNum(int itemId) => Items.GetLong(itemId.ToString());
+
+		public void GiveBonus(int classId, int amount, string reason)
+		{
+			Items.SetLong(classId.ToString(), GetItemNum(classId) + amount);
+			givenBonus.SetLong(classId.ToString(), givenBonus.QueryLong(classId.ToString()) + amount);
+			Log.Debug("{0} gets {1} x{2}: {3}", Guid, classId, amount, reason);
+		}
+
+		public void GiveBonus(List<BonusInfo> bonus, string reason)
+		{
+			foreach (BonusInfo info in bonus)
+			{
+				GiveBonus(info.ClassId, info.Amount, reason);
+			}
+		}
+
+		/// <summary>
+		/// Takes amount of the item; with check, nothing is taken and false returned when the role
+		/// has less. Without check the count stops at 0.
+		/// </summary>
+		public bool CostItem(int itemId, long amount, string reason, bool check)
+		{
+			long num = GetItemNum(itemId);
+			if (check && num < amount)
+			{
+				return false;
+			}
+			Items.SetLong(itemId.ToString(), Math.Max(0, num - amount));
+			Log.Debug("{0} pays {1} x{2}: {3}", Guid, itemId, amount, reason);
+			return true;
+		}
+
+		/// <summary>
+		/// The items given since the last export, {itemId: amount}, and starts a new count.
+		/// </summary>
+		public DData ExportBonus()
+		{
+			var bonus = new DData(givenBonus);
+			givenBonus.Clear();
+			return bonus;
+		}
+
+		public long GetTaskProg(int taskId) => Tasks.GetLong(taskId.ToString());
+
+		/// <summary>
+		/// Keeps the highest value reported for the task.
+		/// </summary>
+		public void SetTaskMaxRecord(int taskId, long value)
+		{
+			if (value > GetTaskProg(taskId))
+			{
+				Tasks.SetLong(taskId.ToString(), value);
+			}
+		}
+
+		/// <summary>
+		/// Sets a state-based task to the role value it follows.
+		/// </summary>
+		public void RefreshTaskProg(int taskId)
+		{
+			if (taskSources.TryGetValue(taskId, out var source))
+			{
+				Tasks.SetLong(taskId.ToString(), source(this));
+			}
+		}
+	}
+
+	public class PlayerProfile : AGameplayObject
+	{
+		public override string DataKey => Role.SaveKey.Profile;
+
+		/// <summary>
+		/// Stored harvest amounts not yet collected.
+		/// </summary>
+		public DData WorldTreeData
+		{
+			get => GetData("worldTreeData");
+			set => SetData("worldTreeData", value);
+		}
+
+		/// <summary>
+		/// Harvest owed back before new harvest is paid out.
+		/// </summary>
+		public int WorldTreeArrears
+		{
+			get => GetInt("worldTreeArrears");
+			set => SetInt("worldTreeArrears", value);
+		}
+
+		public int WorldTreeLevel
+		{
+			get => GetInt("worldTreeLevel");
+			set => SetInt("worldTreeLevel", value);
+		}
+
+		public PlayerProfile(DDomain domain, DData db = null) : base(domain, db)
+		{
+		}
+	}
+
+	public class ServerProfile : AGameplayObject
+	{
+		public override string DataKey => Role.SaveKey.SerProfile;
+
+		public string FirebaseToken
+		{
+			get => GetString("firebaseToken");
+			set => SetString("firebaseToken", value);
+		}
+
+		public ServerProfile(DDomain domain, DData db = null) : base(domain, db)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Item counts by item id.
+	/// </summary>
+	public class RoleItems : AGameplayObject
+	{
+		public override string DataKey => Role.SaveKey.Items;
+
+		public RoleItems(DDomain domain, DData db = null) : base(domain, db)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Task progress by task id.
+	/// </summary>
+	public class RoleTasks : AGameplayObject
+	{
+		public override string DataKey => Role.SaveKey.Tasks;
+
+		public RoleTasks(DDomain domain, DData db = null) : base(domain, db)
+		{
+		}
+	}
+}
