@@ -66,7 +66,7 @@ namespace Tests
 			}
 			finally
 			{
-				ProgramFixture.DeleteKeys($"Role:{guid}:*");
+				ProgramFixture.DeleteKeys($"{guid}:*");
 			}
 		}
 	}

@@ -39,16 +39,16 @@ namespace ETModel
 		{
 			var domain = new T();
 			domain.Id = id;
-			await domain.LoadSectionsAsync(domain.KeyId(id).ToString());
+			await domain.LoadSectionsAsync(RedisConst.GenerateKey(domain.name, domain.KeyId(id).ToString()));
 			return domain;
 		}
 
 		/// <summary>
-		/// Loads the sections of the domain named name:key.
+		/// Loads the sections of the domain whose hashes are {domainKey}:{section}.
 		/// </summary>
-		protected async ETTask LoadSectionsAsync(string key)
+		protected async ETTask LoadSectionsAsync(string domainKey)
 		{
-			DomainKey = RedisConst.GenerateKey(name, key);
+			DomainKey = domainKey;
 			var data = new DData();
 			foreach (string section in DataKeys)
 			{

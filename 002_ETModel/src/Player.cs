@@ -27,6 +27,12 @@ namespace ETModel
 
 		public PlayerProfile Profile => Role.Profile;
 
+		public TrialTowerInfo TrialTowerInfo => new TrialTowerInfo(Profile);
+
+		public HeroPoetryInfo HeroPoetryInfo => new HeroPoetryInfo(Profile);
+
+		public int TotalPassLevel => Profile.TotalPassLevel;
+
 		public bool IsConnected => !IsDisposed;
 
 		public Session Session => (Session)Parent;
@@ -60,6 +66,11 @@ namespace ETModel
 			extraMessages.Clear();
 			return messages;
 		}
+
+		/// <summary>
+		/// Whether the role takes push notices of this type: bit type of the profile's "pns" opts out.
+		/// </summary>
+		public bool CheckPushNotificationSave(int type) => !BitsHelper.CheckBit(Profile.GetInt("pns"), type);
 
 		public void Send(int type, DData data)
 		{

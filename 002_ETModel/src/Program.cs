@@ -78,6 +78,10 @@ namespace ETModel
 			if (App.AppType.Is(AppType.Game))
 			{
 				Game.Scene.AddComponent<PlayerComponent>();
+				Game.Scene.AddComponent<PushNotificationComponent>();
+				Game.Scene.AddComponent<RankComponent>();
+				Game.Scene.AddComponent<GameWorld>();
+				Game.Scene.AddComponent<ZodiacHelper>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();

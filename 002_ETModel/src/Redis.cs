@@ -141,6 +141,15 @@ namespace ETModel
 		}
 
 		/// <summary>
+		/// The first count members from the highest score, with their scores.
+		/// </summary>
+		public async ETTask<List<(string member, double score)>> SortedSetRangeDescendingAsync(string key, int count)
+		{
+			SortedSetEntry[] entries = await db.SortedSetRangeByRankWithScoresAsync(key, 0, count - 1, Order.Descending);
+			return entries.Select(e => ((string)e.Element, e.Score)).ToList();
+		}
+
+		/// <summary>
 		/// Runs the script of the [RedisLua] class named scriptName and reads its reply as an integer.
 		/// </summary>
 		public async ETTask<long> EvalAsIntAsync(string scriptName, string[] keys, string[] argv)

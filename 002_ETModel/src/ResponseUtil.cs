@@ -26,6 +26,7 @@ namespace ETModel
 	{
 		public const string Data_Error = nameof(Data_Error);
 		public const string NotEnough_Item = nameof(NotEnough_Item);
+		public const string Zodiac_MaxLevel = nameof(Zodiac_MaxLevel);
 		public const string Battle_NotMatch = nameof(Battle_NotMatch);
 	}
 }

@@ -1,8 +1,8 @@
 namespace ETModel
 {
 	/// <summary>
-	/// A persistent character: its sections are the Redis hashes Role:{guid}:{section}, loaded at
-	/// login and saved after each command.
+	/// A persistent character: its sections are the Redis hashes {guid}:{section}, loaded at login
+	/// and saved after each command.
 	/// </summary>
 	public class Role : GameplayDomain
 	{
@@ -160,6 +160,15 @@ namespace ETModel
 		{
 			get => GetInt("worldTreeLevel");
 			set => SetInt("worldTreeLevel", value);
+		}
+
+		/// <summary>
+		/// The levels passed in all, which unlock hero poetry chapters.
+		/// </summary>
+		public int TotalPassLevel
+		{
+			get => GetInt("totalPassLevel");
+			set => SetInt("totalPassLevel", value);
 		}
 
 		public PlayerProfile(DDomain domain, DData db = null) : base(domain, db)
