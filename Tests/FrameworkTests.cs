@@ -39,10 +39,9 @@ namespace Tests
 			var states = new List<int>();
 			await this.fixture.Run(async () =>
 			{
-				int start = DateMgr.Game.GetDayStartTime();
-				long now = DateMgr.Game.Now;
+				long start = DateMgr.Game.Now - 10;
 				ChainTimer timer = ChainTimer.Create("test").SetTime(start).SetInterval(1, TimeUnitType.Day)
-						.ConfigSkipNode(true).AddNode((int)(now - start) + 60, 1).AddNode((int)(now - start) + 120, 2)
+						.ConfigSkipNode(true).AddNode(70, 1).AddNode(130, 2)
 						.SetHandler(t => states.Add(t.State));
 				timer.Start();
 				try
