@@ -96,7 +96,7 @@ namespace Tests
 		public async ETTask<Session> Login(string guid)
 		{
 			Session session = Game.Scene.GetComponent<NetworkComponent>().Create(this.OuterAddress);
-			await Reply(session, new C2G_Login { Guid = guid });
+			await session.Call(new C2G_Login { Guid = guid });
 			return session;
 		}
 
@@ -105,17 +105,7 @@ namespace Tests
 		/// </summary>
 		public static ETTask<DData> Command(Session session, ushort msgId, DData args)
 		{
-			return Reply(session, new C2G_Command { MsgID = msgId, Data = args.ToBytes() });
-		}
-
-		private static async ETTask<DData> Reply(Session session, IRequest request)
-		{
-			InnerResponse response = await session.Call(request);
-			if (response.Error != 0)
-			{
-				throw new RpcException(response.Error, response.Message);
-			}
-			return response.Data is { Length: > 0 } data ? DData.FromBytes(data) : null;
+			return session.Call(new C2G_Command { MsgID = msgId, Data = args.ToBytes() });
 		}
 
 		/// <summary>

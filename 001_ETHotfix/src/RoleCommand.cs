@@ -69,59 +69,35 @@ namespace ETHotfix
 	[MessageHandler(AppType.Game)]
 	public class C2G_LoginHandler : AMHandler<C2G_Login>
 	{
-		protected override async ETTask Run(Session session, C2G_Login message)
+		protected override ETTask Run(Session session, C2G_Login message)
 		{
-			var response = new InnerResponse { RpcId = message.RpcId };
-			try
+			return session.Reply(message.RpcId, async () =>
 			{
 				if (session.GetComponent<Player>() != null)
 				{
 					throw new RpcException(InnerCommand.ERR_Exception, "already logged in");
 				}
 				Role role = await Role.LoadAsync(message.Guid);
-				if (!session.IsDisposed)
+				if (session.IsDisposed)
 				{
-					session.AddComponent<Player, Role>(role);
-					response.Data = new DData("guid", role.Guid).ToBytes();
+					return null;
 				}
-			}
-			catch (Exception e)
-			{
-				response.Error = e is RpcException rpc ? rpc.Error : InnerCommand.ERR_Exception;
-				response.Message = e.Message;
-			}
-			if (!session.IsDisposed)
-			{
-				session.Send(response);
-			}
+				session.AddComponent<Player, Role>(role);
+				return new DData("guid", role.Guid);
+			});
 		}
 	}
 
 	[MessageHandler(AppType.Game)]
 	public class C2G_CommandHandler : AMHandler<C2G_Command>
 	{
-		protected override async ETTask Run(Session session, C2G_Command message)
+		protected override ETTask Run(Session session, C2G_Command message)
 		{
-			var response = new InnerResponse { RpcId = message.RpcId };
-			try
+			return session.Reply(message.RpcId, () =>
 			{
 				Player player = session.GetComponent<Player>() ?? throw new RpcException(InnerCommand.ERR_Exception, "not logged in");
-				DData result = await RoleCommand.Dispatch(player, message.MsgID, message.Data is { Length: > 0 } data ? DData.FromBytes(data) : new DData());
-				response.Data = result?.ToBytes();
-			}
-			catch (Exception e)
-			{
-				if (e is not RpcException)
-				{
-					Log.Error($"command {message.MsgID} failed: {e}");
-				}
-				response.Error = e is RpcException rpc ? rpc.Error : InnerCommand.ERR_Exception;
-				response.Message = e.Message;
-			}
-			if (!session.IsDisposed)
-			{
-				session.Send(response);
-			}
+				return RoleCommand.Dispatch(player, message.MsgID, message.Data is { Length: > 0 } data ? DData.FromBytes(data) : new DData());
+			});
 		}
 	}
 }

@@ -72,45 +72,19 @@ namespace ETModel
 		/// Sends a command to the server at "ip:port" and waits for its reply; an error reply
 		/// throws RpcException.
 		/// </summary>
-		public static async ETTask<DData> Send(string ipPort, ushort msgId, DData args)
+		public static ETTask<DData> Send(string ipPort, ushort msgId, DData args)
 		{
 			Session session = Game.Scene.GetComponent<NetworkComponent>().Get(ipPort);
-			InnerResponse response = await session.Call(new InnerRequest { MsgID = msgId, Data = args.ToBytes() });
-			if (response.Error != 0)
-			{
-				throw new RpcException(response.Error, response.Message);
-			}
-			return response.Data == null || response.Data.Length == 0 ? null : DData.FromBytes(response.Data);
+			return session.Call(new InnerRequest { MsgID = msgId, Data = args.ToBytes() });
 		}
 	}
 
 	[MessageHandler(AppType.AllServer)]
 	public class InnerRequestHandler : AMHandler<InnerRequest>
 	{
-		protected override async ETTask Run(Session session, InnerRequest message)
+		protected override ETTask Run(Session session, InnerRequest message)
 		{
-			var response = new InnerResponse { RpcId = message.RpcId };
-			try
-			{
-				DData result = await InnerCommand.Dispatch(message.MsgID, message.Data is { Length: > 0 } data ? DData.FromBytes(data) : new DData());
-				response.Data = result?.ToBytes();
-			}
-			catch (RpcException e)
-			{
-				response.Error = e.Error;
-				response.Message = e.Message;
-			}
-			catch (Exception e)
-			{
-				Log.Error($"inner command {message.MsgID} failed: {e}");
-				response.Error = InnerCommand.ERR_Exception;
-				response.Message = e.Message;
-			}
-			// RpcId 0 is a one-way notice: nothing goes back.
-			if (message.RpcId != 0 && !session.IsDisposed)
-			{
-				session.Send(response);
-			}
+			return session.Reply(message.RpcId, () => InnerCommand.Dispatch(message.MsgID, message.Data is { Length: > 0 } data ? DData.FromBytes(data) : new DData()));
 		}
 	}
 }

@@ -84,9 +84,10 @@ namespace ETModel
 		}
 
 		/// <summary>
-		/// Sends the request and waits for the reply with the same RpcId.
+		/// Sends the request and waits for the reply with the same RpcId: its DData, or an
+		/// RpcException when the reply carries an error.
 		/// </summary>
-		public ETTask<InnerResponse> Call(IRequest request)
+		public async ETTask<DData> Call(IRequest request)
 		{
 			request.RpcId = Interlocked.Increment(ref rpcId);
 			var call = new ETTask<InnerResponse>();
@@ -100,7 +101,40 @@ namespace ETModel
 				this.calls.Remove(request.RpcId);
 				throw;
 			}
-			return call;
+			InnerResponse response = await call;
+			if (response.Error != 0)
+			{
+				throw new RpcException(response.Error, response.Message);
+			}
+			return response.Data is { Length: > 0 } data ? DData.FromBytes(data) : null;
+		}
+
+		/// <summary>
+		/// Runs handle and answers the request with its DData, or with the error it threw; RpcId 0
+		/// is a one-way notice and gets no answer.
+		/// </summary>
+		public async ETTask Reply(int rpcId, Func<ETTask<DData>> handle)
+		{
+			var response = new InnerResponse { RpcId = rpcId };
+			try
+			{
+				response.Data = (await handle())?.ToBytes();
+			}
+			catch (RpcException e)
+			{
+				response.Error = e.Error;
+				response.Message = e.Message;
+			}
+			catch (Exception e)
+			{
+				Log.Error($"request {rpcId} from {this.RemoteAddress} failed: {e}");
+				response.Error = InnerCommand.ERR_Exception;
+				response.Message = e.Message;
+			}
+			if (rpcId != 0 && !this.IsDisposed)
+			{
+				this.Send(response);
+			}
 		}
 
 		protected override void OnDisposed()
