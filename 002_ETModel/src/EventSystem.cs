@@ -53,16 +53,30 @@ namespace ETModel
 		public abstract void Awake(T self, A a);
 	}
 
-	public abstract class LoadSystem<T> : IObjectSystem
+	public interface ILoadSystem : IObjectSystem
+	{
+		void Run(object self);
+	}
+
+	public interface IUpdateSystem : IObjectSystem
+	{
+		void Run(object self);
+	}
+
+	public abstract class LoadSystem<T> : ILoadSystem
 	{
 		public Type Type => typeof(T);
+
+		void ILoadSystem.Run(object self) => Load((T)self);
 
 		public abstract void Load(T self);
 	}
 
-	public abstract class UpdateSystem<T> : IObjectSystem
+	public abstract class UpdateSystem<T> : IUpdateSystem
 	{
 		public Type Type => typeof(T);
+
+		void IUpdateSystem.Run(object self) => Update((T)self);
 
 		public abstract void Update(T self);
 	}
@@ -83,7 +97,8 @@ namespace ETModel
 		private readonly Dictionary<Type, List<IObjectSystem>> systems = new Dictionary<Type, List<IObjectSystem>>();
 		private readonly Dictionary<string, List<object>> events = new Dictionary<string, List<object>>();
 		private readonly Dictionary<int, List<Delegate>> actions = new Dictionary<int, List<Delegate>>();
-		private readonly Dictionary<long, Component> components = new Dictionary<long, Component>();
+		private readonly Dictionary<long, Component> loaders = new Dictionary<long, Component>();
+		private readonly Dictionary<long, Component> updaters = new Dictionary<long, Component>();
 
 		public IReadOnlyList<Type> AllTypes => allTypes;
 
@@ -151,14 +166,25 @@ namespace ETModel
 			return systems.TryGetValue(type, out var list) ? list.OfType<S>() : Enumerable.Empty<S>();
 		}
 
+		/// <summary>
+		/// Keeps a live component whose type has Load or Update systems.
+		/// </summary>
 		public void Add(Component component)
 		{
-			components[component.InstanceId] = component;
+			if (SystemsOf<ILoadSystem>(component.GetType()).Any())
+			{
+				loaders[component.InstanceId] = component;
+			}
+			if (SystemsOf<IUpdateSystem>(component.GetType()).Any())
+			{
+				updaters[component.InstanceId] = component;
+			}
 		}
 
 		public void Remove(long instanceId)
 		{
-			components.Remove(instanceId);
+			loaders.Remove(instanceId);
+			updaters.Remove(instanceId);
 		}
 
 		public void Awake<T>(T component) where T : Component
@@ -179,46 +205,51 @@ namespace ETModel
 
 		public void Load()
 		{
-			foreach (Component component in components.Values.ToArray())
+			foreach (Component component in loaders.Values.ToArray())
 			{
-				if (!component.IsDisposed && systems.TryGetValue(component.GetType(), out var list))
+				foreach (ILoadSystem system in SystemsOf<ILoadSystem>(component.GetType()))
 				{
-					foreach (IObjectSystem system in list)
+					Run(() =>
 					{
-						Invoke(system, "Load", component);
-					}
+						if (!component.IsDisposed)
+						{
+							system.Run(component);
+						}
+					});
 				}
 			}
 		}
 
 		public void Update()
 		{
-			foreach (Component component in components.Values.ToArray())
+			if (updaters.Count == 0)
 			{
-				if (!component.IsDisposed && systems.TryGetValue(component.GetType(), out var list))
+				return;
+			}
+			foreach (Component component in updaters.Values.ToArray())
+			{
+				foreach (IUpdateSystem system in SystemsOf<IUpdateSystem>(component.GetType()))
 				{
-					foreach (IObjectSystem system in list)
+					Run(() =>
 					{
-						Invoke(system, "Update", component);
-					}
+						if (!component.IsDisposed)
+						{
+							system.Run(component);
+						}
+					});
 				}
 			}
 		}
 
-		private static void Invoke(IObjectSystem system, string name, Component component)
+		private static void Run(Action action)
 		{
-			Type baseType = system.GetType().BaseType;
-			if (baseType == null || !baseType.IsGenericType || baseType.GetGenericTypeDefinition() != (name == "Load" ? typeof(LoadSystem<>) : typeof(UpdateSystem<>)))
-			{
-				return;
-			}
 			try
 			{
-				baseType.GetMethod(name).Invoke(system, new object[] { component });
+				action();
 			}
-			catch (TargetInvocationException e)
+			catch (Exception e)
 			{
-				Log.Error(e.InnerException);
+				Log.Error(e);
 			}
 		}
 
