@@ -17,8 +17,7 @@ namespace ETModel
 
 		public bool CheckClearanceBit(int maxId, int chapter, int level)
 		{
-			long bits = profile.GetData(Key)?.QueryLong($"{maxId}:{chapter}") ?? 0;
-			return (bits & 1L << level) != 0;
+			return BitsHelper.CheckBit(profile.GetData(Key)?.QueryLong($"{maxId}:{chapter}") ?? 0, level);
 		}
 	}
 }

@@ -53,7 +53,7 @@ namespace ETModel
 			return reached && !CheckWaveBit(single, storey, index);
 		}
 
-		public bool CheckWaveBit(bool single, int storey, int index) => (Bits(single, "waves", storey) & 1 << index) != 0;
+		public bool CheckWaveBit(bool single, int storey, int index) => BitsHelper.CheckBit(Bits(single, "waves", storey), index);
 
 		public void SetWaveBit(bool single, int storey, int index, bool value) => SetBit(single, "waves", storey, index, value);
 
@@ -64,7 +64,7 @@ namespace ETModel
 		/// <summary>
 		/// Whether the daily reward of the wave (from 0) was paid today.
 		/// </summary>
-		public bool CheckDailyBit(bool single, int wave) => (Daily(single) & 1 << wave) != 0;
+		public bool CheckDailyBit(bool single, int wave) => BitsHelper.CheckBit(Daily(single), wave);
 
 		public void SetDailyBit(bool single, int wave)
 		{
