@@ -1,3 +1,4 @@
+using System.Net.Sockets;
 using ETModel;
 using Xunit;
 
@@ -46,6 +47,31 @@ namespace Tests
 		{
 			var e = await Assert.ThrowsAsync<RpcException>(() => this.fixture.Run(() => InnerCommand.Send(this.fixture.InnerAddress, 999, new DData())));
 			Assert.Equal(InnerCommand.ERR_UnknownMsgID, e.Error);
+			Assert.Equal("Error: 1 Message: unknown MsgID 999", e.Message);
+		}
+
+		[Fact]
+		public async Task OversizedFrameSentAtOnceClosesTheConnection()
+		{
+			using var client = new System.Net.Sockets.TcpClient();
+			await client.ConnectAsync(System.Net.IPEndPoint.Parse(this.fixture.InnerAddress));
+			NetworkStream stream = client.GetStream();
+			await stream.WriteAsync(BitConverter.GetBytes(AChannel.MaxFrameSize + 1));
+			var read = stream.ReadAsync(new byte[1]).AsTask();
+			Assert.Equal(0, await read.WaitAsync(TimeSpan.FromSeconds(5)));
+		}
+
+		[Fact]
+		public async Task CallOnAClosedSessionFailsAsClosed()
+		{
+			var e = await Assert.ThrowsAsync<RpcException>(() => this.fixture.Run(async () =>
+			{
+				Session session = Game.Scene.GetComponent<NetworkComponent>().Create(this.fixture.InnerAddress);
+				await session.Call(new InnerRequest { MsgID = 1002, Data = new DData().ToBytes() });
+				session.Network.Remove(session.InstanceId);
+				return await session.Call(new InnerRequest { MsgID = 1002, Data = new DData().ToBytes() });
+			}));
+			Assert.Equal(InnerCommand.ERR_SessionDisposed, e.Error);
 		}
 
 		[Fact]

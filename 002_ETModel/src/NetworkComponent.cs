@@ -61,6 +61,7 @@ namespace ETModel
 		{
 			Session session = ComponentFactory.Create<Session, AChannel>(channel, this);
 			this.sessions.Add(session.InstanceId, session);
+			channel.Start();
 			return session;
 		}
 

@@ -1,8 +1,10 @@
+using System.Runtime.InteropServices;
+
 namespace ETModel
 {
 	/// <summary>
 	/// The start: options, the game thread, the registered assembly, Redis and the components of
-	/// each role in App.AppType, then the main loop until Ctrl+C or the end of input.
+	/// each role in App.AppType, then the main loop until Ctrl+C or SIGTERM.
 	/// </summary>
 	public static class Program
 	{
@@ -17,13 +19,11 @@ namespace ETModel
 				e.Cancel = true;
 				stopping = true;
 			};
-			new Thread(() =>
+			using var sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c =>
 			{
-				while (Console.In.ReadLine() != null)
-				{
-				}
+				c.Cancel = true;
 				stopping = true;
-			}) { IsBackground = true }.Start();
+			});
 
 			while (!stopping)
 			{

@@ -28,7 +28,6 @@ namespace ETModel
 				Log.Debug("session {0} closed: {1}", channel.RemoteAddress, e.Message);
 				this.Network?.Remove(this.InstanceId);
 			};
-			channel.Start();
 		}
 
 		public void OnRead(ushort opcode, byte[] body)
@@ -89,6 +88,10 @@ namespace ETModel
 		/// </summary>
 		public async ETTask<DData> Call(IRequest request)
 		{
+			if (this.IsDisposed)
+			{
+				throw this.Closed();
+			}
 			request.RpcId = Interlocked.Increment(ref rpcId);
 			var call = new ETTask<InnerResponse>();
 			this.calls.Add(request.RpcId, call);
@@ -123,7 +126,7 @@ namespace ETModel
 			catch (RpcException e)
 			{
 				response.Error = e.Error;
-				response.Message = e.Message;
+				response.Message = e.Text;
 			}
 			catch (Exception e)
 			{
@@ -137,12 +140,14 @@ namespace ETModel
 			}
 		}
 
+		private RpcException Closed() => new RpcException(InnerCommand.ERR_SessionDisposed, $"session {this.RemoteAddress} closed");
+
 		protected override void OnDisposed()
 		{
 			this.Channel?.Dispose();
 			foreach (var call in this.calls.Values.ToArray())
 			{
-				call.SetException(new RpcException(InnerCommand.ERR_SessionDisposed, $"session {this.RemoteAddress} closed"));
+				call.SetException(this.Closed());
 			}
 			this.calls.Clear();
 			base.OnDisposed();
