@@ -83,6 +83,9 @@ namespace ETHotfix
 					return null;
 				}
 				session.AddComponent<Player, Role>(role);
+				ThemeComponent.Instance?.Refresh(role);
+				role.CheckCharges();
+				await role.SaveAsync();
 				return new DData("guid", role.Guid);
 			});
 		}

@@ -96,7 +96,17 @@ namespace ETModel
 
 		public abstract string ConfigFile { get; }
 
+		private static readonly Dictionary<string, ACategory> byName = new Dictionary<string, ACategory>();
+
 		internal abstract void Load(string directory);
+
+		/// <summary>
+		/// The loaded table of that file name, e.g. "RushConfig" for Theme/RushConfig; null when none.
+		/// </summary>
+		public static ACategory GetCategory(string name)
+		{
+			return name != null && byName.TryGetValue(name, out ACategory category) ? category : null;
+		}
 
 		public virtual void EndInit()
 		{
@@ -117,6 +127,7 @@ namespace ETModel
 				var category = (ACategory)Activator.CreateInstance(type);
 				category.Load(App.ConfigDir);
 				category.EndInit();
+				byName[Path.GetFileName(category.ConfigFile)] = category;
 			}
 		}
 	}
@@ -159,6 +170,18 @@ namespace ETModel
 			{
 				action(kv.Key, kv.Value);
 			}
+		}
+
+		/// <summary>
+		/// Appends value to the list under key, starting the list when the key is new.
+		/// </summary>
+		public static void Add<K, V>(this Dictionary<K, List<V>> dict, K key, V value)
+		{
+			if (!dict.TryGetValue(key, out List<V> list))
+			{
+				dict[key] = list = new List<V>();
+			}
+			list.Add(value);
 		}
 	}
 }

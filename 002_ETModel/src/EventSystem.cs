@@ -285,6 +285,28 @@ namespace ETModel
 		}
 
 		/// <summary>
+		/// Runs every action registered for id with these arguments.
+		/// </summary>
+		public void Run<A, B>(int id, A a, B b)
+		{
+			if (!actions.TryGetValue(id, out var list))
+			{
+				return;
+			}
+			foreach (Delegate action in list.ToArray())
+			{
+				try
+				{
+					(action as Action<A, B>)?.Invoke(a, b);
+				}
+				catch (Exception e)
+				{
+					Log.Error(e);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Removes a registration equal to the given delegate (same target and method).
 		/// </summary>
 		public void UnRegister(int id, Delegate action)

@@ -282,6 +282,17 @@ namespace ETModel
 		}
 
 		/// <summary>
+		/// Removes the child at index; the next save deletes it.
+		/// </summary>
+		public void Remove(string index)
+		{
+			if (children.Remove(index))
+			{
+				dirties.Add(index);
+			}
+		}
+
+		/// <summary>
 		/// Removes every child; the next save deletes them.
 		/// </summary>
 		public virtual void Clear()

@@ -115,6 +115,25 @@ namespace ETModel
 		}
 
 		/// <summary>
+		/// Runs action on the role of every online player; a failure is logged under name and the
+		/// others still run.
+		/// </summary>
+		public void BroadcastAction(Action<Role> action, string name)
+		{
+			foreach (Player player in players.Values.ToArray())
+			{
+				try
+				{
+					action(player.Role);
+				}
+				catch (Exception e)
+				{
+					Log.Error($"{name}: {e}");
+				}
+			}
+		}
+
+		/// <summary>
 		/// Pushes {type, data} to the role's client when it is online.
 		/// </summary>
 		public void Send(string guid, int type, DData data)

@@ -82,6 +82,7 @@ namespace ETModel
 				Game.Scene.AddComponent<RankComponent>();
 				Game.Scene.AddComponent<GameWorld>();
 				Game.Scene.AddComponent<ZodiacHelper>();
+				Game.Scene.AddComponent<ThemeComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();

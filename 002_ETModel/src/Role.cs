@@ -4,7 +4,7 @@ namespace ETModel
 	/// A persistent character: its sections are the Redis hashes {guid}:{section}, loaded at login
 	/// and saved after each command.
 	/// </summary>
-	public class Role : GameplayDomain
+	public partial class Role : GameplayDomain
 	{
 		public class SaveKey
 		{
@@ -12,7 +12,8 @@ namespace ETModel
 			public const string SerProfile = "server";
 			public const string Items = "items";
 			public const string Tasks = "tasks";
-			public static readonly string[] All = { Profile, SerProfile, Items, Tasks };
+			public const string Themes = "themes";
+			public static readonly string[] All = { Profile, SerProfile, Items, Tasks, Themes };
 		}
 
 		public string Guid { get; private set; }
@@ -40,6 +41,11 @@ namespace ETModel
 			{ 1090, role => role.Profile.WorldTreeLevel },
 		};
 
+		/// <summary>
+		/// The task whose progress is the amount the role has charged.
+		/// </summary>
+		public const int ChargeTask = 1050;
+
 		protected override string[] DataKeys => SaveKey.All;
 
 		public Role() : base(nameof(Role))
@@ -62,6 +68,7 @@ namespace ETModel
 			SerProfile = AddDObject(new ServerProfile(this, data));
 			Items = AddDObject(new RoleItems(this, data));
 			Tasks = AddDObject(new RoleTasks(this, data));
+			Themes = AddDContainer(new RoleThemes(this, data));
 			CultivateData = new CultivateData(this);
 			CultivateData.RefreshWorldTreeAttr();
 		}
@@ -118,7 +125,7 @@ namespace ETModel
 		{
 			if (value > GetTaskProg(taskId))
 			{
-				Tasks.SetLong(taskId.ToString(), value);
+				SetTaskProg(taskId, value);
 			}
 		}
 
@@ -129,7 +136,42 @@ namespace ETModel
 		{
 			if (taskSources.TryGetValue(taskId, out var source))
 			{
-				Tasks.SetLong(taskId.ToString(), source(this));
+				SetTaskProg(taskId, source(this));
+			}
+		}
+
+		/// <summary>
+		/// Sets the task's progress; a rise is told to the theme task listeners as that much
+		/// progress of the task.
+		/// </summary>
+		private void SetTaskProg(int taskId, long value)
+		{
+			long old = GetTaskProg(taskId);
+			Tasks.SetLong(taskId.ToString(), value);
+			if (value > old)
+			{
+				ThemeComponent.Instance?.OnTaskProgress(this, taskId, (int)(value - old), 0);
+			}
+		}
+
+		/// <summary>
+		/// Records a charge: the charged total (task ChargeTask) goes up by amount and the "role
+		/// charged" event 10002 (Role, amount) is raised.
+		/// </summary>
+		public void RecordCharge(int amount)
+		{
+			SetTaskProg(ChargeTask, GetTaskProg(ChargeTask) + amount);
+			Game.EventSystem.Run(10002, this, amount);
+		}
+
+		/// <summary>
+		/// Records the payments the billing service has taken for the role since the last check.
+		/// </summary>
+		public void CheckCharges()
+		{
+			foreach (int amount in Billing.TakePaid(Guid))
+			{
+				RecordCharge(amount);
 			}
 		}
 	}

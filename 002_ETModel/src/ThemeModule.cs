@@ -37,7 +37,14 @@ namespace ETModel
 		/// </summary>
 		public HashSet<T> Dirties { get; } = new HashSet<T>();
 
+		/// <summary>
+		/// The records of the runs now open, by theme id (ThemeModuleSystem.Start and Stop).
+		/// </summary>
+		public Dictionary<int, T> Workings { get; } = new Dictionary<int, T>();
+
 		protected abstract T Create(string key, DData data, bool markAsDirty);
+
+		public T GetWorking(int themeId) => Workings.TryGetValue(themeId, out T data) ? data : null;
 
 		/// <summary>
 		/// The record of one theme run, or null.
