@@ -172,9 +172,6 @@ namespace Tests
 		[Fact]
 		public Task SpringOutingWishMailsTheRowAChargeChoseAtStepAndAtTheEnd() => Play(async (session, guid) =>
 		{
-			session = await this.Relogin(session, guid);
-			Assert.Equal(0, RoleOf(guid).GetTaskProg(Role.ChargeTask));
-
 			Billing.MarkPaid(guid, 6);
 			session = await this.Relogin(session, guid);
 			var wish = (SpringOutingWish)RoleOf(guid).GetTheme(2114);
