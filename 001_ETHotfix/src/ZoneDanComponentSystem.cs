@@ -49,4 +49,151 @@ namespace ETHotfix
             return ZoneDanComponentSystem.CMD_G2CS_ZONEDAN_BATTLE_OVER(SingleComponent<ZoneDanComponent>.Instance, args);
         }
     }
+
+    [ObjectSystem]
+    public class ZoneDanComponentAwakeSystem : AwakeSystem<ZoneDanComponent>
+    {
+        public override void Awake(ZoneDanComponent self)
+        {
+            ZoneDanComponentSystem.LoadAsync(self).Coroutine();
+        }
+    }
+
+    [ObjectSystem]
+    public class ZoneDanComponentLoadSystem : LoadSystem<ZoneDanComponent>
+    {
+        public override void Load(ZoneDanComponent self)
+        {
+            ZoneDanComponentSystem.LoadAsync(self).Coroutine();
+        }
+    }
+
+    /// <summary>
+    /// 跨服天梯 on the center server: members ranked from 1 (a newcomer below the last), a
+    /// challenge on the nearest free member above that swaps the two ranks on a win, and a daily
+    /// settlement whose ranks the daily reward pays. Replies about a member are ResponseUtil
+    /// errors or {id, rank, best, dayRank, day}.
+    /// </summary>
+    public static class ZoneDanComponentSystem
+    {
+        /// <summary>
+        /// Loads this zone's (App.AppId) ladder and starts the daily settlement and the scan that
+        /// drops expired battles.
+        /// </summary>
+        public static async ETTask LoadAsync(ZoneDanComponent self)
+        {
+            self.Timer?.Dispose();
+            self.Scanner?.Dispose();
+            self.Data = await GameplayDomain.Create<ZoneDan>(App.AppId);
+            self.Timer = ChainTimer.Create(nameof(ZoneDanComponent))
+                .SetTime(DateMgr.Game.GetDayStartTime()).SetInterval(1, TimeUnitType.Day)
+                .ConfigSkipNode(true).AddNode(CommonConfig.ZoneDanSettleTime, 0)
+                .SetHandler(_ => Settle(self).Coroutine());
+            self.Timer.Start();
+            self.Scanner = Scanner.Start(1, () => ScanBattles(self), nameof(ZoneDanComponent));
+        }
+
+        /// <summary>
+        /// 每日结算: each member's rank now is the one its daily reward pays until the next.
+        /// </summary>
+        public static async ETTask Settle(ZoneDanComponent self)
+        {
+            self.Data.Profile.Version = DateMgr.Game.Now;
+            foreach (ZoneDanMember member in self.Data.Members.Members)
+            {
+                member.DayRank = member.Rank;
+            }
+            await self.Data.SaveAsync();
+        }
+
+        /// <summary>
+        /// Enters args.id (once) and updates its args.team and args.srv when given.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONEDAN_JOIN(ZoneDanComponent self, DData args)
+        {
+            string id = args.QueryString("id");
+            ZoneDanMember member = self.Data.Members.GetMember(id) ?? self.Data.Members.AddMember(id);
+            if (args.QueryData("team") is DData team)
+            {
+                member.Team = team;
+            }
+            if (args.QueryString("srv") is string srv)
+            {
+                member.Server = srv;
+            }
+            await self.Data.SaveAsync();
+            return new DData("id", id, "rank", member.Rank, "best", member.Best, "dayRank", member.DayRank, "day", self.Data.Profile.Version);
+        }
+
+        /// <summary>
+        /// Matches args.id with the nearest member above who is not in a battle (the first with
+        /// the nearest below): both are busy until the battle is over, removed or expired.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONEDAN_MATE(ZoneDanComponent self, DData args)
+        {
+            ZoneDanMember member = self.Data.Members.GetMember(args.QueryString("id"));
+            if (member == null)
+            {
+                return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
+            }
+            List<ZoneDanMember> free = self.Data.Members.Members.Where(m => m != member && !self.BusyList.Contains(m.Guid)).ToList();
+            ZoneDanMember target = free.Where(m => m.Rank < member.Rank).MaxBy(m => m.Rank) ?? free.Where(m => m.Rank > member.Rank).MinBy(m => m.Rank);
+            if (self.BusyList.Contains(member.Guid) || target == null)
+            {
+                return ResponseUtil.CommonError(nameof(Localize.ZoneDan_Busy));
+            }
+            ZoneDanBattle battle = ZoneDanBattle.Create(member.Guid, member.Name, member.Rank, target.Guid, target.Name, target.Rank);
+            self.Battles.Add(battle.ID, battle);
+            self.BusyList.Add(member.Guid);
+            self.BusyList.Add(target.Guid);
+            return new DData("battleno", battle.ID, "rank", member.Rank, "def", target.Guid, "defRank", target.Rank, "team", target.Team ?? new DData());
+        }
+
+        public static async ETTask MSG_G2CS_ZONEDAN_REMOVE_BATTLE(ZoneDanComponent self, DData args)
+        {
+            if (self.Battles.TryGetValue(args.QueryLong("battleno"), out ZoneDanBattle battle) && battle.Attacker == args.QueryString("id"))
+            {
+                RemoveBattle(self, battle);
+            }
+        }
+
+        /// <summary>
+        /// Ends args.id's battle args.battleno; a win (res 1) over a defender still above swaps
+        /// their ranks. The reply has the attacker's rank and oldRank.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONEDAN_BATTLE_OVER(ZoneDanComponent self, DData args)
+        {
+            if (!self.Battles.TryGetValue(args.QueryLong("battleno"), out ZoneDanBattle battle) || battle.Attacker != args.QueryString("id"))
+            {
+                return ResponseUtil.CommonError(nameof(Localize.Data_Error));
+            }
+            RemoveBattle(self, battle);
+            ZoneDanMember attacker = self.Data.Members.GetMember(battle.Attacker);
+            ZoneDanMember defender = self.Data.Members.GetMember(battle.Defender);
+            int rank = attacker.Rank;
+            if (args.QueryInt("res") == 1 && defender.Rank < rank)
+            {
+                attacker.Rank = defender.Rank;
+                attacker.Best = Math.Min(attacker.Best, attacker.Rank);
+                defender.Rank = rank;
+                await self.Data.SaveAsync();
+            }
+            return new DData("battleno", battle.ID, "rank", attacker.Rank, "oldRank", rank);
+        }
+
+        private static void RemoveBattle(ZoneDanComponent self, ZoneDanBattle battle)
+        {
+            self.Battles.Remove(battle.ID);
+            self.BusyList.Remove(battle.Attacker);
+            self.BusyList.Remove(battle.Defender);
+        }
+
+        private static void ScanBattles(ZoneDanComponent self)
+        {
+            foreach (ZoneDanBattle battle in self.Battles.Values.Where(b => b.ExpiredTime <= DateMgr.Game.Now).ToList())
+            {
+                RemoveBattle(self, battle);
+            }
+        }
+    }
 }

@@ -47,4 +47,24 @@ public static class Api
 			return rank.HasValue ? (int)rank.Value + 1 : 0;
 		}
 	}
+
+	/// <summary>
+	/// The center (zone) server of this game server.
+	/// </summary>
+	public static class Zone
+	{
+		/// <summary>
+		/// This program's inner address as other servers reach it.
+		/// </summary>
+		public static string InnerIPPort => Game.Scene.GetComponent<NetworkComponent>().ListenEndPoint.ToString();
+
+		/// <summary>
+		/// Sends a command to the zone's center server: App.ZoneAddress, or this program itself
+		/// when that is unset (AllServer runs the center role too).
+		/// </summary>
+		public static ETTask<DData> SendZone(ushort msgId, DData args)
+		{
+			return InnerCommand.Send(App.ZoneAddress ?? InnerIPPort, msgId, args);
+		}
+	}
 }

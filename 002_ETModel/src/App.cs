@@ -47,6 +47,7 @@ namespace ETModel
 		public static string OuterAddress = "127.0.0.1:20002";
 		public static List<string> HttpUrls = new List<string>();
 		public static string Redis = "127.0.0.1:6379";
+		public static string ZoneAddress;
 		public static string ConfigDir = "Config";
 		public static bool Debug;
 		public static bool EnableHttpTrace;
@@ -106,6 +107,9 @@ namespace ETModel
 						break;
 					case nameof(Debug):
 						Debug = bool.Parse(value);
+						break;
+					case nameof(ZoneAddress):
+						ZoneAddress = value;
 						break;
 					case nameof(WebAdminUrl):
 						WebAdminUrl = value;

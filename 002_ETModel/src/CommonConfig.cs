@@ -9,5 +9,25 @@ namespace ETModel
 		/// The waves of a trial tower storey that each of its stage rewards needs cleared.
 		/// </summary>
 		public static readonly int[] TrialTowerStageRewardIndex = { 4, 8, 12 };
+
+		/// <summary>
+		/// 跨服天梯: the daily settlement, seconds from the day's start.
+		/// </summary>
+		public const int ZoneDanSettleTime = 22 * 3600;
+
+		/// <summary>
+		/// 全服杯赛: rounds of a week's cup, one a day from Tuesday at ZoneCupRoundTime seconds
+		/// from the day's start; a win scores ZoneCupWinScore; the rank board lists ZoneCupRankSize.
+		/// </summary>
+		public const int ZoneCupRounds = 5;
+		public const int ZoneCupRoundTime = 20 * 3600;
+		public const int ZoneCupWinScore = 3;
+		public const int ZoneCupRankSize = 100;
+
+		/// <summary>
+		/// 全服杯赛投票: votes are paid in this item; a right vote gets ZoneCupVoteOdds times back.
+		/// </summary>
+		public const int ZoneCupVoteItem = 1403;
+		public const int ZoneCupVoteOdds = 2;
 	}
 }

@@ -41,7 +41,10 @@ namespace ETModel
 		{
 			Role = role;
 			UID = RadixHelper.UID(role.Guid);
-			PlayerComponent.Instance.Add(this);
+			if (Parent is Session)
+			{
+				PlayerComponent.Instance.Add(this);
+			}
 		}
 
 		public void GiveBonus(int classId, int amount, string reason) => Role.GiveBonus(classId, amount, reason);
@@ -115,6 +118,25 @@ namespace ETModel
 		}
 
 		/// <summary>
+		/// The online player of uid, or else the role loaded from Redis as a player without a
+		/// session (not kept here); null when nothing of the role is stored.
+		/// </summary>
+		public async ETTask<Player> GetOrLoad(long uid)
+		{
+			Player player = Get(uid);
+			if (player != null)
+			{
+				return player;
+			}
+			Role role = await Role.LoadAsync(RadixHelper.Guid(uid));
+			if (role.ExportToDbase().All(kv => ((DData)kv.Value).Count == 0))
+			{
+				return null;
+			}
+			return Get(uid) ?? ComponentFactory.Create<Player, Role>(role);
+		}
+
+		/// <summary>
 		/// Pushes {type, data} to the role's client when it is online.
 		/// </summary>
 		public void Send(string guid, int type, DData data)
@@ -137,6 +159,21 @@ namespace ETModel
 				uid = checked(uid * 36 + digit);
 			}
 			return uid;
+		}
+
+		/// <summary>
+		/// The guid of a UID, in lower case.
+		/// </summary>
+		public static string Guid(long uid)
+		{
+			string guid = "";
+			do
+			{
+				guid = "0123456789abcdefghijklmnopqrstuvwxyz"[(int)(uid % 36)] + guid;
+				uid /= 36;
+			}
+			while (uid > 0);
+			return guid;
 		}
 	}
 

@@ -74,6 +74,8 @@ namespace ETModel
 			if (App.AppType.Is(AppType.CenterServer))
 			{
 				Game.Scene.AddComponent<ZoneDailyBossComponent>();
+				Game.Scene.AddComponent<ZoneDanComponent>();
+				Game.Scene.AddComponent<ZoneCupComponent>();
 			}
 			if (App.AppType.Is(AppType.Game))
 			{
@@ -82,6 +84,7 @@ namespace ETModel
 				Game.Scene.AddComponent<RankComponent>();
 				Game.Scene.AddComponent<GameWorld>();
 				Game.Scene.AddComponent<ZodiacHelper>();
+				Game.Scene.AddComponent<CupMatchComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();

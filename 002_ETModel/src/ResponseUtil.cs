@@ -28,6 +28,10 @@ namespace ETModel
 		public const string NotEnough_Item = nameof(NotEnough_Item);
 		public const string Zodiac_MaxLevel = nameof(Zodiac_MaxLevel);
 		public const string Battle_NotMatch = nameof(Battle_NotMatch);
+		public const string Reward_Claimed = nameof(Reward_Claimed);
+		public const string ZoneDan_NotJoin = nameof(ZoneDan_NotJoin);
+		public const string ZoneDan_Busy = nameof(ZoneDan_Busy);
+		public const string ZoneCup_Voted = nameof(ZoneCup_Voted);
 	}
 }
 

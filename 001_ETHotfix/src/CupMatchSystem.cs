@@ -1,0 +1,257 @@
+using ETModel;
+
+namespace ETHotfix
+{
+	[ObjectSystem]
+	public class CupMatchComponentAwakeSystem : AwakeSystem<CupMatchComponent>
+	{
+		public override void Awake(CupMatchComponent self)
+		{
+			CupMatchSystem.LoadAsync(self).Coroutine();
+		}
+	}
+
+	/// <summary>
+	/// The game side of the cross-server ladder (跨服天梯) and cup (全服杯赛): the player commands ask
+	/// the zone's center server through Api.Zone.SendZone and answer with its reply. The role keeps
+	/// its own part in its profile under "zonecup": join (entered the ladder), day (the settlement
+	/// whose daily reward was paid), reach (reach rows paid), wday and wnum (worships of that day),
+	/// and cup {ver, no, score, wins, votes (rounds whose vote result was paid)}.
+	/// </summary>
+	public static class CupMatchSystem
+	{
+		private const string PartKey = "zonecup";
+		private const string VersionKey = "cupmatch";
+
+		public static async ETTask LoadAsync(CupMatchComponent self)
+		{
+			self.Version = long.TryParse(await Redis.USER.GetHashAsync(VersionKey, App.DistId.ToString()), out long version) ? version : 0;
+		}
+
+		private static DData Part(Role role) => role.Profile.GetData(PartKey) ?? new DData();
+
+		private static void Save(Role role, DData part) => role.Profile.SetData(PartKey, part);
+
+		/// <summary>
+		/// The part's cup, started again when it is of another cup than the last reset.
+		/// </summary>
+		private static DData Cup(CupMatchComponent self, DData part)
+		{
+			DData cup = part.QueryData("cup");
+			if (cup == null || cup.QueryLong("ver") != self.Version)
+			{
+				part.SetData("cup", cup = new DData("ver", self.Version));
+			}
+			return cup;
+		}
+
+		/// <summary>
+		/// Asks the center about the role: args gain its id and this server's address.
+		/// </summary>
+		private static ETTask<DData> SendZone(Role role, ushort msgId, DData args)
+		{
+			args.SetString("id", role.Guid);
+			args.SetString("srv", Api.Zone.InnerIPPort);
+			return Api.Zone.SendZone(msgId, args);
+		}
+
+		/// <summary>
+		/// The client's args.team, with the role's power.
+		/// </summary>
+		private static DData Team(Role role, DData args)
+		{
+			DData team = args.QueryData("team") ?? new DData();
+			team.SetLong("power", role.CultivateData.WorldTreePower);
+			return team;
+		}
+
+		private static void Pay(Role role, ZoneDanRewardConfig config, string reason) => role.GiveBonus(config.GetBonusInfos(), reason);
+
+		/// <summary>
+		/// 8200 报名 (joined false): enters the ladder with the team. The reward commands pass
+		/// joined true: the role must have entered, and only its entry is read.
+		/// </summary>
+		public static async ETTask<DData> CMD_ZONEDAN_JOIN(CupMatchComponent self, Role role, DData args, bool joined)
+		{
+			if (joined && !Part(role).QueryBoolean("join"))
+			{
+				return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
+			}
+			DData reply = await SendZone(role, 9201, joined ? new DData() : new DData("team", Team(role, args)));
+			if (!joined && ErrType.IsSuccess(reply))
+			{
+				DData part = Part(role);
+				part.SetBoolean("join", true);
+				Save(role, part);
+			}
+			return reply;
+		}
+
+		public static async ETTask<DData> CMD_ZONEDAN_MATE(CupMatchComponent self, Role role)
+		{
+			if (!Part(role).QueryBoolean("join"))
+			{
+				return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
+			}
+			return await SendZone(role, 9202, new DData());
+		}
+
+		/// <summary>
+		/// 助威: paid up to the worship row's Times a day.
+		/// </summary>
+		public static async ETTask<DData> CMD_ZONEDAN_WORSHIP(CupMatchComponent self, Role role, DData args)
+		{
+			ZoneDanRewardConfig config = ZoneDanRewardConfigCategory.Instance.GetRows(3).First();
+			DData part = Part(role);
+			int today = DateMgr.Game.GetDayStartTime();
+			int num = part.QueryInt("wday") == today ? part.QueryInt("wnum") : 0;
+			if (num >= config.Times)
+			{
+				return ResponseUtil.CommonError(nameof(Localize.Reward_Claimed));
+			}
+			part.SetInt("wday", today);
+			part.SetInt("wnum", num + 1);
+			Save(role, part);
+			Pay(role, config, "跨服天梯助威");
+			return new DData("num", num + 1);
+		}
+
+		/// <summary>
+		/// 每日奖励: once a settlement, by the rank it settled.
+		/// </summary>
+		public static async ETTask<DData> CMD_ZONEDAN_DAILY_REWARD(CupMatchComponent self, Role role, DData args)
+		{
+			DData entry = await CMD_ZONEDAN_JOIN(self, role, args, true);
+			if (!ErrType.IsSuccess(entry))
+			{
+				return entry;
+			}
+			int rank = entry.QueryInt("dayRank");
+			ZoneDanRewardConfig config = ZoneDanRewardConfigCategory.Instance.GetRows(1).Where(c => c.Rank >= rank).MinBy(c => c.Rank);
+			if (rank == 0 || config == null)
+			{
+				return ResponseUtil.CommonError(nameof(Localize.Data_Error));
+			}
+			DData part = Part(role);
+			if (part.QueryLong("day") == entry.QueryLong("day"))
+			{
+				return ResponseUtil.CommonError(nameof(Localize.Reward_Claimed));
+			}
+			part.SetLong("day", entry.QueryLong("day"));
+			Save(role, part);
+			Pay(role, config, "跨服天梯每日奖励");
+			return new DData("rank", rank);
+		}
+
+		/// <summary>
+		/// 到达奖励: reach row args.id, once, when the best rank is within its Rank.
+		/// </summary>
+		public static async ETTask<DData> CMD_ZONEDAN_REACH_REWARD(CupMatchComponent self, Role role, DData args)
+		{
+			ZoneDanRewardConfig config = ZoneDanRewardConfigCategory.Instance.Get(args.QueryInt("id"));
+			if (config?.Type != 2)
+			{
+				return ResponseUtil.CommonError(nameof(Localize.Data_Error));
+			}
+			DData entry = await CMD_ZONEDAN_JOIN(self, role, args, true);
+			if (!ErrType.IsSuccess(entry) || entry.QueryInt("best") > config.Rank)
+			{
+				return ErrType.IsSuccess(entry) ? ResponseUtil.CommonError(nameof(Localize.Data_Error)) : entry;
+			}
+			DData part = Part(role);
+			List<int> paid = part.QueryIntList("reach") ?? new List<int>();
+			if (paid.Contains(config.Id))
+			{
+				return ResponseUtil.CommonError(nameof(Localize.Reward_Claimed));
+			}
+			paid.Add(config.Id);
+			part.Set("reach", paid);
+			Save(role, part);
+			Pay(role, config, "跨服天梯到达奖励");
+			return ResponseUtil.Success;
+		}
+
+		/// <summary>
+		/// 投票: args.num of the vote item on side args.target, paid when the center takes it.
+		/// </summary>
+		public static async ETTask<DData> CMD_ZONECUP_VOTE(CupMatchComponent self, Role role, DData args)
+		{
+			int num = args.QueryInt("num");
+			if (role.GetItemNum(CommonConfig.ZoneCupVoteItem) < num)
+			{
+				return ResponseUtil.CommonError(nameof(Localize.NotEnough_Item));
+			}
+			DData reply = await SendZone(role, 9213, new DData("target", args.QueryInt("target"), "num", num));
+			if (ErrType.IsSuccess(reply))
+			{
+				role.CostItem(CommonConfig.ZoneCupVoteItem, num, "跨服投票", false);
+			}
+			return reply;
+		}
+
+		public static ETTask<DData> CMD_ZONECUP_VOTE_LIST(CupMatchComponent self, Role role, DData args) => SendZone(role, 9214, args);
+
+		public static ETTask<DData> CMD_ZONECUP_VOTE_MATCH(CupMatchComponent self, Role role, DData args) => SendZone(role, 9215, args);
+
+		public static ETTask<DData> CMD_ZONECUP_LOAD_GROUPS(CupMatchComponent self, Role role, DData args) => SendZone(role, 9217, args);
+
+		public static ETTask<DData> CMD_ZONECUP_LOAD_MATCH(CupMatchComponent self, Role role, DData args) => SendZone(role, 9218, args);
+
+		public static ETTask<DData> CMD_ZONECUP_MY_MATCH(CupMatchComponent self, Role role, DData args) => SendZone(role, 9219, args);
+
+		public static ETTask<DData> CMD_ZONECUP_UPDATE_TEAM(CupMatchComponent self, Role role, DData args) => SendZone(role, 9220, new DData("team", Team(role, args)));
+
+		public static ETTask<DData> CMD_ZONECUP_DAN_RANK(CupMatchComponent self, Role role, DData args) => SendZone(role, 9222, args);
+
+		/// <summary>
+		/// 9212: the center's standing of a member after a round, kept in the role's cup.
+		/// </summary>
+		public static async ETTask MSG_CS2G_ZONECUP_SYNC_REMOTE(CupMatchComponent self, DData args)
+		{
+			Player player = await PlayerComponent.Instance.GetOrLoad(RadixHelper.UID(args.QueryString("roleid")));
+			if (player == null)
+			{
+				return;
+			}
+			DData part = Part(player.Role);
+			DData cup = Cup(self, part);
+			cup.SetInt("no", args.QueryInt("no"));
+			cup.SetInt("score", args.QueryInt("score"));
+			cup.SetInt("wins", args.QueryInt("wins"));
+			Save(player.Role, part);
+			await player.Role.SaveAsync();
+		}
+
+		/// <summary>
+		/// 9216 投票结果: pays args.move of the vote item for round args.ssid once a cup.
+		/// </summary>
+		public static async ETTask<DData> CMD_CS2G_ZONECUP_VOTE(CupMatchComponent self, Role role, string me, DData args)
+		{
+			DData part = Part(role);
+			DData cup = Cup(self, part);
+			List<int> votes = cup.QueryIntList("votes") ?? new List<int>();
+			int move = args.QueryInt("move");
+			if (votes.Contains(args.QueryInt("ssid")))
+			{
+				return new DData("paid", 0);
+			}
+			votes.Add(args.QueryInt("ssid"));
+			cup.Set("votes", votes);
+			Save(role, part);
+			if (move > 0)
+			{
+				role.GiveBonus(CommonConfig.ZoneCupVoteItem, move, "跨服投票结果");
+			}
+			return new DData("paid", move);
+		}
+
+		/// <summary>
+		/// 9221: a new cup; the roles' parts of the old one are stale from now on.
+		/// </summary>
+		public static async ETTask MSG_CS2G_ZONECUP_RESET(CupMatchComponent self, DData args)
+		{
+			self.Version = args.QueryLong("ver");
+			await Redis.USER.SafeSetHashAsync(VersionKey, App.DistId.ToString(), self.Version.ToString());
+		}
+	}
+}
