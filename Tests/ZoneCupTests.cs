@@ -204,8 +204,12 @@ namespace Tests
 			var result = new DData("roleid", guids[0], "ssid", 3, "result", 1, "move", 8);
 			Assert.Equal(8, (await Inner(9216, result)).QueryInt("paid"));
 			Assert.Equal(0, (await Inner(9216, result)).QueryInt("paid"));
-			await Inner(9221, new DData("ver", CupMatchComponent.Instance.Version + 1));
+			long version = CupMatchComponent.Instance.Version + 1;
+			await Inner(9221, new DData("ver", version));
 			Assert.Equal(8, (await Inner(9216, result)).QueryInt("paid"));
+			CupMatchComponent.Instance.Version = 0;
+			await CupMatchSystem.LoadAsync(CupMatchComponent.Instance);
+			Assert.Equal(version, CupMatchComponent.Instance.Version);
 			await Assert.ThrowsAsync<RpcException>(async () => await Inner(9216, new DData("roleid", "zc0unknown", "ssid", 3)));
 
 			s[0] = await this.fixture.Login(guids[0]);

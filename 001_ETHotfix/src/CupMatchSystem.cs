@@ -154,9 +154,13 @@ namespace ETHotfix
 				return ResponseUtil.CommonError(nameof(Localize.Data_Error));
 			}
 			DData entry = await CMD_ZONEDAN_JOIN(self, role, args, true);
-			if (!ErrType.IsSuccess(entry) || entry.QueryInt("best") > config.Rank)
+			if (!ErrType.IsSuccess(entry))
 			{
-				return ErrType.IsSuccess(entry) ? ResponseUtil.CommonError(nameof(Localize.Data_Error)) : entry;
+				return entry;
+			}
+			if (entry.QueryInt("best") > config.Rank)
+			{
+				return ResponseUtil.CommonError(nameof(Localize.Data_Error));
 			}
 			DData part = Part(role);
 			List<int> paid = part.QueryIntList("reach") ?? new List<int>();

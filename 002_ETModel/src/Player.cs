@@ -10,7 +10,8 @@ namespace ETModel
 	}
 
 	/// <summary>
-	/// An online role: a component of the client's session, so it goes when the client goes.
+	/// An online role: a component of the client's session, so it goes when the client goes (or,
+	/// from PlayerComponent.GetOrLoad, an offline role with no session).
 	/// </summary>
 	public class Player : Component
 	{
