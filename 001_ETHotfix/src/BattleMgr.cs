@@ -123,7 +123,7 @@ namespace ETHotfix
 			m_UpdateAction?.Invoke();
 
 			// 服务器战斗检测都5秒1次
-			var now = DateMgr.Game.Now;
+			var now = (int)DateMgr.Game.Now;
 			if (now - m_UpdateTime < 5)
 			{
 				return;

@@ -74,6 +74,12 @@ namespace ETModel
 
 		public string QueryString(string column) => row.QueryString(column);
 
+		public double QueryDouble(string column) => row.QueryDouble(column);
+
+		public DData QueryData(string column) => row.QueryData(column);
+
+		public List<DData> QueryDataList(string column) => row.QueryDataList(column);
+
 		/// <summary>
 		/// A column of ints: a JSON array, or text such as "1|2|3"; null when blank.
 		/// </summary>

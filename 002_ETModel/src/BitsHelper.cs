@@ -24,7 +24,7 @@ namespace ETModel
 		/// <summary>
 		/// Sorts the list in place by the key each item gives, ascending or descending.
 		/// </summary>
-		public static void SortQ<T>(List<T> list, Func<T, ulong> key, bool ascending)
+		public static void SortQ<T>(this List<T> list, Func<T, ulong> key, bool ascending)
 		{
 			list.Sort((a, b) => ascending ? key(a).CompareTo(key(b)) : key(b).CompareTo(key(a)));
 		}
@@ -42,6 +42,11 @@ namespace ETModel
 				v = mask - v;
 			}
 			sortValue = (sortValue & ~(mask << start)) | (v << start);
+		}
+
+		public static void SetSortValueBits(ref ulong sortValue, int bit, bool flag)
+		{
+			SetSortValueBits(ref sortValue, bit, 1, flag ? 1 : 0);
 		}
 	}
 }

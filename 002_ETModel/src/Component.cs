@@ -125,6 +125,14 @@ namespace ETModel
 			{
 				Instance = null;
 			}
+			DoDispose();
+		}
+
+		/// <summary>
+		/// The entity's own clean-up; the base disposes its components.
+		/// </summary>
+		protected virtual void DoDispose()
+		{
 			base.OnDisposed();
 		}
 	}

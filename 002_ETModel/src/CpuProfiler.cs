@@ -43,7 +43,23 @@ namespace ETModel
 
 	public static class Pools
 	{
+		/// <summary>
+		/// Kept for show: the pools keep every collection handed back.
+		/// </summary>
+		public static int PoolSize { get; set; } = 1024;
+
 		public static List<T> GetList<T>() => PoolOf<List<T>>.Take();
+
+		public static Dictionary<K, V> GetDict<K, V>() => PoolOf<Dictionary<K, V>>.Take();
+
+		public static void Release<K, V>(Dictionary<K, V> dict)
+		{
+			if (dict != null)
+			{
+				dict.Clear();
+				PoolOf<Dictionary<K, V>>.Items.Push(dict);
+			}
+		}
 
 		public static void Release<T>(List<T> list)
 		{

@@ -131,6 +131,8 @@ namespace ETModel
 
 		public DData QueryData(string key) => map.TryGetValue(key, out var v) ? v as DData : null;
 
+		public Fix3 QueryFix3(string key) => Query<Fix3>(key);
+
 		public Fix64 QueryFix64(string key)
 		{
 			if (!map.TryGetValue(key, out var v))

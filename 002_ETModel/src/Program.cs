@@ -82,6 +82,8 @@ namespace ETModel
 				Game.Scene.AddComponent<RankComponent>();
 				Game.Scene.AddComponent<GameWorld>();
 				Game.Scene.AddComponent<ZodiacHelper>();
+				Game.Scene.AddComponent<ETHotfix.BattleMgr>();
+				Game.Scene.AddComponent<PowerComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();

@@ -4,7 +4,7 @@ namespace ETModel
 	/// A persistent character: its sections are the Redis hashes {guid}:{section}, loaded at login
 	/// and saved after each command.
 	/// </summary>
-	public class Role : GameplayDomain
+	public partial class Role : GameplayDomain
 	{
 		public class SaveKey
 		{

@@ -1,0 +1,66 @@
+namespace ETModel
+{
+	public delegate float TweenTime();
+
+	public delegate ETTask<bool> TweenTimeInterval(ETCancellationToken token);
+
+	/// <summary>
+	/// A value change over Duration seconds of the clock given by TweenTime; each Update calls
+	/// OnUpdate with the progress 0..1, and the tween completes at 1.
+	/// </summary>
+	public class Tween : Pool<Tween>
+	{
+		private TweenTime time;
+		private TweenTimeInterval interval;
+		private float start = -1;
+
+		public float Duration;
+
+		public Action<float> OnUpdate;
+
+		public bool IsCompleted { get; private set; }
+
+		public Tween TweenTime(TweenTime time)
+		{
+			this.time = time;
+			return this;
+		}
+
+		public Tween TweenTimeInterval(TweenTimeInterval interval)
+		{
+			this.interval = interval;
+			return this;
+		}
+
+		public void Update()
+		{
+			if (IsCompleted || time == null)
+			{
+				return;
+			}
+			float now = time();
+			if (start < 0)
+			{
+				start = now;
+			}
+			float progress = Duration <= 0 ? 1 : Math.Min(1, (now - start) / Duration);
+			OnUpdate?.Invoke(progress);
+			IsCompleted = progress >= 1;
+		}
+
+		public void Kill()
+		{
+			IsCompleted = true;
+		}
+
+		protected override void OnReset()
+		{
+			time = null;
+			interval = null;
+			start = -1;
+			Duration = 0;
+			OnUpdate = null;
+			IsCompleted = false;
+		}
+	}
+}
