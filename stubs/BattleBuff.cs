@@ -41,6 +41,7 @@ namespace ETHotfix
 		/// A knock-back, as resisted controls name it.
 		/// </summary>
 		HitBack = 104,
+		Shield = 105,
 		ReSlow = 201,
 		ResistControl = 328,
 	}

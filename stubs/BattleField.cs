@@ -185,12 +185,12 @@ namespace ETHotfix
 		}
 
 		/// <summary>
-		/// A living unit, or with containDead any unit of the battle.
+		/// A unit of the battle, dead or alive; one marked RemoveUnit only with containRemoved.
 		/// </summary>
-		public SubUnit GetUnit(long id, bool containDead = false)
+		public SubUnit GetUnit(long id, bool containRemoved = false)
 		{
 			var unit = BattleUnit.Get(id);
-			return unit != null && (containDead || !unit.IsDie) ? unit : null;
+			return unit != null && (containRemoved || !unit.BattleData.QueryBoolean("RemoveUnit")) ? unit : null;
 		}
 
 		public bool UnAvailableSkill(long releaseId) => IsOver || !SkillRelease.Contains(releaseId);

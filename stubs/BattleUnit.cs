@@ -59,7 +59,7 @@ namespace ETHotfix
 
 	/// <summary>
 	/// A unit kind: Attrs {Atn, Int, Hp, Toughness, Control, CritDamage}, Speed, Range and
-	/// AtkInterval (seconds), Skills and Buffs (ids), Power.
+	/// AtkInterval (seconds; none: it doesn't attack), Skills and Buffs (ids), Power.
 	/// </summary>
 	public class UnitConfig : IConfig
 	{
@@ -429,14 +429,12 @@ namespace ETHotfix
 	public static class UnitFactory
 	{
 		/// <summary>
-		/// Gives the unit the parts it lacks, as after a revive.
+		/// Builds the unit's parts anew, as after a revive: a fresh buff component.
 		/// </summary>
 		public static void Create(SubUnit unit, UnitType type)
 		{
-			if (unit.Logic.GetComponent<UnitBuffComponent>() == null)
-			{
-				unit.Logic.AddBattleComponent<UnitBuffComponent>();
-			}
+			unit.Logic.GetComponent<UnitBuffComponent>()?.Dispose();
+			unit.Logic.AddBattleComponent<UnitBuffComponent>();
 		}
 	}
 
@@ -632,9 +630,7 @@ namespace ETHotfix
 			UnitState = UnitState.Idle;
 		}
 
-		public string GetName() => SingletonName();
-
-		private string SingletonName() => SingleComponent<UnitHelper>.Instance.GetUnitFullName(UnitId);
+		public string GetName() => SingleComponent<UnitHelper>.Instance.GetUnitFullName(UnitId);
 
 		public void SetFlipX(bool flipX) => Forward = flipX ? -1 : 1;
 
@@ -717,7 +713,7 @@ namespace ETHotfix
 		}
 
 		/// <summary>
-		/// The unit dies: Dead buffs fire, then its buffs go with its buff component.
+		/// The unit dies: Dead buffs fire, then its buffs go but the KeepDead ones.
 		/// </summary>
 		private void Die()
 		{
@@ -726,7 +722,7 @@ namespace ETHotfix
 			UnitState = UnitState.Idle;
 			BuffComponent?.ReleaseBuff(MethodTriggerType.Dead);
 			OnDead?.Invoke();
-			Logic.GetComponent<UnitBuffComponent>()?.Dispose();
+			BuffComponent?.ClearBuffs();
 			BattleField.BattleUnit.RefreshDieUnits();
 			BattleField.MsgManager.Publish("UnitAliveState", Id, false);
 		}
@@ -764,7 +760,7 @@ namespace ETHotfix
 				return;
 			}
 			Fix64 now = BattleField.FrameTimer.FixedTime;
-			if (BuffComponent?.UnableAtk == true || now < m_NextAttack)
+			if (RefData.AtkInterval <= 0 || BuffComponent?.UnableAtk == true || now < m_NextAttack)
 			{
 				return;
 			}

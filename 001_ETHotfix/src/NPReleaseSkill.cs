@@ -60,12 +60,12 @@ namespace ETHotfix
                 return false;
             }
 
-            // The roll applies only when Prop is strictly between 0 and 100. Any other value
-            // always goes on.
+            // The roll, 0 to 99 against Prop, applies only when Prop is strictly between 0 and
+            // 100. Any other value always goes on.
             if (Prop > 0 && Prop < 100)
             {
                 Fix64 propValue = Prop;
-                Fix64 randomValue = battleField.BattleInfo.FightRandom.Next(100, 10000);
+                Fix64 randomValue = battleField.BattleInfo.FightRandom.Next(0, 100);
                 if (randomValue >= propValue)
                 {
                     return true;
