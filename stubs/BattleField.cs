@@ -242,11 +242,18 @@ namespace ETHotfix
 	{
 		private readonly List<(string, Action)> m_Subscribed = new List<(string, Action)>();
 
-		public BaseBattleField BattleField => Parent as BaseBattleField ?? (Parent as BasicUnit)?.Unit.BattleField;
+		/// <summary>
+		/// Kept from Awake, so it still answers while the component is disposed.
+		/// </summary>
+		public BaseBattleField BattleField { get; private set; }
 
 		public T GetParent<T>() where T : Entity => Parent as T;
 
-		internal void Awake() => OnAwake();
+		internal void Awake()
+		{
+			BattleField = Parent as BaseBattleField ?? (Parent as BasicUnit)?.Unit.BattleField;
+			OnAwake();
+		}
 
 		protected virtual void OnAwake()
 		{
@@ -260,10 +267,9 @@ namespace ETHotfix
 
 		protected override void OnDisposed()
 		{
-			var battle = BattleField;
 			foreach (var (key, handler) in m_Subscribed)
 			{
-				battle?.MsgManager.Unsubscribe(key, handler);
+				BattleField.MsgManager.Unsubscribe(key, handler);
 			}
 			m_Subscribed.Clear();
 		}

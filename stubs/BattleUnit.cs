@@ -560,7 +560,7 @@ namespace ETHotfix
 	public class SubUnit
 	{
 		private readonly Dictionary<long, (string evt, Action<long> handler)> m_Subscribes = new Dictionary<long, (string, Action<long>)>();
-		private Fix64 m_NextAttack;
+		private long m_NextAttack;
 		private bool m_CustomAI;
 
 		public long Id { get; private set; }
@@ -759,12 +759,12 @@ namespace ETHotfix
 				}
 				return;
 			}
-			Fix64 now = BattleField.FrameTimer.FixedTime;
+			long now = BattleField.FrameTimer.Time;
 			if (RefData.AtkInterval <= 0 || BuffComponent?.UnableAtk == true || now < m_NextAttack)
 			{
 				return;
 			}
-			m_NextAttack = now + RefData.AtkInterval;
+			m_NextAttack = now + RefData.AtkInterval.MicroSec();
 			if (UnitData.InterruptAttack)
 			{
 				UnitData.InterruptAttack = false;
