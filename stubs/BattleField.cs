@@ -229,6 +229,9 @@ namespace ETHotfix
 		/// </summary>
 		public bool IsLocalPresentation => !IsLogic;
 
+		/// <summary>
+		/// Shows a unit's starting look in a client presentation: nothing to show on the server.
+		/// </summary>
 		public void ApplyPresentationInitialState(SubUnit unit)
 		{
 		}

@@ -455,6 +455,10 @@ namespace ETHotfix
 			data.Id = tree.BattleField.IDGenerater.Get();
 		}
 
+		/// <summary>
+		/// Rescales a buff by the level of the skill that gave it; skills here have no levels, so
+		/// its numbers stay.
+		/// </summary>
 		public void RefreshBuff(BuffData buff, DData release, bool flag)
 		{
 		}

@@ -44,7 +44,7 @@ namespace ETModel
 	public static class Pools
 	{
 		/// <summary>
-		/// Kept for show: the pools keep every collection handed back.
+		/// How many collections of one type a pool keeps; more handed back are dropped.
 		/// </summary>
 		public static int PoolSize { get; set; } = 1024;
 
@@ -57,7 +57,10 @@ namespace ETModel
 			if (dict != null)
 			{
 				dict.Clear();
-				PoolOf<Dictionary<K, V>>.Items.Push(dict);
+				if (PoolOf<Dictionary<K, V>>.Items.Count < PoolSize)
+				{
+					PoolOf<Dictionary<K, V>>.Items.Push(dict);
+				}
 			}
 		}
 

@@ -78,12 +78,12 @@ namespace ETModel
 			if (App.AppType.Is(AppType.Game))
 			{
 				Game.Scene.AddComponent<PlayerComponent>();
+				Game.Scene.AddComponent<ETHotfix.BattleMgr>();
+				Game.Scene.AddComponent<PowerComponent>();
 				Game.Scene.AddComponent<PushNotificationComponent>();
 				Game.Scene.AddComponent<RankComponent>();
 				Game.Scene.AddComponent<GameWorld>();
 				Game.Scene.AddComponent<ZodiacHelper>();
-				Game.Scene.AddComponent<ETHotfix.BattleMgr>();
-				Game.Scene.AddComponent<PowerComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();
