@@ -43,7 +43,26 @@ namespace ETModel
 
 	public static class Pools
 	{
+		/// <summary>
+		/// How many collections of one type a pool keeps; more handed back are dropped.
+		/// </summary>
+		public static int PoolSize { get; set; } = 1024;
+
 		public static List<T> GetList<T>() => PoolOf<List<T>>.Take();
+
+		public static Dictionary<K, V> GetDict<K, V>() => PoolOf<Dictionary<K, V>>.Take();
+
+		public static void Release<K, V>(Dictionary<K, V> dict)
+		{
+			if (dict != null)
+			{
+				dict.Clear();
+				if (PoolOf<Dictionary<K, V>>.Items.Count < PoolSize)
+				{
+					PoolOf<Dictionary<K, V>>.Items.Push(dict);
+				}
+			}
+		}
 
 		public static void Release<T>(List<T> list)
 		{

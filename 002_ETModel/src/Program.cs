@@ -80,6 +80,8 @@ namespace ETModel
 			if (App.AppType.Is(AppType.Game))
 			{
 				Game.Scene.AddComponent<PlayerComponent>();
+				Game.Scene.AddComponent<ETHotfix.BattleMgr>();
+				Game.Scene.AddComponent<PowerComponent>();
 				Game.Scene.AddComponent<PushNotificationComponent>();
 				Game.Scene.AddComponent<RankComponent>();
 				Game.Scene.AddComponent<GameWorld>();
