@@ -10,6 +10,8 @@ namespace ETHotfix
 		None,
 		Explore,
 		HeroDrill,
+		TrialTowerSingle,
+		TrialTowerAll,
 	}
 
 	public class BaseBattleField : Entity
@@ -219,6 +221,14 @@ namespace ETHotfix
 	}
 
 	public class ExploreBattleField : BaseBattleField
+	{
+	}
+
+	public class TrialTowerSingleBattleField : BaseBattleField
+	{
+	}
+
+	public class TrialTowerAllBattleField : BaseBattleField
 	{
 	}
 

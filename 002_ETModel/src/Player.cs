@@ -13,7 +13,7 @@ namespace ETModel
 	/// An online role: a component of the client's session, so it goes when the client goes (or,
 	/// from PlayerComponent.GetOrLoad, an offline role with no session).
 	/// </summary>
-	public class Player : Component
+	public partial class Player : Component
 	{
 		/// <summary>
 		/// Extra messages for the reply to the command being run.

@@ -2,7 +2,8 @@ namespace ETModel
 {
 	/// <summary>
 	/// One trial tower storey of a mode: its stage rewards (BonusId/BonusNum pairs, one per entry of
-	/// CommonConfig.TrialTowerStageRewardIndex) and the item 1142 paid daily for each wave.
+	/// CommonConfig.TrialTowerStageRewardIndex), the item 1142 paid daily for each wave, and the
+	/// enemy unit of each wave.
 	/// </summary>
 	public class TrialTowerRewardConfig : IConfig
 	{
@@ -11,6 +12,8 @@ namespace ETModel
 		public int Storey => QueryInt("Storey");
 
 		public int[] DaliyRewardNum => QueryIntArrayS("DaliyRewardNum");
+
+		public int[] Enemy => QueryIntArrayS("Enemy");
 
 		public TrialTowerRewardConfig()
 		{
