@@ -22,7 +22,7 @@ namespace Tests
 		/// <summary>
 		/// The role's single-mode team: one fighter.
 		/// </summary>
-		private static void SetTeam(Player player) => player.Profile.SetData("battleTeams", new DData(((int)BattleType.TrialTowerSingle).ToString(), BattleNodeTests.Team(3)));
+		private static void SetTeam(Player player) => player.Profile.SetData("battleTeams", new DData(nameof(BattleType.TrialTowerSingle), BattleNodeTests.Team(3)));
 
 		private static async ETTask<string> Settle(Session session, int level, bool isWin, int wave)
 		{

@@ -30,11 +30,11 @@ namespace ETModel
 
 		/// <summary>
 		/// A copy of the team the role fights battles of the type with: the team record of the
-		/// profile field "battleTeams" under the type's number; null when it has none.
+		/// profile field "battleTeams" under the type's name; null when it has none.
 		/// </summary>
 		public DData GetBattleTeam(BattleType type)
 		{
-			DData team = Profile.GetData("battleTeams")?.QueryData(((int)type).ToString());
+			DData team = Profile.GetData("battleTeams")?.QueryData(type.ToString());
 			return team == null ? null : new DData(team);
 		}
 
