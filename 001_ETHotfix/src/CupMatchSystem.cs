@@ -25,22 +25,30 @@ namespace ETHotfix
 
 		public static async ETTask LoadAsync(CupMatchComponent self)
 		{
-			self.Version = long.TryParse(await Redis.USER.GetHashAsync(VersionKey, App.DistId.ToString()), out long version) ? version : 0;
+			self.Version = await LoadVersion(VersionKey);
 		}
 
-		private static DData Part(Role role) => role.Profile.GetData(PartKey) ?? new DData();
+		/// <summary>
+		/// The cup version this game server last got from the center, kept in hash key by dist.
+		/// </summary>
+		public static async ETTask<long> LoadVersion(string key)
+		{
+			return long.TryParse(await Redis.USER.GetHashAsync(key, App.DistId.ToString()), out long version) ? version : 0;
+		}
 
-		private static void Save(Role role, DData part) => role.Profile.SetData(PartKey, part);
+		private static DData Part(Role role, string key = PartKey) => role.Profile.GetData(key) ?? new DData();
+
+		private static void Save(Role role, DData part, string key = PartKey) => role.Profile.SetData(key, part);
 
 		/// <summary>
 		/// The part's cup, started again when it is of another cup than the last reset.
 		/// </summary>
-		private static DData Cup(CupMatchComponent self, DData part)
+		private static DData Cup(long version, DData part)
 		{
 			DData cup = part.QueryData("cup");
-			if (cup == null || cup.QueryLong("ver") != self.Version)
+			if (cup == null || cup.QueryLong("ver") != version)
 			{
-				part.SetData("cup", cup = new DData("ver", self.Version));
+				part.SetData("cup", cup = new DData("ver", version));
 			}
 			return cup;
 		}
@@ -127,7 +135,7 @@ namespace ETHotfix
 				return entry;
 			}
 			int rank = entry.QueryInt("dayRank");
-			ZoneDanRewardConfig config = ZoneDanRewardConfigCategory.Instance.GetRows(1).Where(c => c.Rank >= rank).MinBy(c => c.Rank);
+			ZoneDanRewardConfig config = ZoneDanRewardConfigCategory.Instance.GetByRank(1, rank);
 			if (rank == 0 || config == null)
 			{
 				return ResponseUtil.CommonError(nameof(Localize.Data_Error));
@@ -210,29 +218,39 @@ namespace ETHotfix
 		/// <summary>
 		/// 9212: the center's standing of a member after a round, kept in the role's cup.
 		/// </summary>
-		public static async ETTask MSG_CS2G_ZONECUP_SYNC_REMOTE(CupMatchComponent self, DData args)
+		public static ETTask MSG_CS2G_ZONECUP_SYNC_REMOTE(CupMatchComponent self, DData args) => SyncRemote(PartKey, self.Version, args);
+
+		/// <summary>
+		/// Keeps the standing in the cup of the role's part key.
+		/// </summary>
+		public static async ETTask SyncRemote(string key, long version, DData args)
 		{
 			Player player = await PlayerComponent.Instance.GetOrLoad(RadixHelper.UID(args.QueryString("roleid")));
 			if (player == null)
 			{
 				return;
 			}
-			DData part = Part(player.Role);
-			DData cup = Cup(self, part);
+			DData part = Part(player.Role, key);
+			DData cup = Cup(version, part);
 			cup.SetInt("no", args.QueryInt("no"));
 			cup.SetInt("score", args.QueryInt("score"));
 			cup.SetInt("wins", args.QueryInt("wins"));
-			Save(player.Role, part);
+			Save(player.Role, part, key);
 			await player.Role.SaveAsync();
 		}
 
 		/// <summary>
 		/// 9216 投票结果: pays args.move of the vote item for round args.ssid once a cup.
 		/// </summary>
-		public static async ETTask<DData> CMD_CS2G_ZONECUP_VOTE(CupMatchComponent self, Role role, string me, DData args)
+		public static ETTask<DData> CMD_CS2G_ZONECUP_VOTE(CupMatchComponent self, Role role, string me, DData args) => VoteResult(PartKey, self.Version, role, args);
+
+		/// <summary>
+		/// Pays a vote result of the cup of the role's part key.
+		/// </summary>
+		public static async ETTask<DData> VoteResult(string key, long version, Role role, DData args)
 		{
-			DData part = Part(role);
-			DData cup = Cup(self, part);
+			DData part = Part(role, key);
+			DData cup = Cup(version, part);
 			List<int> votes = cup.QueryIntList("votes") ?? new List<int>();
 			int move = args.QueryInt("move");
 			if (votes.Contains(args.QueryInt("ssid")))
@@ -241,7 +259,7 @@ namespace ETHotfix
 			}
 			votes.Add(args.QueryInt("ssid"));
 			cup.Set("votes", votes);
-			Save(role, part);
+			Save(role, part, key);
 			if (move > 0)
 			{
 				role.GiveBonus(CommonConfig.ZoneCupVoteItem, move, "跨服投票结果");
@@ -254,8 +272,14 @@ namespace ETHotfix
 		/// </summary>
 		public static async ETTask MSG_CS2G_ZONECUP_RESET(CupMatchComponent self, DData args)
 		{
-			self.Version = args.QueryLong("ver");
-			await Redis.USER.SafeSetHashAsync(VersionKey, App.DistId.ToString(), self.Version.ToString());
+			self.Version = await SaveVersion(VersionKey, args);
+		}
+
+		public static async ETTask<long> SaveVersion(string key, DData args)
+		{
+			long version = args.QueryLong("ver");
+			await Redis.USER.SafeSetHashAsync(key, App.DistId.ToString(), version.ToString());
+			return version;
 		}
 	}
 }

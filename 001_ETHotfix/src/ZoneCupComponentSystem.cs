@@ -146,24 +146,37 @@ namespace ETHotfix
         {
             self.Timer?.Dispose();
             self.Data = await GameplayDomain.Create<ZoneCup>(App.AppId);
-            long week = DateMgr.Game.GetOffsetTime(DateMgr.Game.GetDayStartTime(), 1 - DateMgr.Game.GetDayOfWeek(), TimeUnitType.Day);
-            self.Timer = ChainTimer.Create(nameof(ZoneCupComponent)).SetTime(week).SetInterval(1, TimeUnitType.Week).ConfigSkipNode(true).AddNode(0, 0);
-            for (int round = 1; round <= CommonConfig.ZoneCupRounds; round++)
-            {
-                self.Timer.AddNode(round * 86400 + CommonConfig.ZoneCupRoundTime, round);
-            }
-            self.Timer.SetHandler(timer => (timer.State == 0 ? Reset(self) : PlayRound(self, timer.State)).Coroutine()).Start();
+            self.Timer = StartTimer(nameof(ZoneCupComponent), round => round == 0 ? Reset(self) : PlayRound(self, round));
         }
 
         /// <summary>
-        /// A new cup of the ladder's top members; every game server of the ladder gets 9221.
+        /// The week's timer: handler(0) on Monday 00:00, handler(round) at each round's time.
         /// </summary>
-        public static async ETTask Reset(ZoneCupComponent self)
+        public static ChainTimer StartTimer(string name, Func<int, ETTask> handler)
         {
-            ZoneCup cup = self.Data;
+            long week = DateMgr.Game.GetOffsetTime(DateMgr.Game.GetDayStartTime(), 1 - DateMgr.Game.GetDayOfWeek(), TimeUnitType.Day);
+            ChainTimer timer = ChainTimer.Create(name).SetTime(week).SetInterval(1, TimeUnitType.Week).ConfigSkipNode(true).AddNode(0, 0);
+            for (int round = 1; round <= CommonConfig.ZoneCupRounds; round++)
+            {
+                timer.AddNode(round * 86400 + CommonConfig.ZoneCupRoundTime, round);
+            }
+            timer.SetHandler(t => handler(t.State).Coroutine()).Start();
+            return timer;
+        }
+
+        public static ETTask Reset(ZoneCupComponent self) => Reset(self.Data, ZoneDanComponent.Instance.Data, 0);
+
+        public static ETTask PlayRound(ZoneCupComponent self, int round) => PlayRound(self.Data, ZoneDanComponent.Instance.Data, 0, round);
+
+        /// <summary>
+        /// A new cup of the ladder's top members; every game server of the ladder gets 9221. The
+        /// notices of a cup with shift go that much above 9221, 9216 and 9212.
+        /// </summary>
+        public static async ETTask Reset(ZoneCup cup, ZoneDan ladder, int shift)
+        {
             cup.Members.Clear();
             cup.VoteMatches.Clear();
-            foreach (ZoneDanMember dan in DanMembers().Where(m => m.Rank <= cup.Members.Members.Length))
+            foreach (ZoneDanMember dan in ladder.Members.Members.Where(m => m.Rank <= cup.Members.Members.Length))
             {
                 cup.Members.AddMember(dan.Guid, dan.Rank, 0).Team = dan.Team ?? new DData();
             }
@@ -172,18 +185,17 @@ namespace ETHotfix
             cup.Profile.State = 0;
             OpenVote(cup, 1);
             await cup.SaveAsync();
-            foreach (string srv in DanMembers().Select(m => m.Server).Where(s => s != null).Distinct())
+            foreach (string srv in ladder.Members.Members.Select(m => m.Server).Where(s => s != null).Distinct())
             {
-                await Notify(srv, 9221, new DData("ver", cup.Profile.Version));
+                await Notify(srv, (ushort)(9221 + shift), new DData("ver", cup.Profile.Version));
             }
         }
 
         /// <summary>
         /// Plays the round after the last played one.
         /// </summary>
-        public static async ETTask PlayRound(ZoneCupComponent self, int round)
+        public static async ETTask PlayRound(ZoneCup cup, ZoneDan ladder, int shift, int round)
         {
-            ZoneCup cup = self.Data;
             if (cup.Profile.Version == 0 || cup.Profile.State != round - 1)
             {
                 return;
@@ -216,13 +228,13 @@ namespace ETHotfix
             foreach (var kv in match?.GetData("v") ?? new DData())
             {
                 (int target, int num) = cup.VoteUsers.GetVote(kv.Key);
-                await Notify((string)kv.Value, 9216, new DData("roleid", kv.Key, "ssid", round, "result", target == match.Winner ? 1 : 0, "move", target == match.Winner ? num * CommonConfig.ZoneCupVoteOdds : 0));
+                await Notify((string)kv.Value, (ushort)(9216 + shift), new DData("roleid", kv.Key, "ssid", round, "result", target == match.Winner ? 1 : 0, "move", target == match.Winner ? num * CommonConfig.ZoneCupVoteOdds : 0));
             }
             foreach (ZoneCupMember member in cup.Members.Values)
             {
-                if (ZoneDanComponent.Instance.Data.Members.GetMember(member.Guid)?.Server is string srv)
+                if (ladder.Members.GetMember(member.Guid)?.Server is string srv)
                 {
-                    await Notify(srv, 9212, new DData("roleid", member.Guid, "no", member.No, "score", member.Score, "wins", member.WinTimes));
+                    await Notify(srv, (ushort)(9212 + shift), new DData("roleid", member.Guid, "no", member.No, "score", member.Score, "wins", member.WinTimes));
                 }
             }
         }
@@ -248,8 +260,6 @@ namespace ETHotfix
         private static int Seed(ZoneCup cup, int round, int no) => (int)cup.Profile.Version * 31 + round * 256 + no;
 
         private static long Power(ZoneCupMember member) => member.Team.QueryLong("power") + 1;
-
-        private static IEnumerable<ZoneDanMember> DanMembers() => ZoneDanComponent.Instance.Data.Members.Members;
 
         private static IEnumerable<ZoneCupMember> Group(ZoneCup cup, int group) => cup.Members.Members.Skip(group * GroupSize).Take(GroupSize).Where(m => m != null);
 
@@ -277,7 +287,7 @@ namespace ETHotfix
             }
         }
 
-        private static DData ExportMember(ZoneCupMember m) => new DData("no", m.No, "guid", m.Guid, "score", m.Score, "wins", m.WinTimes, "team", m.Team);
+        public static DData ExportMember(ZoneCupMember m) => new DData("no", m.No, "guid", m.Guid, "score", m.Score, "wins", m.WinTimes, "team", m.Team);
 
         private static DData ExportMatch(int round, ZoneCupMatch m) => new DData("round", round, "guid1", m.Guid1, "team1", m.Team1, "vote1", m.Vote1, "guid2", m.Guid2, "team2", m.Team2, "vote2", m.Vote2, "winner", m.Winner);
 
@@ -286,32 +296,44 @@ namespace ETHotfix
         /// </summary>
         public static async ETTask MSG_G2CS_ZONECUP_SYNC_REMOTE(ZoneCupComponent self, DData args)
         {
-            await UpdateTeam(self, args);
+            await CMD_G2CS_ZONECUP_UPDATE_TEAM(self.Data, args);
         }
 
-        public static async ETTask<DData> CMD_G2CS_ZONECUP_UPDATE_TEAM(ZoneCupComponent self, DData args)
-        {
-            ZoneCupMember member = await UpdateTeam(self, args);
-            return member == null ? ResponseUtil.CommonError(nameof(Localize.Data_Error)) : new DData("team", member.Team);
-        }
+        public static ETTask<DData> CMD_G2CS_ZONECUP_UPDATE_TEAM(ZoneCupComponent self, DData args) => CMD_G2CS_ZONECUP_UPDATE_TEAM(self.Data, args);
 
-        private static async ETTask<ZoneCupMember> UpdateTeam(ZoneCupComponent self, DData args)
+        public static ETTask<DData> CMD_G2CS_ZONECUP_VOTE(ZoneCupComponent self, DData args) => CMD_G2CS_ZONECUP_VOTE(self.Data, args);
+
+        public static ETTask<DData> CMD_G2CS_ZONECUP_VOTE_LIST(ZoneCupComponent self, DData args) => CMD_G2CS_ZONECUP_VOTE_LIST(self.Data, args);
+
+        public static ETTask<DData> CMD_G2CS_ZONECUP_VOTE_MATCH(ZoneCupComponent self, DData args) => CMD_G2CS_ZONECUP_VOTE_MATCH(self.Data, args);
+
+        public static ETTask<DData> CMD_G2CS_ZONECUP_LOAD_GROUPS(ZoneCupComponent self, DData args) => CMD_G2CS_ZONECUP_LOAD_GROUPS(self.Data, args);
+
+        public static ETTask<DData> CMD_G2CS_ZONECUP_LOAD_MATCH(ZoneCupComponent self, DData args) => CMD_G2CS_ZONECUP_LOAD_MATCH(self.Data, args);
+
+        public static ETTask<DData> CMD_G2CS_ZONECUP_MY_MATCH(ZoneCupComponent self, DData args) => CMD_G2CS_ZONECUP_MY_MATCH(self.Data, args);
+
+        public static ETTask<DData> CMD_G2CS_ZONECUP_DAN_RANK(ZoneCupComponent self, DData args) => CMD_G2CS_ZONECUP_DAN_RANK(self.Data, args, CommonConfig.ZoneCupRankSize);
+
+        /// <summary>
+        /// The member args.id fights with args.team from now on.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONECUP_UPDATE_TEAM(ZoneCup cup, DData args)
         {
-            ZoneCupMember member = self.Data.Members.GetMember(args.QueryString("id"));
+            ZoneCupMember member = cup.Members.GetMember(args.QueryString("id"));
             if (member != null && args.QueryData("team") is DData team)
             {
                 member.Team = team;
-                await self.Data.SaveAsync();
+                await cup.SaveAsync();
             }
-            return member;
+            return member == null ? ResponseUtil.CommonError(nameof(Localize.Data_Error)) : new DData("team", member.Team);
         }
 
         /// <summary>
         /// args.id puts args.num on side args.target (1 or 2) of the open match, once a round.
         /// </summary>
-        public static async ETTask<DData> CMD_G2CS_ZONECUP_VOTE(ZoneCupComponent self, DData args)
+        public static async ETTask<DData> CMD_G2CS_ZONECUP_VOTE(ZoneCup cup, DData args)
         {
-            ZoneCup cup = self.Data;
             string id = args.QueryString("id");
             int target = args.QueryInt("target");
             int num = args.QueryInt("num");
@@ -344,35 +366,34 @@ namespace ETHotfix
         /// <summary>
         /// The match open to votes, or {} when none is.
         /// </summary>
-        public static async ETTask<DData> CMD_G2CS_ZONECUP_VOTE_LIST(ZoneCupComponent self, DData args)
+        public static async ETTask<DData> CMD_G2CS_ZONECUP_VOTE_LIST(ZoneCup cup, DData args)
         {
-            ZoneCupMatch match = self.Data.VoteMatches.GetMatch(self.Data.Profile.State + 1);
-            return match == null ? new DData() : ExportMatch(self.Data.Profile.State + 1, match);
+            ZoneCupMatch match = cup.VoteMatches.GetMatch(cup.Profile.State + 1);
+            return match == null ? new DData() : ExportMatch(cup.Profile.State + 1, match);
         }
 
         /// <summary>
         /// Every match of the cup put to the vote, and args.id's last vote (target, num).
         /// </summary>
-        public static async ETTask<DData> CMD_G2CS_ZONECUP_VOTE_MATCH(ZoneCupComponent self, DData args)
+        public static async ETTask<DData> CMD_G2CS_ZONECUP_VOTE_MATCH(ZoneCup cup, DData args)
         {
             var list = new List<DData>();
             for (int round = 1; round <= CommonConfig.ZoneCupRounds; round++)
             {
-                if (self.Data.VoteMatches.GetMatch(round) is ZoneCupMatch match)
+                if (cup.VoteMatches.GetMatch(round) is ZoneCupMatch match)
                 {
                     list.Add(ExportMatch(round, match));
                 }
             }
-            (int target, int num) = self.Data.VoteUsers.GetVote(args.QueryString("id"));
+            (int target, int num) = cup.VoteUsers.GetVote(args.QueryString("id"));
             return new DData("list", list, "target", target, "num", num);
         }
 
         /// <summary>
         /// The members of group args.group (from 0) by No.
         /// </summary>
-        public static async ETTask<DData> CMD_G2CS_ZONECUP_LOAD_GROUPS(ZoneCupComponent self, DData args)
+        public static async ETTask<DData> CMD_G2CS_ZONECUP_LOAD_GROUPS(ZoneCup cup, DData args)
         {
-            ZoneCup cup = self.Data;
             int group = args.QueryInt("group");
             return new DData("ver", cup.Profile.Version, "round", cup.Profile.State, "group", group, "list", Group(cup, group).Select(ExportMember).ToList());
         }
@@ -380,9 +401,8 @@ namespace ETHotfix
         /// <summary>
         /// 挑战预加载: args.id's match of the next round, with the seed it is played with.
         /// </summary>
-        public static async ETTask<DData> CMD_G2CS_ZONECUP_LOAD_MATCH(ZoneCupComponent self, DData args)
+        public static async ETTask<DData> CMD_G2CS_ZONECUP_LOAD_MATCH(ZoneCup cup, DData args)
         {
-            ZoneCup cup = self.Data;
             ZoneCupMember member = cup.Members.GetMember(args.QueryString("id"));
             int round = cup.Profile.State + 1;
             if (member == null || round > CommonConfig.ZoneCupRounds)
@@ -401,9 +421,8 @@ namespace ETHotfix
         /// <summary>
         /// args.id's played rounds (opponent, win 1 or 0), score, wins and its group's top 3.
         /// </summary>
-        public static async ETTask<DData> CMD_G2CS_ZONECUP_MY_MATCH(ZoneCupComponent self, DData args)
+        public static async ETTask<DData> CMD_G2CS_ZONECUP_MY_MATCH(ZoneCup cup, DData args)
         {
-            ZoneCup cup = self.Data;
             ZoneCupMember member = cup.Members.GetMember(args.QueryString("id"));
             if (member == null)
             {
@@ -419,11 +438,11 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// 全区单人杯赛积分排行榜: the members by score, then No.
+        /// 全区单人杯赛积分排行榜: the first size members by score, then No.
         /// </summary>
-        public static async ETTask<DData> CMD_G2CS_ZONECUP_DAN_RANK(ZoneCupComponent self, DData args)
+        public static async ETTask<DData> CMD_G2CS_ZONECUP_DAN_RANK(ZoneCup cup, DData args, int size)
         {
-            return new DData("list", self.Data.Members.Values.Cast<ZoneCupMember>().OrderByDescending(m => m.Score).ThenBy(m => m.No).Take(CommonConfig.ZoneCupRankSize).Select(ExportMember).ToList());
+            return new DData("list", cup.Members.Values.Cast<ZoneCupMember>().OrderByDescending(m => m.Score).ThenBy(m => m.No).Take(size).Select(ExportMember).ToList());
         }
     }
 }

@@ -85,34 +85,45 @@ namespace ETHotfix
             self.Timer?.Dispose();
             self.Scanner?.Dispose();
             self.Data = await GameplayDomain.Create<ZoneDan>(App.AppId);
-            self.Timer = ChainTimer.Create(nameof(ZoneDanComponent))
-                .SetTime(DateMgr.Game.GetDayStartTime()).SetInterval(1, TimeUnitType.Day)
-                .ConfigSkipNode(true).AddNode(CommonConfig.ZoneDanSettleTime, 0)
-                .SetHandler(_ => Settle(self).Coroutine());
-            self.Timer.Start();
+            self.Timer = DailyTimer(nameof(ZoneDanComponent), CommonConfig.ZoneDanSettleTime, () => Settle(self));
             self.Scanner = Scanner.Start(1, () => ScanBattles(self), nameof(ZoneDanComponent));
         }
 
         /// <summary>
+        /// A timer that runs handler every day at time seconds from the day's start.
+        /// </summary>
+        public static ChainTimer DailyTimer(string name, int time, Func<ETTask> handler)
+        {
+            ChainTimer timer = ChainTimer.Create(name)
+                .SetTime(DateMgr.Game.GetDayStartTime()).SetInterval(1, TimeUnitType.Day)
+                .ConfigSkipNode(true).AddNode(time, 0)
+                .SetHandler(_ => handler().Coroutine());
+            timer.Start();
+            return timer;
+        }
+
+        public static ETTask Settle(ZoneDanComponent self) => Settle(self.Data);
+
+        /// <summary>
         /// 每日结算: each member's rank now is the one its daily reward pays until the next.
         /// </summary>
-        public static async ETTask Settle(ZoneDanComponent self)
+        public static async ETTask Settle(ZoneDan ladder)
         {
-            self.Data.Profile.Version = DateMgr.Game.Now;
-            foreach (ZoneDanMember member in self.Data.Members.Members)
+            ladder.Profile.Version = DateMgr.Game.Now;
+            foreach (ZoneDanMember member in ladder.Members.Members)
             {
                 member.DayRank = member.Rank;
             }
-            await self.Data.SaveAsync();
+            await ladder.SaveAsync();
         }
 
         /// <summary>
         /// Enters args.id (once) and updates its args.team and args.srv when given.
         /// </summary>
-        public static async ETTask<DData> CMD_G2CS_ZONEDAN_JOIN(ZoneDanComponent self, DData args)
+        public static ZoneDanMember Join(ZoneDan ladder, DData args)
         {
             string id = args.QueryString("id");
-            ZoneDanMember member = self.Data.Members.GetMember(id) ?? self.Data.Members.AddMember(id);
+            ZoneDanMember member = ladder.Members.GetMember(id) ?? ladder.Members.AddMember(id);
             if (args.QueryData("team") is DData team)
             {
                 member.Team = team;
@@ -121,8 +132,41 @@ namespace ETHotfix
             {
                 member.Server = srv;
             }
+            return member;
+        }
+
+        /// <summary>
+        /// The members member may challenge, nearest first: those above who are not busy (the
+        /// first: those below).
+        /// </summary>
+        public static IEnumerable<ZoneDanMember> Opponents(ZoneDan ladder, ZoneDanMember member, Func<string, bool> busy)
+        {
+            List<ZoneDanMember> free = ladder.Members.Members.Where(m => m != member && !busy(m.Guid)).ToList();
+            List<ZoneDanMember> above = free.Where(m => m.Rank < member.Rank).OrderByDescending(m => m.Rank).ToList();
+            return above.Count > 0 ? above : free.Where(m => m.Rank > member.Rank).OrderBy(m => m.Rank);
+        }
+
+        /// <summary>
+        /// A win over a defender still above swaps the two ranks; true when they were swapped.
+        /// </summary>
+        public static bool Win(ZoneDanMember attacker, ZoneDanMember defender)
+        {
+            int rank = attacker.Rank;
+            if (defender.Rank >= rank)
+            {
+                return false;
+            }
+            attacker.Rank = defender.Rank;
+            attacker.Best = Math.Min(attacker.Best, attacker.Rank);
+            defender.Rank = rank;
+            return true;
+        }
+
+        public static async ETTask<DData> CMD_G2CS_ZONEDAN_JOIN(ZoneDanComponent self, DData args)
+        {
+            ZoneDanMember member = Join(self.Data, args);
             await self.Data.SaveAsync();
-            return new DData("id", id, "rank", member.Rank, "best", member.Best, "dayRank", member.DayRank, "day", self.Data.Profile.Version);
+            return new DData("id", member.Guid, "rank", member.Rank, "best", member.Best, "dayRank", member.DayRank, "day", self.Data.Profile.Version);
         }
 
         /// <summary>
@@ -136,8 +180,7 @@ namespace ETHotfix
             {
                 return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
             }
-            List<ZoneDanMember> free = self.Data.Members.Members.Where(m => m != member && !self.BusyList.Contains(m.Guid)).ToList();
-            ZoneDanMember target = free.Where(m => m.Rank < member.Rank).MaxBy(m => m.Rank) ?? free.Where(m => m.Rank > member.Rank).MinBy(m => m.Rank);
+            ZoneDanMember target = Opponents(self.Data, member, self.BusyList.Contains).FirstOrDefault();
             if (self.BusyList.Contains(member.Guid) || target == null)
             {
                 return ResponseUtil.CommonError(nameof(Localize.ZoneDan_Busy));
@@ -171,11 +214,8 @@ namespace ETHotfix
             ZoneDanMember attacker = self.Data.Members.GetMember(battle.Attacker);
             ZoneDanMember defender = self.Data.Members.GetMember(battle.Defender);
             int rank = attacker.Rank;
-            if (args.QueryInt("res") == 1 && defender.Rank < rank)
+            if (args.QueryInt("res") == 1 && Win(attacker, defender))
             {
-                attacker.Rank = defender.Rank;
-                attacker.Best = Math.Min(attacker.Best, attacker.Rank);
-                defender.Rank = rank;
                 await self.Data.SaveAsync();
             }
             return new DData("battleno", battle.ID, "rank", attacker.Rank, "oldRank", rank);

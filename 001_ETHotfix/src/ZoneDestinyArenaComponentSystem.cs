@@ -123,4 +123,204 @@ namespace ETHotfix
             return ZoneDestinyArenaComponentSystem.CMD_G2CS_ZONE_DESTINYARENA_GET_PLAYER_INFO(SingleComponent<ZoneDestinyArenaComponent>.Instance, args);
         }
     }
+
+    [ObjectSystem]
+    public class ZoneDestinyArenaComponentAwakeSystem : AwakeSystem<ZoneDestinyArenaComponent>
+    {
+        public override void Awake(ZoneDestinyArenaComponent self)
+        {
+            ZoneDestinyArenaComponentSystem.LoadAsync(self).Coroutine();
+        }
+    }
+
+    [ObjectSystem]
+    public class ZoneDestinyArenaComponentLoadSystem : LoadSystem<ZoneDestinyArenaComponent>
+    {
+        public override void Load(ZoneDestinyArenaComponent self)
+        {
+            ZoneDestinyArenaComponentSystem.LoadAsync(self).Coroutine();
+        }
+    }
+
+    /// <summary>
+    /// 一骑当先 on the center server: a ladder as 跨服天梯's (ZoneDanComponentSystem) that a member
+    /// enters by asking for its challengers. A duel is checked first, and both stay in battle
+    /// (InBattleDict: guid, end time) until it is balanced or DestinyArenaBattleTime old; a win over
+    /// a member above swaps the ranks. Every day at DestinyArenaSettleTime the ranks are settled
+    /// (PreviousSeasonVersion), and a sweep pays a member's settled rank once a settlement.
+    /// </summary>
+    public static class ZoneDestinyArenaComponentSystem
+    {
+        private const int TopSize = 3;
+
+        public static async ETTask LoadAsync(ZoneDestinyArenaComponent self)
+        {
+            self.Timer?.Dispose();
+            self.Data = await GameplayDomain.Create<ZoneDestinyArena>(App.AppId);
+            self.PreviousSeasonVersion = self.Data.Profile.Version;
+            self.Timer = ZoneDanComponentSystem.DailyTimer(nameof(ZoneDestinyArenaComponent), CommonConfig.DestinyArenaSettleTime, () => Settle(self));
+        }
+
+        public static async ETTask Settle(ZoneDestinyArenaComponent self)
+        {
+            await ZoneDanComponentSystem.Settle(self.Data);
+            self.PreviousSeasonVersion = self.Data.Profile.Version;
+        }
+
+        private static bool InBattle(ZoneDestinyArenaComponent self, string guid) => self.InBattleDict.TryGetValue(guid, out int end) && end > DateMgr.Game.Now;
+
+        private static ZoneDanMember Member(ZoneDestinyArenaComponent self, DData args, string key = "id") => self.Data.Members.GetMember(args.QueryString(key));
+
+        private static DData Export(ZoneDanMember m, int rank) => new DData("guid", m.Guid, "rank", rank, "team", m.Team ?? new DData());
+
+        private static IEnumerable<ZoneDanMember> Challengers(ZoneDestinyArenaComponent self, ZoneDanMember member)
+        {
+            return ZoneDanComponentSystem.Opponents(self.Data, member, guid => InBattle(self, guid)).Take(CommonConfig.DestinyArenaListSize);
+        }
+
+        /// <summary>
+        /// Enters args.id (with args.team and args.srv when given) and lists whom it may challenge.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_BATTLE_LIST(ZoneDestinyArenaComponent self, DData args)
+        {
+            ZoneDanMember member = ZoneDanComponentSystem.Join(self.Data, args);
+            await self.Data.SaveAsync();
+            return new DData("rank", member.Rank, "list", Challengers(self, member).Select(m => Export(m, m.Rank)).ToList());
+        }
+
+        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_BATTLE_INFO(ZoneDestinyArenaComponent self, DData args)
+        {
+            ZoneDanMember member = Member(self, args);
+            return member == null ? ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin)) : new DData("list", member.GetDataList("r") ?? new List<DData>());
+        }
+
+        /// <summary>
+        /// args.id may duel args.target when neither is in battle and it may challenge the target;
+        /// both are in battle from then on.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_BATTLE_CHECK(ZoneDestinyArenaComponent self, DData args)
+        {
+            ZoneDanMember member = Member(self, args);
+            ZoneDanMember target = Member(self, args, "target");
+            if (member == null || target == null)
+            {
+                return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
+            }
+            if (InBattle(self, member.Guid) || InBattle(self, target.Guid))
+            {
+                return ResponseUtil.CommonError(nameof(Localize.ZoneDan_Busy));
+            }
+            if (!Challengers(self, member).Contains(target))
+            {
+                return ResponseUtil.CommonError(nameof(Localize.Battle_NotMatch));
+            }
+            int end = (int)DateMgr.Game.Now + CommonConfig.DestinyArenaBattleTime;
+            self.InBattleDict[member.Guid] = end;
+            self.InBattleDict[target.Guid] = end;
+            return new DData("rank", member.Rank, "target", Export(target, target.Rank));
+        }
+
+        /// <summary>
+        /// Ends the duel of args.id on args.target: a win (args.res 1) over a target still above
+        /// swaps their ranks, and each gets a report.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_BATTLE_BALANCE(ZoneDestinyArenaComponent self, DData args)
+        {
+            ZoneDanMember member = Member(self, args);
+            ZoneDanMember target = Member(self, args, "target");
+            if (member == null || target == null || !self.InBattleDict.ContainsKey(member.Guid) || !self.InBattleDict.ContainsKey(target.Guid))
+            {
+                return ResponseUtil.CommonError(nameof(Localize.Data_Error));
+            }
+            self.InBattleDict.Remove(member.Guid);
+            self.InBattleDict.Remove(target.Guid);
+            int rank = member.Rank;
+            bool win = args.QueryInt("res") == 1;
+            if (win)
+            {
+                ZoneDanComponentSystem.Win(member, target);
+            }
+            Report(member, target, win, 1);
+            Report(target, member, !win, 0);
+            await self.Data.SaveAsync();
+            return new DData("rank", member.Rank, "oldRank", rank);
+        }
+
+        private static void Report(ZoneDanMember member, ZoneDanMember opponent, bool win, int attack)
+        {
+            List<DData> reports = member.GetDataList("r") ?? new List<DData>();
+            reports.Insert(0, new DData("time", DateMgr.Game.Now, "guid", opponent.Guid, "attack", attack, "win", win ? 1 : 0, "rank", member.Rank));
+            member.Set("r", reports.Take(CommonConfig.DestinyArenaReports).ToList());
+        }
+
+        /// <summary>
+        /// 扫荡: the reward (for the game server to pay) of args.id's settled rank, once a settlement.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_SWEEP(ZoneDestinyArenaComponent self, DData args)
+        {
+            ZoneDanMember member = Member(self, args);
+            if (member == null)
+            {
+                return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
+            }
+            ZoneDanRewardConfig config = ZoneDanRewardConfigCategory.Instance.GetByRank(CommonConfig.DestinyArenaSweepType, member.DayRank);
+            if (member.DayRank == 0 || config == null)
+            {
+                return ResponseUtil.CommonError(nameof(Localize.Data_Error));
+            }
+            if (member.GetLong("s") == self.PreviousSeasonVersion)
+            {
+                return ResponseUtil.CommonError(nameof(Localize.Reward_Claimed));
+            }
+            member.SetLong("s", self.PreviousSeasonVersion);
+            await self.Data.SaveAsync();
+            return new DData("rank", member.DayRank, "ver", self.PreviousSeasonVersion, "bonus", config.GetBonusInfos().Select(b => new DData("id", b.ClassId, "num", b.Amount)).ToList());
+        }
+
+        /// <summary>
+        /// The ladder's first DestinyArenaRankSize members, and args.id's rank (0 when not in).
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_RANK(ZoneDestinyArenaComponent self, DData args)
+        {
+            IEnumerable<ZoneDanMember> top = self.Data.Members.Members.Where(m => m.Rank <= CommonConfig.DestinyArenaRankSize).OrderBy(m => m.Rank);
+            return new DData("rank", Member(self, args)?.Rank ?? 0, "list", top.Select(m => Export(m, m.Rank)).ToList());
+        }
+
+        /// <summary>
+        /// The first three of the last settlement.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_BALANCE_TOP(ZoneDestinyArenaComponent self, DData args)
+        {
+            IEnumerable<ZoneDanMember> top = self.Data.Members.Members.Where(m => m.DayRank > 0 && m.DayRank <= TopSize).OrderBy(m => m.DayRank);
+            return new DData("ver", self.PreviousSeasonVersion, "list", top.Select(m => Export(m, m.DayRank)).ToList());
+        }
+
+        /// <summary>
+        /// The votes of each round of this season's 天神异域杯 by side, and the round's winner.
+        /// </summary>
+        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_SEASON_VOTE_LIST(ZoneDestinyArenaComponent self, DData args)
+        {
+            ZoneDestinyArenaCupComponent cup = ZoneDestinyArenaCupComponent.Instance;
+            var list = cup.VoteCounters.OrderBy(kv => kv.Key).Select(kv => new DData("round", kv.Key, "vote1", kv.Value.GetValueOrDefault(1), "vote2", kv.Value.GetValueOrDefault(2), "winner", cup.Data.VoteMatches.GetMatch(kv.Key)?.Winner ?? 0));
+            return new DData("ver", cup.Data.Profile.Version, "list", list.ToList());
+        }
+
+        /// <summary>
+        /// The first three of this season's 天神异域杯 by score.
+        /// </summary>
+        public static ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_CUP_TOP3(ZoneDestinyArenaComponent self, DData args)
+        {
+            return ZoneCupComponentSystem.CMD_G2CS_ZONECUP_DAN_RANK(ZoneDestinyArenaCupComponent.Instance.Data, args, TopSize);
+        }
+
+        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_GET_PLAYER_INFO(ZoneDestinyArenaComponent self, DData args)
+        {
+            ZoneDanMember m = Member(self, args);
+            if (m == null)
+            {
+                return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
+            }
+            return new DData("guid", m.Guid, "rank", m.Rank, "best", m.Best, "dayRank", m.DayRank, "team", m.Team ?? new DData(), "battle", InBattle(self, m.Guid) ? 1 : 0, "swept", m.GetLong("s") == self.PreviousSeasonVersion ? 1 : 0);
+        }
+    }
 }

@@ -29,5 +29,22 @@ namespace ETModel
 		/// </summary>
 		public const int ZoneCupVoteItem = 1403;
 		public const int ZoneCupVoteOdds = 2;
+
+		/// <summary>
+		/// 一骑当先: the daily settlement (seconds from the day's start), the challengers listed, a
+		/// duel's longest time, the reports kept, the rank board's size and the ZoneDanRewardConfig
+		/// Type of the sweep rewards.
+		/// </summary>
+		public const int DestinyArenaSettleTime = 22 * 3600;
+		public const int DestinyArenaListSize = 5;
+		public const int DestinyArenaBattleTime = 120;
+		public const int DestinyArenaReports = 10;
+		public const int DestinyArenaRankSize = 100;
+		public const int DestinyArenaSweepType = 4;
+
+		/// <summary>
+		/// 周年庆骰子: the players offered as matches.
+		/// </summary>
+		public const int DiceMapMatchSize = 3;
 	}
 }

@@ -388,6 +388,8 @@ namespace ETModel
 
 		public List<string> GetStringList(string key) => db.QueryStringList(key);
 
+		public List<DData> GetDataList(string key) => db.QueryDataList(key);
+
 		public DData GetData(string key) => db.QueryData(key);
 
 		public void SetData(string key, DData value) => Set(key, value);

@@ -32,6 +32,8 @@ namespace ETModel
 
 		public HeroPoetryInfo HeroPoetryInfo => new HeroPoetryInfo(Profile);
 
+		public DiceMapInfo DiceMapInfo => new DiceMapInfo(Profile);
+
 		public int TotalPassLevel => Profile.TotalPassLevel;
 
 		public bool IsConnected => !IsDisposed;

@@ -76,6 +76,9 @@ namespace ETModel
 				Game.Scene.AddComponent<ZoneDailyBossComponent>();
 				Game.Scene.AddComponent<ZoneDanComponent>();
 				Game.Scene.AddComponent<ZoneCupComponent>();
+				Game.Scene.AddComponent<ZoneDestinyArenaComponent>();
+				Game.Scene.AddComponent<ZoneDestinyArenaCupComponent>();
+				Game.Scene.AddComponent<ZoneDiceMapMatchComponent>();
 			}
 			if (App.AppType.Is(AppType.Game))
 			{
@@ -88,6 +91,7 @@ namespace ETModel
 				Game.Scene.AddComponent<ZodiacHelper>();
 				Game.Scene.AddComponent<ThemeComponent>();
 				Game.Scene.AddComponent<CupMatchComponent>();
+				Game.Scene.AddComponent<DestinyArenaCupMatchComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();

@@ -56,6 +56,13 @@ namespace ETModel
         }
 
         /// <summary>
+        /// Another feature's cup of the same shape, kept under its own name.
+        /// </summary>
+        protected ZoneCup(string name) : base(name)
+        {
+        }
+
+        /// <summary>
         /// RefreshMembers must run after the member container has loaded, or the No-indexed slots
         /// stay empty.
         /// </summary>

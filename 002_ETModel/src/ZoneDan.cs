@@ -32,6 +32,13 @@ namespace ETModel
         }
 
         /// <summary>
+        /// Another feature's ladder of the same shape, kept under its own name.
+        /// </summary>
+        protected ZoneDan(string name) : base(name)
+        {
+        }
+
+        /// <summary>
         /// Each part reads its own section from the same loaded data.
         /// </summary>
         protected override void Import(DData data)

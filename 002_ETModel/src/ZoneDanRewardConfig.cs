@@ -3,7 +3,7 @@ namespace ETModel
 	/// <summary>
 	/// 跨服天梯 rewards (BonusId/BonusNum pairs) by Type: 1 daily, paid by the row with the lowest
 	/// Rank not below the settled rank; 2 reach, paid once when the best rank reaches Rank; 3
-	/// worship, paid for each of Times worships a day.
+	/// worship, paid for each of Times worships a day; 4 一骑当先 sweep, by the settled rank as 1.
 	/// </summary>
 	public class ZoneDanRewardConfig : IConfig
 	{
@@ -29,6 +29,11 @@ namespace ETModel
 		public override string ConfigFile => "ZoneDanRewardConfig";
 
 		public IEnumerable<ZoneDanRewardConfig> GetRows(int type) => Values.Where(c => c.Type == type);
+
+		/// <summary>
+		/// The row of type with the lowest Rank not below rank.
+		/// </summary>
+		public ZoneDanRewardConfig GetByRank(int type, int rank) => GetRows(type).Where(c => c.Rank >= rank).MinBy(c => c.Rank);
 
 		public override void EndInit()
 		{
