@@ -44,6 +44,10 @@ namespace ETHotfix
 			{
 				throw new RpcException(InnerCommand.ERR_UnknownMsgID, $"unknown command {msgId}");
 			}
+			if (handler is LegionCommand && !player.Role.Legion.IsJoin)
+			{
+				return ResponseUtil.CommonError(Localize.Legion_NotJoin);
+			}
 			DData result = await handler.ProcessCommand(player, args);
 			await player.Role.SaveAsync();
 			List<DData> extra = player.TakeExtraMessages();
@@ -56,7 +60,7 @@ namespace ETHotfix
 	}
 
 	/// <summary>
-	/// A command about the role's legion.
+	/// A command about the role's legion: Dispatch refuses it (Legion_NotJoin) for a role in none.
 	/// </summary>
 	public abstract class LegionCommand : RoleCommand
 	{

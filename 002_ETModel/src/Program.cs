@@ -88,6 +88,7 @@ namespace ETModel
 				Game.Scene.AddComponent<ZodiacHelper>();
 				Game.Scene.AddComponent<ThemeComponent>();
 				Game.Scene.AddComponent<CupMatchComponent>();
+				Game.Scene.AddComponent<WildRoarComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();

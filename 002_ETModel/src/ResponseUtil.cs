@@ -32,6 +32,10 @@ namespace ETModel
 		public const string ZoneDan_NotJoin = nameof(ZoneDan_NotJoin);
 		public const string ZoneDan_Busy = nameof(ZoneDan_Busy);
 		public const string ZoneCup_Voted = nameof(ZoneCup_Voted);
+		public const string Legion_NotJoin = nameof(Legion_NotJoin);
+		public const string WildRoar_NotJoin = nameof(WildRoar_NotJoin);
+		public const string WildRoar_Joined = nameof(WildRoar_Joined);
+		public const string WildRoar_UseLimit = nameof(WildRoar_UseLimit);
 	}
 }
 
