@@ -92,6 +92,7 @@ namespace ETModel
 				Game.Scene.AddComponent<ThemeComponent>();
 				Game.Scene.AddComponent<CupMatchComponent>();
 				Game.Scene.AddComponent<DestinyArenaCupMatchComponent>();
+				Game.Scene.AddComponent<WildRoarComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();
