@@ -29,5 +29,11 @@ namespace ETModel
 		/// </summary>
 		public const int ZoneCupVoteItem = 1403;
 		public const int ZoneCupVoteOdds = 2;
+
+		/// <summary>
+		/// 众神之域: the daily blessing, seconds from the day's start; a battle's seconds to settle.
+		/// </summary>
+		public const int GodRegionBlessTime = 21 * 3600;
+		public const int GodRegionBattleTime = 300;
 	}
 }

@@ -76,6 +76,8 @@ namespace ETModel
 				Game.Scene.AddComponent<ZoneDailyBossComponent>();
 				Game.Scene.AddComponent<ZoneDanComponent>();
 				Game.Scene.AddComponent<ZoneCupComponent>();
+				Game.Scene.AddComponent<ZoneGodRegionComponent>();
+				Game.Scene.AddComponent<ZoneLegionWarComponent>();
 			}
 			if (App.AppType.Is(AppType.Game))
 			{
@@ -88,6 +90,7 @@ namespace ETModel
 				Game.Scene.AddComponent<ZodiacHelper>();
 				Game.Scene.AddComponent<ThemeComponent>();
 				Game.Scene.AddComponent<CupMatchComponent>();
+				Game.Scene.AddComponent<CastlePeakComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();

@@ -32,6 +32,10 @@ namespace ETModel
 		public const string ZoneDan_NotJoin = nameof(ZoneDan_NotJoin);
 		public const string ZoneDan_Busy = nameof(ZoneDan_Busy);
 		public const string ZoneCup_Voted = nameof(ZoneCup_Voted);
+		public const string GodRegion_NotHost = nameof(GodRegion_NotHost);
+		public const string GodRegion_NotIn = nameof(GodRegion_NotIn);
+		public const string GodRegion_Busy = nameof(GodRegion_Busy);
+		public const string GodRegion_State = nameof(GodRegion_State);
 	}
 }
 

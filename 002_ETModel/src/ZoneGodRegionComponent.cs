@@ -16,7 +16,7 @@ public class ZoneGodRegionComponent : SingleComponent<ZoneGodRegionComponent>
         BlessTimer?.Invoke();
     }
 
-    public HashSet<int> BusyList = new(); //正在挑战的人 玩家guid
+    public HashSet<long> BusyList = new(); //正在挑战的人 玩家guid
     public Dictionary<long, ZoneGodRegionBattle> Battles = new();
 }
 
