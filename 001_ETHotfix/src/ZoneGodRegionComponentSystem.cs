@@ -335,7 +335,10 @@ namespace ETHotfix
             };
             self.Battles[uid] = battle;
             self.BusyList.Add(uid);
-            self.BusyList.Add(battle.Defender);
+            if (!battle.IsRobot)
+            {
+                self.BusyList.Add(battle.Defender);
+            }
             return new DData("res", true, "battleno", battle.Id, "partid", region.PartId, "rank", rank, "enemy", View(self, region, defRank));
         }
 
