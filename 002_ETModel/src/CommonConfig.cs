@@ -46,5 +46,11 @@ namespace ETModel
 		/// 周年庆骰子: the players offered as matches.
 		/// </summary>
 		public const int DiceMapMatchSize = 3;
+
+		/// <summary>
+		/// 众神之域: the daily blessing, seconds from the day's start; a battle's seconds to settle.
+		/// </summary>
+		public const int GodRegionBlessTime = 21 * 3600;
+		public const int GodRegionBattleTime = 300;
 	}
 }

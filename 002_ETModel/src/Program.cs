@@ -79,6 +79,8 @@ namespace ETModel
 				Game.Scene.AddComponent<ZoneDestinyArenaComponent>();
 				Game.Scene.AddComponent<ZoneDestinyArenaCupComponent>();
 				Game.Scene.AddComponent<ZoneDiceMapMatchComponent>();
+				Game.Scene.AddComponent<ZoneGodRegionComponent>();
+				Game.Scene.AddComponent<ZoneLegionWarComponent>();
 			}
 			if (App.AppType.Is(AppType.Game))
 			{
@@ -93,6 +95,7 @@ namespace ETModel
 				Game.Scene.AddComponent<CupMatchComponent>();
 				Game.Scene.AddComponent<DestinyArenaCupMatchComponent>();
 				Game.Scene.AddComponent<WildRoarComponent>();
+				Game.Scene.AddComponent<CastlePeakComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();

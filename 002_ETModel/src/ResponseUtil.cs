@@ -36,6 +36,10 @@ namespace ETModel
 		public const string WildRoar_NotJoin = nameof(WildRoar_NotJoin);
 		public const string WildRoar_Joined = nameof(WildRoar_Joined);
 		public const string WildRoar_UseLimit = nameof(WildRoar_UseLimit);
+		public const string GodRegion_NotHost = nameof(GodRegion_NotHost);
+		public const string GodRegion_NotIn = nameof(GodRegion_NotIn);
+		public const string GodRegion_Busy = nameof(GodRegion_Busy);
+		public const string GodRegion_State = nameof(GodRegion_State);
 	}
 }
 
