@@ -36,11 +36,12 @@ namespace ETHotfix
 	}
 
 	[Config(-1)]
-	public class SkillConfigCategory : ACategory<SkillConfig>
+	public class UnitSkillConfigCategory : ACategory<SkillConfig>
 	{
-		public static SkillConfigCategory Instance;
+		public static UnitSkillConfigCategory Instance;
 		public override Type ConfigType => typeof(SkillConfig);
 		public override string ConfigFile => "SkillConfig";
+		public SkillConfig GetSkill(int id) => Get(id);
 
 		public override void EndInit()
 		{
@@ -396,7 +397,7 @@ namespace ETHotfix
 			Unit = unit;
 			foreach (int id in unit.RefData.Skills)
 			{
-				Skills.Add(new SkillData(this, SkillConfigCategory.Instance.Get(id)));
+				Skills.Add(new SkillData(this, UnitSkillConfigCategory.Instance.Get(id)));
 			}
 		}
 

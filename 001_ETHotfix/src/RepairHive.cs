@@ -102,7 +102,7 @@ namespace ETHotfix
             // 刷分流赛商店
             if (self.IsUnlock((int)eUnlockType.ZoneCup))
             {
-                var shop = self.Shops.Get(RefreshRaceShop20260610);
+                var shop = self.Shops.Get((int)eShopIndex.ZoneCup);
                 if (shop == null) return;
                 shop.RefreshShopGood();
             }
@@ -126,7 +126,7 @@ namespace ETHotfix
 
             if (!self.IsUnlock((int)eUnlockType.GloryJourney)) return; // 核晶功能未解锁
 
-            PlayShop theShop = self.Shops.Get(RepairCollectionAndCastleSkillKey);
+            PlayShop theShop = self.Shops.Get((int)eShopIndex.GloryJourney);
             if (null == theShop) return;
 
             theShop.RefreshShopGood();
@@ -175,7 +175,7 @@ namespace ETHotfix
                 team.IID2Slot.Remove(unit.IID);
                 team.ID2Unit.Remove(unit.UnitId);
 
-                int iKey = UnitSlotConfig.KEY(i);
+                string iKey = UnitSlotConfig.KEY(i);
                 dslots.Remove(iKey);
 
                 self.CacheUnits.DownCacheUnit(unit, team.No, true); // 计入化灵池
@@ -244,7 +244,7 @@ namespace ETHotfix
 
             if (!self.IsUnlock((int)eUnlockType.GloryJourney)) return; // 核晶功能未解锁
 
-            PlayShop theShop = self.Shops.Get(RepairCollectionAndCastleSkillKey);
+            PlayShop theShop = self.Shops.Get((int)eShopIndex.GloryJourney);
             if (null == theShop) return;
 
             // Remaining quantities are read before RefreshShopGood and replayed after it. The

@@ -83,6 +83,7 @@ namespace ETHotfix
 					return null;
 				}
 				session.AddComponent<Player, Role>(role);
+				await RoleLoadSystem.Load(role);
 				ThemeComponent.Instance?.Refresh(role);
 				role.CheckCharges();
 				await role.SaveAsync();

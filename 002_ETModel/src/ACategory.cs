@@ -19,6 +19,16 @@ namespace ETModel
 	{
 		public int ClassId;
 		public int Amount;
+
+		/// <summary>
+		/// A mail attachment {id, num}.
+		/// </summary>
+		public static DData Export(int id, int num) => new DData("id", id, "num", num);
+
+		/// <summary>
+		/// The attachments of id, num, id, num, ... pairs.
+		/// </summary>
+		public static DData[] Export(int[] idNumPairs) => idNumPairs.Chunk(2).Select(p => Export(p[0], p[1])).ToArray();
 	}
 
 	/// <summary>

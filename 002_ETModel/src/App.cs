@@ -49,6 +49,10 @@ namespace ETModel
 		public static string Redis = "127.0.0.1:6379";
 		public static string ZoneAddress;
 		public static string ConfigDir = "Config";
+		/// <summary>
+		/// The publisher whose role repairs this server runs: Hive, JP, or None.
+		/// </summary>
+		public static string Publisher = "None";
 		public static bool Debug;
 		public static bool EnableHttpTrace;
 		public static bool EnableHttpProfiler;
@@ -110,6 +114,9 @@ namespace ETModel
 						break;
 					case nameof(ZoneAddress):
 						ZoneAddress = value;
+						break;
+					case nameof(Publisher):
+						Publisher = value;
 						break;
 					case nameof(WebAdminUrl):
 						WebAdminUrl = value;

@@ -184,6 +184,8 @@ namespace ETModel
 
 		public DData GetData(string key) => db.QueryData(key);
 
+		public List<int> GetIntList(string key) => db.QueryIntList(key);
+
 		/// <summary>
 		/// Call again after changing the DData in place, so the change is saved.
 		/// </summary>
@@ -391,6 +393,16 @@ namespace ETModel
 		public DData GetData(string key) => db.QueryData(key);
 
 		public void SetData(string key, DData value) => Set(key, value);
+
+		public bool GetBoolean(string key, bool def) => db.QueryBoolean(key, def);
+
+		public List<int> GetIntList(string key) => db.QueryIntList(key);
+
+		public void Remove(string key)
+		{
+			db.Remove(key);
+			container.SetDirty(m_Index);
+		}
 
 		/// <summary>
 		/// Stored as a long scaled by scale, e.g. 12.34 with scale 100 is stored as 1234.

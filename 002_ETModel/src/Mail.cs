@@ -46,6 +46,28 @@ namespace ETModel
 			return this;
 		}
 
+		/// <summary>
+		/// Attachments already as {id, num} records (BonusInfo.Export).
+		/// </summary>
+		public Mail SetAttach(DData[] attach, string reason, bool log = true)
+		{
+			data.Set("attach", attach.ToList());
+			data.SetString("reason", reason);
+			Logged = log;
+			return this;
+		}
+
+		public enum eType
+		{
+			None,
+		}
+
+		public Mail SetType(eType type)
+		{
+			data.SetInt("type", (int)type);
+			return this;
+		}
+
 		public Mail SetSendTime(long time)
 		{
 			data.SetLong("time", time);

@@ -32,6 +32,8 @@ namespace ETModel
 
 		public HeroPoetryInfo HeroPoetryInfo => new HeroPoetryInfo(Profile);
 
+		public AbyssInfo AbyssInfo => new AbyssInfo(Profile);
+
 		public int TotalPassLevel => Profile.TotalPassLevel;
 
 		public bool IsConnected => !IsDisposed;
@@ -153,6 +155,7 @@ namespace ETModel
 			{
 				return null;
 			}
+			await ETHotfix.RoleLoadSystem.Load(role);
 			return Get(uid) ?? ComponentFactory.Create<Player, Role>(role);
 		}
 

@@ -86,6 +86,7 @@ namespace ETModel
 				Game.Scene.AddComponent<RankComponent>();
 				Game.Scene.AddComponent<GameWorld>();
 				Game.Scene.AddComponent<ZodiacHelper>();
+				Game.Scene.AddComponent<LevelHelper>();
 				Game.Scene.AddComponent<ThemeComponent>();
 				Game.Scene.AddComponent<CupMatchComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);

@@ -13,7 +13,10 @@ namespace ETModel
 			public const string Items = "items";
 			public const string Tasks = "tasks";
 			public const string Themes = "themes";
-			public static readonly string[] All = { Profile, SerProfile, Items, Tasks, Themes };
+			public const string Units = "units";
+			public const string Teams = "teams";
+			public const string Lodes = "lodes";
+			public static readonly string[] All = { Profile, SerProfile, Items, Tasks, Themes, Units, Teams, Lodes };
 		}
 
 		public string Guid { get; private set; }
@@ -69,6 +72,9 @@ namespace ETModel
 			Items = AddDObject(new RoleItems(this, data));
 			Tasks = AddDObject(new RoleTasks(this, data));
 			Themes = AddDContainer(new RoleThemes(this, data));
+			UnitContainer = AddDContainer(new RoleUnits(this, data));
+			Teams = AddDContainer(new RoleTeams(this, data));
+			Lodes = AddDContainer(new RoleLodes(this, data));
 			CultivateData = new CultivateData(this);
 			CultivateData.RefreshWorldTreeAttr();
 		}
@@ -176,7 +182,7 @@ namespace ETModel
 		}
 	}
 
-	public class PlayerProfile : AGameplayObject
+	public partial class PlayerProfile : AGameplayObject
 	{
 		public override string DataKey => Role.SaveKey.Profile;
 
@@ -230,6 +236,31 @@ namespace ETModel
 
 		public ServerProfile(DDomain domain, DData db = null) : base(domain, db)
 		{
+		}
+
+		/// <summary>
+		/// Whether the one-time repair of key has been done on the role (field "fixed").
+		/// </summary>
+		public bool CheckFixed(int key) => GetData("fixed")?.QueryBoolean(key.ToString()) == true;
+
+		public void SetFixed(int key, bool value)
+		{
+			DData keys = GetData("fixed") ?? new DData();
+			keys.SetBoolean(key.ToString(), value);
+			SetData("fixed", keys);
+		}
+
+		/// <summary>
+		/// Marks the repair of key done; false when it was done already.
+		/// </summary>
+		public bool TrySetFixed(int key)
+		{
+			if (CheckFixed(key))
+			{
+				return false;
+			}
+			SetFixed(key, true);
+			return true;
 		}
 	}
 

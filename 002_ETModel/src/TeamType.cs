@@ -5,6 +5,10 @@ namespace ETModel
 	/// </summary>
 	public enum TeamType
 	{
+		/// <summary>
+		/// The challenge legion's team (挑战军团).
+		/// </summary>
+		CriticalStrikes = 5,
 	}
 
 	public class TeamConfig : IConfig

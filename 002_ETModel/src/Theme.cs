@@ -24,6 +24,11 @@ namespace ETModel
 
 		public long EndTime => GetLong("end");
 
+		/// <summary>
+		/// Which repeat of its activity the run is, from 0.
+		/// </summary>
+		public int Loops => ThemeActivityConfigCategory.Instance?.Get(ID) is { Interval: > 0 } activity ? (int)((StartTime - activity.StartTime) / (activity.Interval * 86400L)) : 0;
+
 		public int ProgValue
 		{
 			get => GetInt("prog");

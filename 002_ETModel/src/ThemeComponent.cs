@@ -29,6 +29,15 @@ namespace ETModel
 			}
 		}
 
+		/// <summary>
+		/// Puts the role's score on the activity's ranking of rankDate, the sorted set
+		/// rank:{theme id}:{rankDate}; a lower score than the role's is ignored.
+		/// </summary>
+		public void TryInsertRank(Role role, Theme theme, long score, int rankDate)
+		{
+			Redis.USER.SortedSetAddGreaterAsync(RedisConst.GenerateKey("rank", $"{theme.ID}:{rankDate}"), role.Guid, score).Coroutine();
+		}
+
 		protected override void OnDisposed()
 		{
 			foreach (IThemeHandler handler in Handlers.Values)

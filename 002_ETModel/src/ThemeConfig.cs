@@ -14,6 +14,14 @@ namespace ETModel
 
 		public virtual int[] CostNums { get; protected set; }
 
+		public virtual int Loops { get; protected set; }
+
+		public virtual int Worth { get; protected set; }
+
+		public virtual int Reset { get; protected set; }
+
+		public virtual string Icon { get; protected set; }
+
 		public ThemeConfig()
 		{
 			m_HasBonus = true;
@@ -29,6 +37,10 @@ namespace ETModel
 			Cond = QueryInt("Cond");
 			CostItems = QueryIntArrayS("CostItems");
 			CostNums = QueryIntArrayS("CostNums");
+			Loops = QueryInt("Loops");
+			Worth = QueryInt("Worth");
+			Reset = QueryInt("Reset");
+			Icon = QueryString("Icon");
 			return base.Initialize();
 		}
 
@@ -180,6 +192,11 @@ namespace ETModel
 		public ThemeConfigCategory GetCategory() => ACategory.GetCategory(Config) as ThemeConfigCategory;
 
 		public ThemeTaskConfigCategory GetTaskCategory() => ACategory.GetCategory(Task) as ThemeTaskConfigCategory;
+
+		/// <summary>
+		/// The kind's second table, named by Config2.
+		/// </summary>
+		public T GetCategory2<T>() where T : class => ACategory.GetCategory(QueryString("Config2")) as T;
 	}
 
 	[ConfigAttribute(-1073741568)]

@@ -1,0 +1,159 @@
+namespace ETModel
+{
+	public partial class Role
+	{
+		public RoleUnits UnitContainer;
+
+		public RoleTeams Teams;
+
+		public RoleCacheUnits CacheUnits => new RoleCacheUnits(Profile);
+
+		/// <summary>
+		/// The role's team of that type, null when it has none.
+		/// </summary>
+		public TeamEns GetTeam(TeamType type) => Teams.Query(SimpleString.GetString(TeamConfig.GetTeam(type))) as TeamEns;
+	}
+
+	/// <summary>
+	/// A unit the role owns, saved under its IID: {id: unit class (UnitConfig)}.
+	/// </summary>
+	public class UnitEns : AGameplayEntity
+	{
+		public long IID => long.Parse(m_Index);
+
+		public int UnitId => GetInt("id");
+
+		public UnitEns(DContainer container, string index, DData db, bool isDirty) : base(container, index, db, isDirty)
+		{
+		}
+	}
+
+	/// <summary>
+	/// The role's units by IID, the hash {guid}:units.
+	/// </summary>
+	public class RoleUnits : AGameplayContainer
+	{
+		public override string DataKey => Role.SaveKey.Units;
+
+		public RoleUnits(Role role, DData db) : base(role, db)
+		{
+		}
+
+		protected override DEntity DefaultCreateChildEntity(string index, bool isDirty, DData entityDB) => new UnitEns(this, index, entityDB, isDirty);
+
+		public UnitEns GetUnit(long iid) => Query(iid.ToString()) as UnitEns;
+	}
+
+	/// <summary>
+	/// A team of the role, saved under its number: Slots ("l") holds the IID of the unit in each
+	/// slot by UnitSlotConfig.KEY(slot); IID2Slot and ID2Unit are the look-ups built from it.
+	/// </summary>
+	public class TeamEns : AGameplayEntity
+	{
+		private readonly RoleTeams teams;
+
+		public Dictionary<long, int> IID2Slot = new Dictionary<long, int>();
+
+		/// <summary>
+		/// The IID of each unit class in the team.
+		/// </summary>
+		public Dictionary<int, long> ID2Unit = new Dictionary<int, long>();
+
+		public int No => int.Parse(m_Index);
+
+		/// <summary>
+		/// Set it again after changing it, so the change is saved.
+		/// </summary>
+		public DData Slots
+		{
+			get => GetData("l") ?? new DData();
+			set => SetData("l", value);
+		}
+
+		public TeamEns(DContainer container, string index, DData db, bool isDirty) : base(container, index, db, isDirty)
+		{
+			teams = (RoleTeams)container;
+		}
+
+		/// <summary>
+		/// The role's unit in the slot, null when the slot is empty.
+		/// </summary>
+		public UnitEns GetUnit(int slot) => teams.Role.UnitContainer.GetUnit(Slots.QueryLong(UnitSlotConfig.KEY(slot)));
+
+		/// <summary>
+		/// Builds the look-ups again from Slots. The client and the team power are not told here,
+		/// whatever notify and power ask.
+		/// </summary>
+		public void RefreshSlots(bool notify, bool power)
+		{
+			IID2Slot.Clear();
+			ID2Unit.Clear();
+			DData slots = Slots;
+			foreach (var kv in slots)
+			{
+				UnitEns unit = GetUnit(int.Parse(kv.Key));
+				if (unit != null)
+				{
+					IID2Slot[unit.IID] = int.Parse(kv.Key);
+					ID2Unit[unit.UnitId] = unit.IID;
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// The role's teams by team number (TeamConfig.GetTeam), the hash {guid}:teams.
+	/// </summary>
+	public class RoleTeams : AGameplayContainer
+	{
+		public override string DataKey => Role.SaveKey.Teams;
+
+		public Role Role { get; }
+
+		public RoleTeams(Role role, DData db) : base(role, db)
+		{
+			Role = role;
+			foreach (TeamEns team in Values)
+			{
+				team.RefreshSlots(false, false);
+			}
+		}
+
+		protected override DEntity DefaultCreateChildEntity(string index, bool isDirty, DData entityDB) => new TeamEns(this, index, entityDB, isDirty);
+	}
+
+	/// <summary>
+	/// The units taken down from teams into the role's pool (化灵池), the profile field
+	/// "cacheUnits": {IID: the team number it left}.
+	/// </summary>
+	public class RoleCacheUnits
+	{
+		private const string Key = "cacheUnits";
+
+		private readonly PlayerProfile profile;
+
+		public RoleCacheUnits(PlayerProfile profile)
+		{
+			this.profile = profile;
+		}
+
+		public void DownCacheUnit(UnitEns unit, int teamNo, bool toPool)
+		{
+			if (!toPool)
+			{
+				return;
+			}
+			DData pool = profile.GetData(Key) ?? new DData();
+			pool.SetInt(unit.IID.ToString(), teamNo);
+			profile.SetData(Key, pool);
+		}
+	}
+
+	public class UnitSlotConfig : IConfig
+	{
+		/// <summary>
+		/// The key of a slot in a team's Slots.
+		/// </summary>
+		public static string KEY(int slot) => SimpleString.GetString(slot);
+	}
+}
