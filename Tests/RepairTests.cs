@@ -159,6 +159,7 @@ namespace Tests
 				Bought(role, eShopIndex.ZoneCup, 1, 1);
 				Bought(role, eShopIndex.GodFall, 1, 1);
 				Kuroshio(role, 1124, 700);
+				role.Themes.New("1101", new DData("id", 1101, "type", 2111, "damage", 9000000000L));
 			});
 			Role repaired = await this.Login(guid);
 
@@ -180,6 +181,7 @@ namespace Tests
 			Assert.Equal(0, repaired.Shops.Get((int)eShopIndex.GodFall).GetItemCount(1));
 			Assert.Equal(3, repaired.Profile.GetData("profit").QueryInt("RewardBoardMaxPoints"));
 			Assert.Equal(700, await Score($"rank:1124:{Kuroshio(1124)}", guid));
+			Assert.Equal(8500000000L, repaired.GetTheme<ThemeBoss>((int)eGameType.ThemeBoss).BossDamage);
 			Assert.All(new[] { 3, 5, 14 }, key => Assert.False(repaired.SerProfile.CheckFixed(key)));
 
 			await Store(guid, role => role.Profile.SetInt("battleChapter", 5));

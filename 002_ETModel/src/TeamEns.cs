@@ -81,8 +81,8 @@ namespace ETModel
 		public UnitEns GetUnit(int slot) => teams.Role.UnitContainer.GetUnit(Slots.QueryLong(UnitSlotConfig.KEY(slot)));
 
 		/// <summary>
-		/// Builds the look-ups again from Slots. The client and the team power are not told here,
-		/// whatever notify and power ask.
+		/// Builds the look-ups again from Slots. notify (tell the client) and power (count the
+		/// team's power again) ask for what this server does not keep.
 		/// </summary>
 		public void RefreshSlots(bool notify, bool power)
 		{
