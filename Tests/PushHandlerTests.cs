@@ -23,7 +23,7 @@ namespace Tests
 		[Fact]
 		public async Task TrainingCampSettlementMailsTheScores()
 		{
-			string guid = "rpu" + Random.Shared.Next(1000000, int.MaxValue);
+			string guid = "rq" + Random.Shared.Next(1000000, int.MaxValue);
 			try
 			{
 				await this.fixture.Run(async () =>
