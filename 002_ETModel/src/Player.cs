@@ -33,6 +33,7 @@ namespace ETModel
 		public HeroPoetryInfo HeroPoetryInfo => new HeroPoetryInfo(Profile);
 
 		public DiceMapInfo DiceMapInfo => new DiceMapInfo(Profile);
+		public AbyssInfo AbyssInfo => new AbyssInfo(Profile);
 
 		public int TotalPassLevel => Profile.TotalPassLevel;
 
@@ -155,6 +156,7 @@ namespace ETModel
 			{
 				return null;
 			}
+			await ETHotfix.RoleLoadSystem.Load(role);
 			return Get(uid) ?? ComponentFactory.Create<Player, Role>(role);
 		}
 

@@ -91,6 +91,7 @@ namespace ETModel
 				Game.Scene.AddComponent<RankComponent>();
 				Game.Scene.AddComponent<GameWorld>();
 				Game.Scene.AddComponent<ZodiacHelper>();
+				Game.Scene.AddComponent<LevelHelper>();
 				Game.Scene.AddComponent<ThemeComponent>();
 				Game.Scene.AddComponent<CupMatchComponent>();
 				Game.Scene.AddComponent<DestinyArenaCupMatchComponent>();
