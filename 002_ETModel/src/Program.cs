@@ -81,6 +81,7 @@ namespace ETModel
 				Game.Scene.AddComponent<ZoneDiceMapMatchComponent>();
 				Game.Scene.AddComponent<ZoneGodRegionComponent>();
 				Game.Scene.AddComponent<ZoneLegionWarComponent>();
+				Game.Scene.AddComponent<ZoneThemeComponent>();
 			}
 			if (App.AppType.Is(AppType.Game))
 			{

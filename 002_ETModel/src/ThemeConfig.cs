@@ -183,6 +183,11 @@ namespace ETModel
 
 		public string Handler => QueryString("Handler");
 
+		/// <summary>
+		/// The class of the kind's handler on the center server (ZoneThemeComponent), none when empty.
+		/// </summary>
+		public string ZoneHandler => QueryString("ZoneHandler");
+
 		public string Entity => QueryString("Entity");
 
 		public string Config => QueryString("Config");

@@ -18,6 +18,11 @@ namespace ETModel
 		public abstract void SetDirty(ThemeModuleData data);
 
 		/// <summary>
+		/// The record under key, null when none.
+		/// </summary>
+		public abstract ThemeModuleData Get(string key);
+
+		/// <summary>
 		/// Writes the dirty records; with verify false every record is written.
 		/// </summary>
 		public abstract ETTask SaveAsync(bool verify = true);
@@ -63,6 +68,8 @@ namespace ETModel
 		{
 			Dirties.Add((T)data);
 		}
+
+		public override ThemeModuleData Get(string key) => Datas.TryGetValue(key, out T data) ? data : null;
 
 		public override async ETTask LoadAsync()
 		{

@@ -8,6 +8,14 @@ public class ZoneThemeComponent : SingleComponent<ZoneThemeComponent>
     public Dictionary<int, ZoneGameplayDomain> Datas = new();
 
     /// <summary>
+    /// Null both when id is missing and when its handler is not a T.
+    /// </summary>
+    public T GetHandler<T>(int id) where T : IZoneThemeHandler
+    {
+        return Handlers.TryGetValue(id, out var handler) ? handler as T : null;
+    }
+
+    /// <summary>
     /// Returns null both when id is missing and when the stored entry is not a T.
     /// </summary>
     public T GetData<T>(int id) where T : ZoneGameplayDomain
