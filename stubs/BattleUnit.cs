@@ -13,6 +13,7 @@ namespace ETHotfix
 		Safeguard,
 		Device,
 		Summon,
+		Reinforcements,
 	}
 
 	public enum UnitState

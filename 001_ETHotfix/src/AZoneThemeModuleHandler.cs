@@ -77,7 +77,8 @@ namespace ETHotfix
 
 	/// <summary>
 	/// A center handler whose runs keep their records in the shared module named ModuleName; the
-	/// record of a run (ID, StartTime) is made when the run starts working.
+	/// record of a run (ID, StartTime) is made when the run starts working, and saved with the
+	/// module's next SaveAsync.
 	/// </summary>
 	public abstract class AZoneThemeModuleHandler<T> : AZoneThemeHandler where T : ThemeModule, new()
 	{
@@ -103,7 +104,6 @@ namespace ETHotfix
 				Module.New(index, new DData());
 			}
 			OnStartModule();
-			Module.SaveAsync().Coroutine();
 		}
 
 		protected virtual void OnStartModule()

@@ -382,6 +382,8 @@ namespace ETModel
 
 		public int GetInt(string key) => db.QueryInt(key);
 
+		public int GetInt(string key, int def) => db.QueryInt(key, def);
+
 		public void SetInt(string key, int value) => Set(key, value);
 
 		public long GetLong(string key) => db.QueryLong(key);
@@ -397,6 +399,8 @@ namespace ETModel
 		public void SetData(string key, DData value) => Set(key, value);
 
 		public bool GetBoolean(string key, bool def) => db.QueryBoolean(key, def);
+
+		public void SetBoolean(string key, bool value) => Set(key, value);
 
 		public List<int> GetIntList(string key) => db.QueryIntList(key);
 

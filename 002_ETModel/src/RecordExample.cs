@@ -176,6 +176,11 @@ namespace ETModel
 		}
 
 		public void Clear() => profile.SetData("tacticalTrial", new DData());
+
+		/// <summary>
+		/// The last tutorial step the role has done (field tutorial).
+		/// </summary>
+		public int Tutorial => profile.GetData("tacticalTrial")?.QueryInt("tutorial") ?? 0;
 	}
 
 	/// <summary>

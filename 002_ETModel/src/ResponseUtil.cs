@@ -40,6 +40,7 @@ namespace ETModel
 		public const string GodRegion_NotIn = nameof(GodRegion_NotIn);
 		public const string GodRegion_Busy = nameof(GodRegion_Busy);
 		public const string GodRegion_State = nameof(GodRegion_State);
+		public const string TacticalTrial_State = nameof(TacticalTrial_State);
 	}
 }
 

@@ -12,6 +12,11 @@ namespace ETModel
 		/// The role's team of that type, null when it has none.
 		/// </summary>
 		public TeamEns GetTeam(TeamType type) => Teams.Query(SimpleString.GetString(TeamConfig.GetTeam(type))) as TeamEns;
+
+		/// <summary>
+		/// The role's first unit of that class (UnitConfig), null when it has none.
+		/// </summary>
+		public UnitEns GetUnitByClassId(int classId) => UnitContainer.Values.OfType<UnitEns>().FirstOrDefault(u => u.UnitId == classId);
 	}
 
 	/// <summary>
@@ -120,6 +125,38 @@ namespace ETModel
 		}
 
 		protected override DEntity DefaultCreateChildEntity(string index, bool isDirty, DData entityDB) => new TeamEns(this, index, entityDB, isDirty);
+
+		/// <summary>
+		/// A new empty team number no, in place of one there.
+		/// </summary>
+		public TeamEns Create(int no) => (TeamEns)New(KEY(no), new DData());
+
+		public void Drop(int no) => Remove(KEY(no));
+	}
+
+	public static class TeamEnsExtension
+	{
+		/// <summary>
+		/// Fills dst with src's units slot by slot; a slot in slotOverrides gets the unit IID given
+		/// there instead (0: left empty).
+		/// </summary>
+		public static void QuickTeam(TeamEns dst, TeamEns src, Dictionary<int, long> slotOverrides)
+		{
+			DData slots = new DData(src.Slots);
+			foreach (var kv in slotOverrides ?? new Dictionary<int, long>())
+			{
+				if (kv.Value == 0)
+				{
+					slots.Remove(UnitSlotConfig.KEY(kv.Key));
+				}
+				else
+				{
+					slots.SetLong(UnitSlotConfig.KEY(kv.Key), kv.Value);
+				}
+			}
+			dst.Slots = slots;
+			dst.RefreshSlots(false, false);
+		}
 	}
 
 	/// <summary>
@@ -149,11 +186,34 @@ namespace ETModel
 		}
 	}
 
+	/// <summary>
+	/// A team slot by number: the kind of unit it takes (UnitType).
+	/// </summary>
 	public class UnitSlotConfig : IConfig
 	{
+		public ETHotfix.UnitType UnitType => Enum.TryParse(QueryString("UnitType"), out ETHotfix.UnitType t) ? t : ETHotfix.UnitType.Soldier;
+
 		/// <summary>
 		/// The key of a slot in a team's Slots.
 		/// </summary>
 		public static string KEY(int slot) => SimpleString.GetString(slot);
+	}
+
+	[ConfigAttribute(-1073741568)]
+	public class UnitSlotConfigCategory : ACategory<UnitSlotConfig>
+	{
+		public static UnitSlotConfigCategory Instance;
+
+		public override Type ConfigType => typeof(UnitSlotConfig);
+
+		public override string ConfigFile => "UnitSlotConfig";
+
+		public override void EndInit()
+		{
+			base.EndInit();
+			Instance = this;
+		}
+
+		public bool IsReinforcements(int slot) => Get(slot)?.UnitType == ETHotfix.UnitType.Reinforcements;
 	}
 }

@@ -6,9 +6,20 @@ namespace ETModel
 	public enum TeamType
 	{
 		/// <summary>
+		/// The role's main team (主阵容).
+		/// </summary>
+		Main = 1,
+
+		/// <summary>
 		/// The challenge legion's team (挑战军团).
 		/// </summary>
 		CriticalStrikes = 5,
+
+		/// <summary>
+		/// The tactical trial's attack and defense teams (战术演习).
+		/// </summary>
+		TacticalTrialAttack = 31,
+		TacticalTrialDefense = 32,
 	}
 
 	public class TeamConfig : IConfig
