@@ -83,7 +83,8 @@ namespace ETHotfix
 			{
 				return ResponseUtil.CommonError(Localize.Reward_Claimed);
 			}
-			if (daily.QueryData("wins").Where(kv => int.Parse(kv.Key) >= diffi).Sum(kv => Convert.ToInt32(kv.Value)) < targets[tid - 1])
+			DData wins = daily.QueryData("wins");
+			if (wins.Keys.Where(level => int.Parse(level) >= diffi).Sum(level => wins.QueryInt(level)) < targets[tid - 1])
 			{
 				return ResponseUtil.CommonError(Localize.Data_Error);
 			}
