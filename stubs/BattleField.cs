@@ -12,6 +12,7 @@ namespace ETHotfix
 		HeroDrill,
 		TrialTowerSingle,
 		TrialTowerAll,
+		Wandeng,
 	}
 
 	public class BaseBattleField : Entity
@@ -232,6 +233,10 @@ namespace ETHotfix
 	{
 	}
 
+	public class WandengBattleField : BaseBattleField
+	{
+	}
+
 	public class HeroDrillBattleField : BaseBattleField
 	{
 		/// <summary>
@@ -314,6 +319,7 @@ namespace ETHotfix
 			mgr.AddComponent<UnitHelper>();
 			mgr.AddComponent<MapComponent>();
 			mgr.AddComponent<BattleValueComponent>();
+			mgr.AddComponent<BehaviourComponent>();
 		}
 
 		public void OnCreateBattle(BaseBattleField battle)

@@ -49,6 +49,15 @@ namespace ETHotfix
 		}
 	}
 
+	/// <summary>
+	/// The skill system of the battle helpers; ExportSkillConfig gives a skill's config by id,
+	/// null when there is none.
+	/// </summary>
+	public class BehaviourComponent : SingleComponent<BehaviourComponent>
+	{
+		public SkillConfig ExportSkillConfig(string id, bool clone) => int.TryParse(id, out int skillId) ? UnitSkillConfigCategory.Instance?.GetSkill(skillId) : null;
+	}
+
 	public class RuntimeTree
 	{
 		public DData DData { get; } = new DData();

@@ -14,6 +14,8 @@ namespace ETHotfix
 		Device,
 		Summon,
 		Reinforcements,
+		Armor,
+		Turret,
 	}
 
 	public enum UnitState
@@ -311,6 +313,52 @@ namespace ETHotfix
 		public BaseBattleField BattleField { get; set; }
 
 		public SubUnit GetSubUnitByUnitId(int unitId) => BattleField.BattleUnit.Units.FirstOrDefault(u => u.TeamData == this && u.UnitId == unitId);
+
+		/// <summary>
+		/// The power of a team record: its units' powers (UnitConfig Power) times one plus its
+		/// attack ratio (Attrs G_AtkPercent), which raises the units' attack as much.
+		/// </summary>
+		public static long GetTempTeamPower(DData fullTeam)
+		{
+			long power = 0;
+			foreach (DData slot in fullTeam.QueryData("team")?.QueryDataList("SlotInfos") ?? new List<DData>())
+			{
+				power += UnitConfigCategory.Instance.Get(slot.QueryInt("UnitId"))?.Power ?? 0;
+			}
+			return (long)(power * (1 + (fullTeam.QueryData("Attrs")?.QueryDouble("G_AtkPercent") ?? 0)));
+		}
+
+		/// <summary>
+		/// Sets the team's attack ratio so that its power comes to target; the power it then has.
+		/// </summary>
+		public static long GetTempTeamPower2Target(DData fullTeam, long target)
+		{
+			DData attrs = fullTeam.QueryData("Attrs") ?? new DData();
+			attrs.Remove("G_AtkPercent");
+			fullTeam.SetData("Attrs", attrs);
+			long power = GetTempTeamPower(fullTeam);
+			if (power > 0)
+			{
+				attrs.Set("G_AtkPercent", (double)target / power - 1);
+			}
+			return GetTempTeamPower(fullTeam);
+		}
+
+		/// <summary>
+		/// A robot's copy of a team record, with id as its actor.
+		/// </summary>
+		public static DData CreateRefRobotTeam(long id, DData fullTeam)
+		{
+			DData robot = DDataHelper.CopyData(fullTeam);
+			robot.SetLong("ActorId", id);
+			robot.SetBoolean("IsRobot", true);
+			return robot;
+		}
+	}
+
+	public static class UnitTypeHelper
+	{
+		public static bool IsHero(this UnitType type) => type == UnitType.Hero;
 	}
 
 	/// <summary>

@@ -17,6 +17,11 @@ namespace ETHotfix
 
 		public override bool IsWorking => working;
 
+		/// <summary>
+		/// The title of the activity's reward mails.
+		/// </summary>
+		protected string MailTitle => Mail.Localize("Mail_ActivityRankTitle", Name);
+
 		public void Initialize(ZoneThemeComponent component, ThemeActivityConfig activity, ThemePoolConfig config)
 		{
 			ID = activity.Id;

@@ -11,7 +11,7 @@ namespace ETHotfix
 		/// </summary>
 		public static async ETTask<DData> QueryBattle(BattleType type, DData round)
 		{
-			BaseBattleField battle = BattleMgr.Instance.CreateBattle(round.QueryLong("seed"), type, true, round);
+			BaseBattleField battle = BattleMgr.Instance.CreateBattle(round.QueryLong("seed"), type, true, BaseBattleArgs.Create(type, round));
 			if (battle == null)
 			{
 				return ResponseUtil.CommonError(nameof(Localize.Data_Error));

@@ -26,7 +26,7 @@ return version
     }
 
     /// <summary>
-    /// 发放排名邮件（CS服）。版本号、邮件体、去重三件套在Redis单Lua脚本内原子落库，成功后通知玩家新邮件版本。
+    /// 发放排名邮件（收件角色所在的游戏服）。版本号、邮件体、去重三件套在Redis单Lua脚本内原子落库，成功后通知玩家新邮件版本。
     /// </summary>
     public sealed class CMD_CS2G_WANDENG_RANK_MAIL : AInnerCommand
     {
@@ -39,10 +39,10 @@ return version
             // The key must equal id:start:kind:guid. For example, id 5, start 100, kind player and
             // guid g1 give 5:100:player:g1.
             string expectedKey = args.QueryInt("id") + ":" + args.QueryLong("start") + ":" + kind + ":" + guid;
-            // This only runs on the center server. It rejects an empty guid, a key mismatch, a
+            // This only runs on a game server, the recipient's. It rejects an empty guid, a key mismatch, a
             // kind other than player or legion, a missing mail component, and a missing title,
             // content or attachments.
-            if (!AppTypeHelper.Is(App.AppType, AppType.CenterServer) || string.IsNullOrEmpty(guid)
+            if (!AppTypeHelper.Is(App.AppType, AppType.Game) || string.IsNullOrEmpty(guid)
                 || key != expectedKey || (kind != "player" && kind != "legion") || mail == null
                 || SingleEntity<MailComponent>.Instance == null || string.IsNullOrEmpty(mail.QueryString("title"))
                 || string.IsNullOrEmpty(mail.QueryString("content")) || mail.QueryDataArray("attach", false) == null

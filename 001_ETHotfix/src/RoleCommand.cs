@@ -88,7 +88,9 @@ namespace ETHotfix
 				}
 				session.AddComponent<Player, Role>(role);
 				await RoleLoadSystem.Load(role);
+				role.Player.Initialized = true;
 				ThemeComponent.Instance?.Refresh(role);
+				await WandengService.RefreshDaily(role);
 				role.CheckCharges();
 				await role.SaveAsync();
 				return new DData("guid", role.Guid);

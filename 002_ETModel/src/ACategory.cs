@@ -101,6 +101,34 @@ namespace ETModel
 			}
 			return row.QueryIntArray(column);
 		}
+
+		public long[] QueryLongArrayS(string column)
+		{
+			if (row[column] is string text)
+			{
+				return string.IsNullOrWhiteSpace(text) ? null : text.Split('|', ',').Select(long.Parse).ToArray();
+			}
+			return row.QueryLongList(column)?.ToArray();
+		}
+
+		public Fix64 QueryFix64(string column) => row.QueryFix64(column);
+
+		/// <summary>
+		/// A column of decimals: a JSON array, or text such as "0.1|0.2"; null when blank.
+		/// </summary>
+		public Fix64[] QueryFix64ArrayS(string column)
+		{
+			if (row[column] is string text)
+			{
+				return string.IsNullOrWhiteSpace(text) ? null : text.Split('|', ',').Select(v => (Fix64)double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+			}
+			return row.QueryList<double>(column)?.Select(v => (Fix64)v).ToArray();
+		}
+
+		/// <summary>
+		/// The row as loaded.
+		/// </summary>
+		public DData GetReadOnlyData() => row;
 	}
 
 	/// <summary>

@@ -66,5 +66,71 @@ public static class Api
 		{
 			return InnerCommand.Send(App.ZoneAddress ?? InnerIPPort, msgId, args);
 		}
+
+		/// <summary>
+		/// Sends a command to the center server of this game server's zone for an activity started
+		/// at start; null when it has none.
+		/// </summary>
+		public static ETTask<DData> SendZone(long start, ushort msgId, DData args)
+		{
+			CrossServerConfig zone = App.GameServerConfig?.GetZoneServer(start);
+			return zone == null ? ETTask<DData>.FromResult(null) : SendZone(zone, msgId, args);
+		}
+
+		public static ETTask<DData> SendZone(CrossServerConfig zone, int msgId, DData args)
+		{
+			return InnerCommand.Send(zone.InnerIPPort, (ushort)msgId, args);
+		}
+
+		/// <summary>
+		/// Whether this program coordinates the zone's activities, those started at start among
+		/// them: it runs the center server role.
+		/// </summary>
+		public static bool IsWorking(long start) => App.AppType.Is(AppType.CenterServer);
+	}
+
+	/// <summary>
+	/// Players' public looks, read from their profiles: n name, ic icon, hf frame, tl title, mpw
+	/// best power, dist the dist of their game server.
+	/// </summary>
+	public static class Figure
+	{
+		private static readonly string[] fields = { "name", "icon", "frame", "title", "maxPower" };
+
+		/// <summary>
+		/// Calls apply with each item and the figure of the player guidOf names, null for a player
+		/// nothing is stored of.
+		/// </summary>
+		public static async ETTask ResolveAsync(List<DData> items, Func<DData, string> guidOf, Action<DData, DData> apply)
+		{
+			var figures = new Dictionary<string, DData>();
+			foreach (DData item in items)
+			{
+				string guid = guidOf(item);
+				if (!figures.TryGetValue(guid, out DData figure))
+				{
+					List<string> values = await Redis.USER.GetMultiHashAsync(RedisConst.GenerateKey(guid, Role.SaveKey.Profile), fields);
+					figure = values.All(v => v == null) ? null : new DData("n", Value(values[0]) ?? "", "ic", Value(values[1]) ?? 0L, "hf", Value(values[2]) ?? 0L,
+						"tl", Value(values[3]) ?? 0L, "mpw", Value(values[4]) ?? 0L, "dist", GameServerConfigCategory.Instance?.Get(RadixHelper.AppId(guid))?.Dist ?? 0);
+					figures[guid] = figure;
+				}
+				apply(item, figure);
+			}
+		}
+
+		private static object Value(string json) => json == null ? null : DData.RestoreJsonValue(json);
+	}
+
+	public static class Player
+	{
+		/// <summary>
+		/// The battle record of the player's team of that type, null when nothing of the player is
+		/// stored.
+		/// </summary>
+		public static async ETTask<DData> GetTeamAsync(string guid, TeamType type)
+		{
+			ETModel.Player player = await PlayerComponent.Instance.GetOrLoad(RadixHelper.UID(guid));
+			return player?.GetBattleTeamDb(type, 60);
+		}
 	}
 }

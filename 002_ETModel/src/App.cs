@@ -58,6 +58,18 @@ namespace ETModel
 		public static bool EnableHttpProfiler;
 		public static Options Options = new Options();
 
+		public static AppConfig Config { get; } = new AppConfig();
+
+		/// <summary>
+		/// This game server's row of the server list.
+		/// </summary>
+		public static GameServerConfig GameServerConfig => GameServerConfigCategory.Instance?.Get(AppId);
+
+		/// <summary>
+		/// The start of the game day this game server opened on.
+		/// </summary>
+		public static long OpenDayTime => DateMgr.Game.GetDayStartTime(GameServerConfig?.OpenTime ?? 0);
+
 		private static string webAdminUrl;
 
 		/// <summary>

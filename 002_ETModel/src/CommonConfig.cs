@@ -52,5 +52,10 @@ namespace ETModel
 		/// </summary>
 		public const int GodRegionBlessTime = 21 * 3600;
 		public const int GodRegionBattleTime = 300;
+
+		/// <summary>
+		/// 万灯演武: the qualities of the three guard slots.
+		/// </summary>
+		public static readonly int[] WandengGuardSlotQualities = { 1, 2, 3 };
 	}
 }

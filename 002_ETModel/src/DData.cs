@@ -9,7 +9,7 @@ namespace ETModel
 	/// reads convert what is stored, so an int written comes back from QueryLong and a number read
 	/// back from JSON or bytes comes back as the type asked.
 	/// </summary>
-	public class DData : IEnumerable<KeyValuePair<string, object>>
+	public class DData : IEnumerable<KeyValuePair<string, object>>, IRankEntry
 	{
 		private readonly Dictionary<string, object> map = new Dictionary<string, object>();
 
@@ -40,6 +40,11 @@ namespace ETModel
 		}
 
 		public int Count => map.Count;
+
+		/// <summary>
+		/// As a rank board entry {guid, score}.
+		/// </summary>
+		string IRankEntry.Guid => QueryString("guid");
 
 		public ICollection<string> Keys => map.Keys;
 
@@ -76,6 +81,11 @@ namespace ETModel
 		public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => map.GetEnumerator();
 
 		IEnumerator IEnumerable.GetEnumerator() => map.GetEnumerator();
+
+		/// <summary>
+		/// The stored value as it is, null when absent.
+		/// </summary>
+		public object Query(string key) => this[key];
 
 		public T Query<T>(string key)
 		{

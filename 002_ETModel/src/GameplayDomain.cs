@@ -1,3 +1,6 @@
+// A plain section of fields (AGameplayObject) is also known by the name DObject.
+global using DObject = ETModel.AGameplayObject;
+
 namespace ETModel
 {
 	/// <summary>

@@ -21,6 +21,11 @@ namespace ETModel
 
 		public string Name => Profile.Name;
 
+		/// <summary>
+		/// Whether this is the legion's home server, which keeps the authoritative copy.
+		/// </summary>
+		public bool IsMaster => RadixHelper.AppId(Guid) == App.AppId;
+
 		protected override string[] DataKeys => SaveKey.All;
 
 		public Legion() : base(nameof(Legion))
@@ -28,14 +33,25 @@ namespace ETModel
 		}
 
 		/// <summary>
-		/// The saved legion, or an empty one (no name) when nothing of it is stored.
+		/// The saved legion, or an empty one (no name) when nothing of it is stored. On its home
+		/// server the copy is kept by LegionComponent and handed out again.
 		/// </summary>
 		public static async ETTask<Legion> LoadAsync(string guid)
 		{
+			if (LegionComponent.Instance?.GetLegion(guid) is Legion loaded)
+			{
+				return loaded;
+			}
 			var legion = new Legion { Guid = guid };
 			await legion.LoadSectionsAsync(RedisConst.GenerateKey("legion", guid));
+			if (legion.IsMaster && LegionComponent.Instance != null)
+			{
+				return LegionComponent.Instance.Legions.TryAdd(guid, legion) ? legion : LegionComponent.Instance.Legions[guid];
+			}
 			return legion;
 		}
+
+		public LegionMember GetMember(string guid) => Members.Query(guid) as LegionMember;
 
 		protected override void Import(DData data)
 		{
@@ -48,8 +64,11 @@ namespace ETModel
 		/// </summary>
 		public void Join(Role role)
 		{
-			((LegionMember)Members.New(role.Guid, null)).JoinTime = DateMgr.Game.Now;
+			var member = (LegionMember)Members.New(role.Guid, null);
+			member.JoinTime = DateMgr.Game.Now;
+			member.Dist = App.DistId;
 			role.Legion.Guid = Guid;
+			ETHotfix.WandengGameBridge.Member(this, role.Guid, true);
 		}
 
 		/// <summary>
@@ -59,6 +78,8 @@ namespace ETModel
 		{
 			Members.Remove(role.Guid);
 			role.Legion.Guid = null;
+			role.Legion.QuitTime = DateMgr.Game.Now;
+			ETHotfix.WandengGameBridge.Member(this, role.Guid, false);
 		}
 	}
 
@@ -78,9 +99,19 @@ namespace ETModel
 			set => SetInt("icon", value);
 		}
 
+		/// <summary>
+		/// When the legion was founded; 0 when not kept.
+		/// </summary>
+		public long CreateTime => GetLong("createTime");
+
 		public LegionProfile(DDomain domain, DData db = null) : base(domain, db)
 		{
 		}
+
+		/// <summary>
+		/// The public profile: every stored field (name, icon, ...).
+		/// </summary>
+		public DData GetDData() => Export();
 	}
 
 	/// <summary>
@@ -102,10 +133,24 @@ namespace ETModel
 
 	public class LegionMember : AGameplayEntity
 	{
+		/// <summary>
+		/// The member's role guid.
+		/// </summary>
+		public string Guid => m_Index;
+
 		public long JoinTime
 		{
 			get => GetLong("joinTime");
 			set => SetLong("joinTime", value);
+		}
+
+		/// <summary>
+		/// The dist of the member's game server.
+		/// </summary>
+		public int Dist
+		{
+			get => GetInt("dist");
+			set => SetInt("dist", value);
 		}
 
 		public LegionMember(DContainer container, string index, DData db, bool isDirty) : base(container, index, db, isDirty)
@@ -132,6 +177,25 @@ namespace ETModel
 		}
 
 		public bool IsJoin => !string.IsNullOrEmpty(Guid);
+
+		/// <summary>
+		/// When the role last left a legion.
+		/// </summary>
+		public long QuitTime
+		{
+			get => profile.GetLong("legionQuit");
+			set => profile.SetLong("legionQuit", value);
+		}
+	}
+
+	/// <summary>
+	/// The legions whose home server this is, by guid, as loaded (Legion.LoadAsync).
+	/// </summary>
+	public class LegionComponent : SingleComponent<LegionComponent>
+	{
+		public Dictionary<string, Legion> Legions = new Dictionary<string, Legion>();
+
+		public Legion GetLegion(string guid) => guid != null && Legions.TryGetValue(guid, out Legion legion) ? legion : null;
 	}
 
 	public partial class Role

@@ -68,6 +68,15 @@ namespace ETModel
 			return this;
 		}
 
+		/// <summary>
+		/// Marks the mail for the client to keep until read.
+		/// </summary>
+		public Mail SetImportant()
+		{
+			data.SetBoolean("important", true);
+			return this;
+		}
+
 		public Mail SetSendTime(long time)
 		{
 			data.SetLong("time", time);
@@ -86,5 +95,15 @@ namespace ETModel
 		public static string GetHashId(string guid, string box) => RedisConst.GenerateKey(guid, "mail:" + box);
 
 		public static string GetVersionHash(string guid) => RedisConst.GenerateKey(guid, "mailver");
+
+		public RedisDB Redis => ETModel.Redis.USER;
+	}
+
+	/// <summary>
+	/// The game server's mail service: MB, the mailbox store of its roles.
+	/// </summary>
+	public class MailComponent : SingleEntity<MailComponent>
+	{
+		public RedisMailBox MB { get; } = new RedisMailBox();
 	}
 }

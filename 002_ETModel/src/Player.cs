@@ -39,11 +39,17 @@ namespace ETModel
 
 		public bool IsConnected => !IsDisposed;
 
+		/// <summary>
+		/// Whether the login has loaded the role fully.
+		/// </summary>
+		public bool Initialized { get; set; }
+
 		public Session Session => (Session)Parent;
 
 		public void Awake(Role role)
 		{
 			Role = role;
+			role.Player = this;
 			UID = RadixHelper.UID(role.Guid);
 			if (Parent is Session)
 			{
@@ -184,6 +190,16 @@ namespace ETModel
 			}
 			return uid;
 		}
+
+		/// <summary>
+		/// The app id of the server a UID was made on (IdGenerater's top bits).
+		/// </summary>
+		public static int AppId(long uid) => (int)(uid >> 47);
+
+		/// <summary>
+		/// The app id of the server a role or legion guid was made on.
+		/// </summary>
+		public static int AppId(string guid) => AppId(UID(guid));
 
 		/// <summary>
 		/// The guid of a UID, in lower case.

@@ -98,6 +98,9 @@ namespace ETModel
 				Game.Scene.AddComponent<DestinyArenaCupMatchComponent>();
 				Game.Scene.AddComponent<WildRoarComponent>();
 				Game.Scene.AddComponent<CastlePeakComponent>();
+				Game.Scene.AddComponent<LegionComponent>();
+				Game.Scene.AddComponent<MailComponent>();
+				Game.Scene.AddComponent<WandengComponent>();
 				Game.Scene.AddComponent<NetworkOuterComponent, string>(App.OuterAddress);
 			}
 			ScheduleHourly();

@@ -14,6 +14,14 @@ namespace ETModel
 	}
 
 	/// <summary>
+	/// An entry of a rank board, the member Guid.
+	/// </summary>
+	public interface IRankEntry
+	{
+		string Guid { get; }
+	}
+
+	/// <summary>
 	/// A zone rank board handler, held by ZoneRankComponent.
 	/// </summary>
 	public abstract class IZoneRankHandler

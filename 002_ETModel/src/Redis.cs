@@ -150,6 +150,15 @@ namespace ETModel
 		}
 
 		/// <summary>
+		/// The members whose score lies from min to max, the highest first, at most count.
+		/// </summary>
+		public async ETTask<List<(string member, double score)>> SortedSetRangeByScoreAsync(string key, double min, double max, int count)
+		{
+			SortedSetEntry[] entries = await db.SortedSetRangeByScoreWithScoresAsync(key, min, max, Exclude.None, Order.Descending, 0, count);
+			return entries.Select(e => ((string)e.Element, e.Score)).ToList();
+		}
+
+		/// <summary>
 		/// Runs the script of the [RedisLua] class named scriptName and reads its reply as an integer.
 		/// </summary>
 		public async ETTask<long> EvalAsIntAsync(string scriptName, string[] keys, string[] argv)

@@ -16,7 +16,8 @@ namespace ETModel
 			public const string Units = "units";
 			public const string Teams = "teams";
 			public const string Lodes = "lodes";
-			public static readonly string[] All = { Profile, SerProfile, Items, Tasks, Themes, Units, Teams, Lodes };
+			public const string Record = "record";
+			public static readonly string[] All = { Profile, SerProfile, Items, Tasks, Themes, Units, Teams, Lodes, Record };
 		}
 
 		public string Guid { get; private set; }
@@ -30,6 +31,13 @@ namespace ETModel
 		public RoleTasks Tasks;
 
 		public CultivateData CultivateData;
+
+		public RoleRecord Record;
+
+		/// <summary>
+		/// The player of the role, set when one is made for it.
+		/// </summary>
+		public Player Player;
 
 		/// <summary>
 		/// What GiveBonus gave since the last ExportBonus, by item id.
@@ -75,6 +83,7 @@ namespace ETModel
 			UnitContainer = AddDContainer(new RoleUnits(this, data));
 			Teams = AddDContainer(new RoleTeams(this, data));
 			Lodes = AddDContainer(new RoleLodes(this, data));
+			Record = AddDObject(new RoleRecord(this, data));
 			CultivateData = new CultivateData(this);
 			CultivateData.RefreshWorldTreeAttr();
 		}
@@ -261,6 +270,18 @@ namespace ETModel
 			}
 			SetFixed(key, true);
 			return true;
+		}
+	}
+
+	/// <summary>
+	/// The role's records of its features, by name (hash {guid}:record).
+	/// </summary>
+	public class RoleRecord : AGameplayObject
+	{
+		public override string DataKey => Role.SaveKey.Record;
+
+		public RoleRecord(DDomain domain, DData db = null) : base(domain, db)
+		{
 		}
 	}
 

@@ -104,6 +104,29 @@ namespace ETModel
 				}
 			}
 		}
+
+		public void RefreshSlots() => RefreshSlots(false, false);
+
+		public string Index => m_Index;
+
+		/// <summary>
+		/// The team whose units this one fights with instead of its own (field "link"), 0 none.
+		/// </summary>
+		public int LinkTeam => GetInt("link");
+
+		public UnitEns GetUnit(UnitSlotType slot) => GetUnit((int)slot);
+
+		/// <summary>
+		/// The units standing in the team.
+		/// </summary>
+		public int GetHerosCount() => IID2Slot.Count;
+
+		/// <summary>
+		/// The slot of the unit, 0 when it is not in the team.
+		/// </summary>
+		public int GetSlot(long iid) => IID2Slot.TryGetValue(iid, out int slot) ? slot : 0;
+
+		public int GetSlotByUnitId(int unitId) => ID2Unit.TryGetValue(unitId, out long iid) ? GetSlot(iid) : 0;
 	}
 
 	/// <summary>
@@ -132,6 +155,12 @@ namespace ETModel
 		public TeamEns Create(int no) => (TeamEns)New(KEY(no), new DData());
 
 		public void Drop(int no) => Remove(KEY(no));
+
+		/// <summary>
+		/// As Create(no); allowPart says whether the team may be given the shared part, which a new
+		/// empty team never holds.
+		/// </summary>
+		public TeamEns Create(int no, bool allowPart) => Create(no);
 	}
 
 	public static class TeamEnsExtension
@@ -174,14 +203,16 @@ namespace ETModel
 			this.profile = profile;
 		}
 
-		public void DownCacheUnit(UnitEns unit, int teamNo, bool toPool)
+		public void DownCacheUnit(UnitEns unit, int teamNo, bool toPool) => DownCacheUnit(unit.IID, teamNo, toPool);
+
+		public void DownCacheUnit(long iid, int teamNo, bool toPool)
 		{
 			if (!toPool)
 			{
 				return;
 			}
 			DData pool = profile.GetData(Key) ?? new DData();
-			pool.SetInt(unit.IID.ToString(), teamNo);
+			pool.SetInt(iid.ToString(), teamNo);
 			profile.SetData(Key, pool);
 		}
 	}
@@ -197,6 +228,13 @@ namespace ETModel
 		/// The key of a slot in a team's Slots.
 		/// </summary>
 		public static string KEY(int slot) => SimpleString.GetString(slot);
+
+		public static string KEY(UnitSlotType slot) => KEY((int)slot);
+
+		/// <summary>
+		/// The slot of a key of a team's Slots.
+		/// </summary>
+		public static int KEY(string key) => int.Parse(key);
 	}
 
 	[ConfigAttribute(-1073741568)]

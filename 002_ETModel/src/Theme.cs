@@ -11,6 +11,11 @@ namespace ETModel
 
 		public Role Domain => themes.Role;
 
+		/// <summary>
+		/// The role's section that holds the theme.
+		/// </summary>
+		public string DataKey => themes.DataKey;
+
 		public string Index => m_Index;
 
 		public int ID => GetInt("id");
@@ -74,6 +79,8 @@ namespace ETModel
 			long now = DateMgr.Game.Now;
 			return now >= StartTime && now < EndTime;
 		}
+
+		public DData GetReadOnlyData() => Export();
 
 		public ThemePoolConfig GetConfig() => ThemePoolConfigCategory.Instance?.Get(ThemeId);
 
@@ -257,5 +264,10 @@ namespace ETModel
 		public Theme GetTheme(string index) => Themes.Query(index) as Theme;
 
 		public Theme GetTheme(int id) => GetTheme(id.ToString());
+
+		/// <summary>
+		/// The role's theme of the activity kind, null when it has none.
+		/// </summary>
+		public Theme GetThemeByType(int type) => Themes.Values.OfType<Theme>().FirstOrDefault(t => t.ThemeId == type);
 	}
 }

@@ -194,6 +194,20 @@ namespace ETModel
 
 		public string Task => QueryString("Task");
 
+		/// <summary>
+		/// The kind's further tables by file name.
+		/// </summary>
+		public string Config2 => QueryString("Config2");
+
+		public string Config3 => QueryString("Config3");
+
+		public string Config4 => QueryString("Config4");
+
+		/// <summary>
+		/// Switches the kind's activities off.
+		/// </summary>
+		public bool Disable => QueryBoolean("Disable");
+
 		public ThemeConfigCategory GetCategory() => ACategory.GetCategory(Config) as ThemeConfigCategory;
 
 		public ThemeTaskConfigCategory GetTaskCategory() => ACategory.GetCategory(Task) as ThemeTaskConfigCategory;

@@ -215,3 +215,77 @@ namespace ETModel
         }
     }
 }
+
+namespace ETModel
+{
+    /// <summary>
+    /// The activity kinds (ThemePoolConfig ids) the code names.
+    /// </summary>
+    public static class ThemeType
+    {
+        public const int Wandeng = 263;
+    }
+
+    /// <summary>
+    /// A role's run of 万灯演武: its daily state State (field "wd"), the highest level it cleared in
+    /// the run and a copy of its last battle.
+    /// </summary>
+    public class Wandeng : Theme
+    {
+        public DData State
+        {
+            get => GetData("wd");
+            set => SetData("wd", value);
+        }
+
+        public int HighestLevel
+        {
+            get => GetInt("highest");
+            set => SetInt("highest", value);
+        }
+
+        public DData Battle
+        {
+            get => GetData("battle");
+            set => SetData("battle", value);
+        }
+
+        public Wandeng(DContainer container, string index, DData db, bool isDirty) : base(container, index, db, isDirty)
+        {
+        }
+    }
+
+    public partial class PlayerProfile
+    {
+        /// <summary>
+        /// The highest 万灯演武 level the role has cleared in any run.
+        /// </summary>
+        public int WandengBestLevel
+        {
+            get => GetInt("wandengBest");
+            set => SetInt("wandengBest", value);
+        }
+    }
+
+    /// <summary>
+    /// The game server's 万灯演武 deliveries to the zone and its members' departures
+    /// (WandengGameData); Sending holds the deliveries on their way, by key.
+    /// </summary>
+    public class WandengComponent : SingleComponent<WandengComponent>
+    {
+        public WandengGameData Data;
+
+        public bool Initialized;
+
+        public readonly Dictionary<string, System.Threading.Tasks.TaskCompletionSource<DData>> Sending = new();
+
+        public Scanner Scanner;
+
+        protected override void OnDisposed()
+        {
+            base.OnDisposed();
+            Scanner?.Dispose();
+            Scanner = null;
+        }
+    }
+}
