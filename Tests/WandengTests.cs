@@ -65,12 +65,14 @@ namespace Tests
 			await Task.Delay(50);
 		}
 
-		internal async Task Run(int count, int members, Func<Ctx, ETTask> test)
+		private Task Run(int count, int members, Func<Ctx, ETTask> test) => Run(this.fixture, count, members, test);
+
+		internal static async Task Run(ProgramFixture fixture, int count, int members, Func<Ctx, ETTask> test)
 		{
 			var ctx = new Ctx { Legion = NewGuid(), Guids = Enumerable.Range(0, count).Select(_ => NewGuid()).ToArray(), Sessions = new Session[count] };
 			try
 			{
-				await this.fixture.Run(async () =>
+				await fixture.Run(async () =>
 				{
 					try
 					{
@@ -90,7 +92,7 @@ namespace Tests
 							stored.SetMaxPower(1200);
 							stored.SetUnlock(64, true);
 							await stored.SaveAsync();
-							ctx.Sessions[i] = await this.fixture.Login(ctx.Guids[i]);
+							ctx.Sessions[i] = await fixture.Login(ctx.Guids[i]);
 						}
 						Legion legion = await Legion.LoadAsync(ctx.Legion);
 						legion.Profile.Name = "Lanterns";
@@ -159,6 +161,9 @@ namespace Tests
 		[Fact]
 		public Task TwoMembersPlayTheWeekThroughToTheirRankMails() => Run(2, 2, async ctx =>
 		{
+			// The day start stepped the roles' runs: the day's state and the trial teams.
+			Assert.Equal(ctx.Day, ((Wandeng)ctx.Role(0).GetThemeByType(263)).State.QueryLong("day"));
+			Assert.NotNull(ctx.Role(0).GetTeam(2006));
 			for (int i = 0; i < 2; i++)
 			{
 				DData panel = await ctx.Command(i, 1830);
@@ -169,6 +174,7 @@ namespace Tests
 				DData guard = await PlayAndBalance(ctx, i, "guard");
 				Assert.True(guard.QueryData("guard").QueryBoolean("contributionAdded"), guard.ToString());
 				Assert.Equal(10, guard.QueryData("bonus").QueryInt("1142"));
+				Assert.Equal(10, ctx.Role(i).GetItemNum(1142));
 			}
 			// A client still on the week before is refused.
 			Assert.Equal(ErrType.Activity_Over, Err(await ctx.Command(0, 1831, new DData("confirm", true, "id", Activity, "start", ctx.Start - 7 * 86400))));
@@ -194,17 +200,92 @@ namespace Tests
 			Assert.Equal(box.ToString(), (await ctx.Command(0, 1835, new DData("day", ctx.Day))).ToString());
 			Assert.Equal(items, ctx.Role(0).GetItemNum(1143) + ctx.Role(0).GetItemNum(1401));
 
-			// At the week's end the ranks lock and each ranked role is mailed its rewards.
+			// At the week's end the run is closed (its teams dropped), the ranks lock and each
+			// ranked role is mailed its rewards.
 			MoveTo(ctx.Start + 7 * 86400 + 5);
-			await Until(() => ctx.Guids.All(g => Mails(g).Length == 2));
-			Assert.Equal(new[] { "1143x3", "1401x3" }, Mails(ctx.Guids[0]).Order());
-			Assert.Equal(new[] { "1143x3", "1401x2" }, Mails(ctx.Guids[1]).Order());
+			await Until(() => Zone.Module.GetValue(Activity, ctx.Start).GetRankState().QueryData("rewardSent")?.Count == 4);
+			Assert.Equal(new[] { "1143x3", "1401x3" }, (await Mails(ctx.Guids[0])).Order());
+			Assert.Equal(new[] { "1143x3", "1401x2" }, (await Mails(ctx.Guids[1])).Order());
+			Assert.Empty(ctx.Role(0).GetTeam(2004)?.Slots ?? new DData());
 		});
 
-		private static string[] Mails(string guid)
+		internal static async ETTask<string[]> Mails(string guid)
 		{
-			using var redis = StackExchange.Redis.ConnectionMultiplexer.Connect("127.0.0.1:6379");
-			return redis.GetDatabase().HashValues(RedisMailBox.GetHashId(guid, "m")).Select(v => RepairTests.Attach(DData.RestoreJson(v))).ToArray();
+			return (await Redis.USER.GetHashAllAsync(RedisMailBox.GetHashId(guid, "m"))).Values.Select(v => RepairTests.Attach(DData.RestoreJson(v))).ToArray();
 		}
+
+		[Fact]
+		public Task CommandsNeedTheOpenActivity() => Run(1, 0, async ctx =>
+		{
+			ctx.Role(0).Themes.Remove(Activity.ToString());
+			foreach (ushort msgId in new ushort[] { 1830, 1831, 1832, 1835, 1836 })
+			{
+				Assert.Equal(ErrType.Activity_Over, Err(await ctx.Command(0, msgId)));
+			}
+		});
+
+		[Fact]
+		public Task BlessingsNeedTheirSlotTheirDayAndTheLevel() => Run(1, 0, async ctx =>
+		{
+			foreach (int[] refused in new[] { new[] { 11, 0, 0, 0, 0, 0 }, new[] { 21, 0, 0, 0, 0, 0, 0 }, new[] { 0, 0, 0, 41, 0, 0, 0 } })
+			{
+				Assert.Equal(ErrType.Data_Error, Err(await ctx.Command(0, 1831, new DData("blessings", refused))));
+			}
+			DData prepared = await ctx.Command(0, 1831, new DData("blessings", new[] { 11, 21, 0, 0, 0, 0, 0 }));
+			Assert.Equal(new[] { 11, 21, 0, 0, 0, 0, 0 }, prepared.QueryData("state").QueryIntArray("blessings"));
+			// Blessing 11 is a real skill (101); the trial takes it into its round.
+			DData battle = await ctx.Command(0, 1832, new DData("mode", "trial", "level", 1));
+			Assert.Equal(new[] { 11, 21 }, battle.QueryData("prepared").QueryDataList("rounds")[0].QueryData("battlefills").QueryDataList("blessings").Select(b => b.QueryInt("id")));
+		});
+
+		[Fact]
+		public Task PlayAndBalanceRefuseWhatDoesNotMatch() => Run(1, 1, async ctx =>
+		{
+			foreach (DData refused in new[] { new DData("mode", "duel"), new DData("mode", "trial", "level", 2), new DData("mode", "guard", "slot", 3), new DData("mode", "guard", "slot", 0, "version", "stale") })
+			{
+				Assert.Equal(ErrType.Data_Error, Err(await ctx.Command(0, 1832, refused)));
+			}
+			DData battle = await ctx.Command(0, 1832, new DData("mode", "trial", "level", 1));
+			// An unsettled battle is handed out again whatever is asked.
+			Assert.Equal(battle.QueryString("battleId"), (await ctx.Command(0, 1832, new DData("mode", "guard", "slot", 0))).QueryString("battleId"));
+			Assert.Equal(ErrType.Data_Error, Err(await ctx.Command(0, 1833)));
+			Assert.Equal(ErrType.Data_Error, Err(await ctx.Command(0, 1833, new DData("battleId", "0"))));
+			DData receipt = await ctx.Command(0, 1833, new DData("battleId", battle.QueryString("battleId")));
+			Assert.True(receipt.QueryBoolean("iswin"));
+			Assert.Equal(receipt.ToString(), (await ctx.Command(0, 1833, new DData("battleId", battle.QueryString("battleId")))).ToString());
+			Assert.Equal(1, ((Wandeng)ctx.Role(0).GetThemeByType(263)).HighestLevel);
+		});
+
+		[Fact]
+		public Task AGuardNeedsALegionAndTheDaysWindow() => Run(2, 1, async ctx =>
+		{
+			Assert.Equal(ErrType.Data_Error, Err(await ctx.Command(1, 1832, new DData("mode", "guard", "slot", 0))));
+			DData info = await ctx.Command(0, 1830);
+			MoveTo(ctx.Day + 72000);
+			string version = info.QueryData("state").QueryData("guards").QueryData("0").QueryString("version");
+			Assert.Equal(ErrType.Data_Error, Err(await ctx.Command(0, 1832, new DData("mode", "guard", "slot", 0, "version", version))));
+		});
+
+		[Fact]
+		public Task LeavingTheLegionCountsTheWinButNotTheContribution() => Run(1, 1, async ctx =>
+		{
+			DData info = await ctx.Command(0, 1830);
+			DData battle = await ctx.Command(0, 1832, new DData("mode", "guard", "slot", 0, "version", info.QueryData("state").QueryData("guards").QueryData("0").QueryString("version")));
+			Legion legion = await Legion.LoadAsync(ctx.Legion);
+			legion.Leave(ctx.Role(0));
+			Assert.True(WandengComponent.Instance.Data.Departures.GetLong(ctx.Guids[0]) > 0);
+			DData receipt = await ctx.Command(0, 1833, new DData("battleId", battle.QueryString("battleId")));
+			Assert.Equal((false, "no_legion", 1), (receipt.QueryData("guard").QueryBoolean("contributionAdded"), receipt.QueryData("guard").QueryString("reason"), receipt.QueryData("guard").QueryInt("wins")));
+			// The center learns of the leave: the day is forfeited.
+			await Until(() => WandengDailyLedger.GetRole(Zone.Module.GetValue(Activity, ctx.Start), ctx.Day, ctx.Guids[0])?.QueryBoolean("forfeited") == true);
+		});
+
+		[Fact]
+		public Task ALoginInTheGuardWindowDealsTheGuards() => Run(1, 1, async ctx =>
+		{
+			Assert.Equal(0, ((Wandeng)ctx.Role(0).GetThemeByType(263)).State.QueryData("guards").Count);
+			ctx.Sessions[0] = await fixture.Login(ctx.Guids[0]);
+			Assert.Equal(3, ((Wandeng)ctx.Role(0).GetThemeByType(263)).State.QueryData("guards").Count);
+		});
 	}
 }
