@@ -114,7 +114,10 @@ namespace Tests
 						{
 							Game.Scene.GetComponent<NetworkComponent>().Remove(session.InstanceId);
 						}
-						DateMgr.Game.Offset = 0;
+						// The week's center handler stops (a scan under way ends) before its record
+						// and the deliveries to it go.
+						Zone?.Dispose();
+						await Task.Delay(100);
 						LegionComponent.Instance.Legions.Remove(ctx.Legion);
 						WandengGameData data = WandengComponent.Instance.Data;
 						foreach (string key in data.Delivery.Values.Keys.Where(k => k.Contains(":" + ctx.Start + ":")).ToArray())
@@ -124,6 +127,7 @@ namespace Tests
 							await Redis.USER.SafeRemoveHashAsync(data.Delivery.HashKey, key);
 						}
 						await Redis.USER.SafeRemoveHashAsync("Wandeng", ThemeModuleData.GetIndex(Activity, ctx.Start));
+						DateMgr.Game.Offset = 0;
 						await Reschedule();
 					}
 				});

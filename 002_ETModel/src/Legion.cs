@@ -22,9 +22,9 @@ namespace ETModel
 		public string Name => Profile.Name;
 
 		/// <summary>
-		/// Whether this is the legion's home server, which keeps the authoritative copy.
+		/// Whether this is the authoritative copy, the one its home server keeps.
 		/// </summary>
-		public bool IsMaster => RadixHelper.AppId(Guid) == App.AppId;
+		public bool IsMaster => LegionComponent.Instance?.GetLegion(Guid) == this;
 
 		protected override string[] DataKeys => SaveKey.All;
 
@@ -44,7 +44,7 @@ namespace ETModel
 			}
 			var legion = new Legion { Guid = guid };
 			await legion.LoadSectionsAsync(RedisConst.GenerateKey("legion", guid));
-			if (legion.IsMaster && LegionComponent.Instance != null)
+			if (LegionComponent.Instance != null && IsHome(guid))
 			{
 				return LegionComponent.Instance.Legions.TryAdd(guid, legion) ? legion : LegionComponent.Instance.Legions[guid];
 			}
@@ -52,6 +52,12 @@ namespace ETModel
 		}
 
 		public LegionMember GetMember(string guid) => Members.Query(guid) as LegionMember;
+
+		/// <summary>
+		/// Whether the legion was made on this server: its guid is a UID of this app (at most 12
+		/// base 36 digits).
+		/// </summary>
+		private static bool IsHome(string guid) => guid.Length <= 12 && guid.All(char.IsAsciiLetterOrDigit) && RadixHelper.AppId(guid) == App.AppId;
 
 		protected override void Import(DData data)
 		{
