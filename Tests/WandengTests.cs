@@ -90,6 +90,7 @@ namespace Tests
 								stored.Teams.New(no, new DData("l", new DData("101", 1L, "10000", 2L)));
 							}
 							stored.SetMaxPower(1200);
+							stored.Profile.SetString("name", "p" + i);
 							stored.SetUnlock(64, true);
 							await stored.SaveAsync();
 							ctx.Sessions[i] = await fixture.Login(ctx.Guids[i]);
@@ -188,6 +189,7 @@ namespace Tests
 			DData players = await ctx.Command(1, 1836, new DData("kind", "player"));
 			Assert.Equal(new[] { ctx.Guids[0], ctx.Guids[1] }, players.QueryDataArray("entries").Select(e => e.QueryString("guid")));
 			Assert.Equal(2, players.QueryData("self").QueryInt("rank"));
+			Assert.Equal("p1", players.QueryData("self").QueryString("name"));
 			DData legions = await ctx.Command(1, 1836, new DData("kind", "legion"));
 			Assert.Equal("Lanterns", legions.QueryDataArray("entries")[0].QueryString("name"));
 			Assert.Equal(2, legions.QueryDataArray("entries")[0].QueryInt("score"));
@@ -282,6 +284,28 @@ namespace Tests
 			Assert.Equal((false, "no_legion", 1), (receipt.QueryData("guard").QueryBoolean("contributionAdded"), receipt.QueryData("guard").QueryString("reason"), receipt.QueryData("guard").QueryInt("wins")));
 			// The center learns of the leave: the day is forfeited.
 			await Until(() => WandengDailyLedger.GetRole(Zone.Module.GetValue(Activity, ctx.Start), ctx.Day, ctx.Guids[0])?.QueryBoolean("forfeited") == true);
+		});
+
+		[Fact]
+		public Task GuardsArePlayersOfTheZoneNearTheTargetPower() => Run(2, 1, async ctx =>
+		{
+			// Role 1 guards with a team of power 600 (2633, a fighter 3 and the planet), on the
+			// power board; role 0's blue guard aims at 1200 x 0.5.
+			Role guard = ctx.Role(1);
+			guard.UnitContainer.New("3", new DData("id", 2633));
+			guard.UnitContainer.New("4", new DData("id", 3));
+			((TeamEns)guard.Teams.New("3", new DData("l", new DData("101", 3L, "102", 4L, "10000", 2L)))).RefreshSlots();
+			await Redis.USER.SortedSetAddGreaterAsync("rank:1001", ctx.Guids[1], 600);
+			try
+			{
+				DData blue = (await ctx.Command(0, 1830)).QueryData("state").QueryData("guards").QueryData("0");
+				Assert.Equal((ctx.Guids[1], false, 600L), (blue.QueryString("sourceGuid"), blue.QueryBoolean("isRobot"), blue.QueryLong("power")));
+			}
+			finally
+			{
+				using var redis = StackExchange.Redis.ConnectionMultiplexer.Connect("127.0.0.1:6379");
+				redis.GetDatabase().SortedSetRemove("rank:1001", ctx.Guids[1]);
+			}
 		});
 
 		[Fact]

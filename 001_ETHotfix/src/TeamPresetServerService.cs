@@ -5,7 +5,7 @@ namespace ETHotfix
 	/// <summary>
 	/// What a team takes into battle besides its units: the team's slots, its castle (shape) and
 	/// collection skills by slot position and its engram forge skill layout [{iid, slot}] (team
-	/// fields shape, collect and engram).
+	/// fields shapeSkills, collectSkills and engram).
 	/// </summary>
 	public class TeamPresetSnapshot
 	{
