@@ -39,7 +39,7 @@ return version
             // The key must equal id:start:kind:guid. For example, id 5, start 100, kind player and
             // guid g1 give 5:100:player:g1.
             string expectedKey = args.QueryInt("id") + ":" + args.QueryLong("start") + ":" + kind + ":" + guid;
-            // This only runs on a game server, the recipient's. It rejects an empty guid, a key mismatch, a
+            // This only runs on the recipient's game server. It rejects an empty guid, a key mismatch, a
             // kind other than player or legion, a missing mail component, and a missing title,
             // content or attachments.
             if (!AppTypeHelper.Is(App.AppType, AppType.Game) || string.IsNullOrEmpty(guid)

@@ -13,6 +13,8 @@ namespace ETHotfix
 
 	public static class WandengComponentSystem
 	{
+		private const int RetrySeconds = 10;
+
 		/// <summary>
 		/// Loads the game server's deliveries and departures; from then on, every RetrySeconds a
 		/// delivery still pending and not on its way is sent again.
@@ -28,8 +30,6 @@ namespace ETHotfix
 			self.Initialized = true;
 			self.Scanner = Scanner.Start(RetrySeconds, () => Retry(self), nameof(WandengComponent));
 		}
-
-		public const int RetrySeconds = 10;
 
 		private static void Retry(WandengComponent self)
 		{
