@@ -127,7 +127,8 @@ namespace Tests
 							data.Delivery.Pending.Remove(key);
 							await Redis.USER.SafeRemoveHashAsync(data.Delivery.HashKey, key);
 						}
-						await Redis.USER.SafeRemoveHashAsync("Wandeng", ThemeModuleData.GetIndex(Activity, ctx.Start));
+						// The week's record, and the next week's when the clock went past its end.
+						await Redis.USER.RemoveMultiHashAsync("Wandeng", new[] { ThemeModuleData.GetIndex(Activity, ctx.Start), ThemeModuleData.GetIndex(Activity, ctx.Start + 7 * 86400) });
 						DateMgr.Game.Offset = 0;
 						await Reschedule();
 					}
