@@ -121,7 +121,7 @@ namespace Tests
 		/// <summary>
 		/// Runs test with a new role stored with units 1001 (class 7), 1002 (102), 1003 (103) and
 		/// main team slots {101: 1001, 104: 1003} (104 a reinforcement slot), the game clock moved
-		/// to hour 1 of the run's first day (before its unlock day).
+		/// to hour 1 of the run's first day, or kept when sooner (before its unlock day).
 		/// </summary>
 		private async Task Play(Func<string, Role, ETTask> test)
 		{
@@ -140,7 +140,7 @@ namespace Tests
 						}
 						stored.Teams.New("1", new DData("l", new DData("101", 1001L, "104", 1003L)));
 						await stored.SaveAsync();
-						DateMgr.Game.Offset += RunStart + 3600 - DateMgr.Game.Now;
+						DateMgr.Game.Offset += Math.Min(RunStart + 3600, DateMgr.Game.Now) - DateMgr.Game.Now;
 						await this.fixture.Login(guid);
 						await test(guid, PlayerComponent.Instance.Get(RadixHelper.UID(guid)).Role);
 					}
