@@ -141,8 +141,9 @@ namespace Tests
 				{
 					db.HashSet(hash, g[0], "0");
 					db.HashSet(hash, g[1], "0");
-					// A past Friday, then the Saturday after it; type 3 goes at 10:00 on weekends.
-					long friday = DateMgr.Game.GetDayStartTime(DateMgr.Game.Now - 86400);
+					// A Friday, then the Saturday after it, both past, so no later check sees a clock
+					// that ran ahead; type 3 goes at 10:00 on weekends.
+					long friday = DateMgr.Game.GetDayStartTime(DateMgr.Game.Now - 2 * 86400);
 					while (DateMgr.Game.GetDate(friday).DayOfWeek != DayOfWeek.Friday)
 					{
 						friday = DateMgr.Game.GetDayStartTime(friday - 43200);
