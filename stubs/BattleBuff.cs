@@ -464,14 +464,3 @@ namespace ETHotfix
 		}
 	}
 }
-
-namespace ETModel
-{
-	public static partial class CommonConfig
-	{
-		/// <summary>
-		/// Toughness can shorten a control by at most this part.
-		/// </summary>
-		public static readonly Fix64 MaxControlTimeReduce = Fix64.New(0.5);
-	}
-}

@@ -57,5 +57,10 @@ namespace ETModel
 		/// 万灯演武: the qualities of the three guard slots.
 		/// </summary>
 		public static readonly int[] WandengGuardSlotQualities = { 1, 2, 3 };
+
+		/// <summary>
+		/// Toughness can shorten a control by at most this part.
+		/// </summary>
+		public static readonly Fix64 MaxControlTimeReduce = Fix64.New(0.5);
 	}
 }
