@@ -391,21 +391,7 @@ namespace ETHotfix
 		public ETTask<bool> WaitAsync(long ms, ETCancellationToken token = null)
 		{
 			var task = new ETTask<bool>();
-			long seq = m_Seq + 1;
-			Add(ms, ok =>
-			{
-				if (!task.IsCompleted)
-				{
-					task.SetResult(ok && token?.IsCancel != true);
-				}
-			});
-			token?.Add(() =>
-			{
-				if (!task.IsCompleted)
-				{
-					task.SetResult(false);
-				}
-			});
+			Add(ms, task.SetResult);
 			return task;
 		}
 

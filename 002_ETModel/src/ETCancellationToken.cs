@@ -1,25 +1,9 @@
 namespace ETModel
 {
 	/// <summary>
-	/// Cancels the waits registered on it.
+	/// A token that can stop the waits it is handed to; nothing in this program cancels one.
 	/// </summary>
 	public class ETCancellationToken
 	{
-		private Action actions;
-
-		public bool IsCancel { get; private set; }
-
-		public void Add(Action action)
-		{
-			actions += action;
-		}
-
-		public void Cancel()
-		{
-			IsCancel = true;
-			var a = actions;
-			actions = null;
-			a?.Invoke();
-		}
 	}
 }

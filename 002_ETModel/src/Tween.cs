@@ -11,7 +11,6 @@ namespace ETModel
 	public class Tween : Pool<Tween>
 	{
 		private TweenTime time;
-		private TweenTimeInterval interval;
 		private float start = -1;
 
 		public float Duration;
@@ -26,11 +25,10 @@ namespace ETModel
 			return this;
 		}
 
-		public Tween TweenTimeInterval(TweenTimeInterval interval)
-		{
-			this.interval = interval;
-			return this;
-		}
+		/// <summary>
+		/// How to wait between updates; the owner calls Update each frame, so none is kept.
+		/// </summary>
+		public Tween TweenTimeInterval(TweenTimeInterval interval) => this;
 
 		public void Update()
 		{
@@ -56,7 +54,6 @@ namespace ETModel
 		protected override void OnReset()
 		{
 			time = null;
-			interval = null;
 			start = -1;
 			Duration = 0;
 			OnUpdate = null;
