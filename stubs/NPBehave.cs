@@ -6,7 +6,6 @@ namespace NPBehave
 	public enum BoolTest
 	{
 		ShowIfTrue,
-		ShowIfFalse,
 	}
 
 	/// <summary>
@@ -14,8 +13,6 @@ namespace NPBehave
 	/// </summary>
 	public class PopupValues<T>
 	{
-		public List<T> Values = new List<T>();
-		public List<string> Names = new List<string>();
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
