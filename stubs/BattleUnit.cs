@@ -208,11 +208,11 @@ namespace ETHotfix
 		public bool IsHero => Config.IsHero;
 		public bool IsMonster => !IsHero && TeamData is BattleTeamData { IsPlayer: false };
 		public bool IsComponent => Config.UnitType == UnitType.Device;
-		public bool IsCastle => false;
-		public bool IsCastleUnit => false;
+		public bool IsCastle => TeamData?.Castle == this;
+		public bool IsCastleUnit => IsGuard || IsArmor;
 		public bool IsCastleTarget => false;
 		public bool IsGuard => false;
-		public bool IsArmor => false;
+		public bool IsArmor => Config.UnitType == UnitType.Armor;
 		public bool IsArmy => ParentData != null;
 		public bool IsSummon => Config.UnitType == UnitType.Summon;
 		public UnitData ParentData => null;
