@@ -43,7 +43,7 @@ namespace ETModel
 		/// </summary>
 		public DData GetBattleTeamDb(TeamType type, int maxUnits)
 		{
-			TeamEns team = Role.GetTeam(TeamConfig.GetTeam(type));
+			TeamEns team = Role.GetTeam(type);
 			var slots = new List<DData>();
 			foreach (var kv in team?.IID2Slot.OrderBy(kv => kv.Value).Take(maxUnits) ?? Enumerable.Empty<KeyValuePair<long, int>>())
 			{

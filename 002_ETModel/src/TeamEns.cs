@@ -11,12 +11,12 @@ namespace ETModel
 		/// <summary>
 		/// The role's team of that type, null when it has none.
 		/// </summary>
-		public TeamEns GetTeam(TeamType type) => Teams.Query(SimpleString.GetString(TeamConfig.GetTeam(type))) as TeamEns;
+		public TeamEns GetTeam(TeamType type) => GetTeam(TeamConfig.GetTeam(type));
 
 		/// <summary>
 		/// The role's first unit of that class (UnitConfig), null when it has none.
 		/// </summary>
-		public UnitEns GetUnitByClassId(int classId) => UnitContainer.Values.OfType<UnitEns>().FirstOrDefault(u => u.UnitId == classId);
+		public UnitEns GetUnitByClassId(int classId) => GetUnitByClassId(classId, 1);
 	}
 
 	/// <summary>
