@@ -14,7 +14,7 @@ namespace ETHotfix
 			{
 				return null;
 			}
-			Legion legion = self?.GetLegion(guid) ?? await Legion.LoadAsync(guid);
+			Legion legion = await Legion.LoadAsync(guid);
 			return string.IsNullOrEmpty(legion.Name) && legion.Members.Count == 0 ? null : legion;
 		}
 	}
