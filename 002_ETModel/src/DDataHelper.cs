@@ -5,7 +5,7 @@ namespace ETModel
 		/// <summary>
 		/// A deep copy; null for null.
 		/// </summary>
-		public static DData CopyData(DData source) => source == null ? null : DData.FromBytes(source.ToBytes());
+		public static DData CopyData(DData source) => source == null ? null : new DData(source);
 
 		/// <summary>
 		/// Puts a deep copy of every entry of source into target.
