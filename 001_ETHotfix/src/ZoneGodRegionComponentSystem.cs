@@ -212,15 +212,12 @@ namespace ETHotfix
             self.Timer?.Dispose();
             self.Scanner?.Dispose();
             self.Data = await GameplayDomain.Create<ZoneGod>(App.AppId);
-            self.Timer = ChainTimer.Create(nameof(ZoneGodRegionComponent))
-                .SetTime(DateMgr.Game.GetDayStartTime()).SetInterval(1, TimeUnitType.Day)
-                .ConfigSkipNode(true).AddNode(CommonConfig.GodRegionBlessTime, 0)
-                .SetHandler(_ =>
-                {
-                    self.BlessTimerId = DateMgr.Game.Now;
-                    self.BlessTimer = () => Bless(self).Coroutine();
-                });
-            self.Timer.Start();
+            self.Timer = ZoneDanComponentSystem.DailyTimer(nameof(ZoneGodRegionComponent), CommonConfig.GodRegionBlessTime, () =>
+            {
+                self.BlessTimerId = DateMgr.Game.Now;
+                self.BlessTimer = () => Bless(self).Coroutine();
+                return ETTask.CompletedTask;
+            });
             self.Scanner = Scanner.Start(1, () => Scan(self), nameof(ZoneGodRegionComponent));
         }
 
