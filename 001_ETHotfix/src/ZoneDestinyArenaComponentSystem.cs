@@ -296,13 +296,21 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// The votes of each round of this season's 天神异域杯 by side, and the round's winner.
+        /// The votes of each round of this season's 天神异域杯 put to the vote, by side, and the round's
+        /// winner.
         /// </summary>
         public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_SEASON_VOTE_LIST(ZoneDestinyArenaComponent self, DData args)
         {
-            ZoneDestinyArenaCupComponent cup = ZoneDestinyArenaCupComponent.Instance;
-            var list = cup.VoteCounters.OrderBy(kv => kv.Key).Select(kv => new DData("round", kv.Key, "vote1", kv.Value.GetValueOrDefault(1), "vote2", kv.Value.GetValueOrDefault(2), "winner", cup.Data.VoteMatches.GetMatch(kv.Key)?.Winner ?? 0));
-            return new DData("ver", cup.Data.Profile.Version, "list", list.ToList());
+            ZoneCup cup = ZoneDestinyArenaCupComponent.Instance.Data;
+            var list = new List<DData>();
+            for (int round = 1; round <= CommonConfig.ZoneCupRounds; round++)
+            {
+                if (cup.VoteMatches.GetMatch(round) is ZoneCupMatch match)
+                {
+                    list.Add(new DData("round", round, "vote1", match.Vote1, "vote2", match.Vote2, "winner", match.Winner));
+                }
+            }
+            return new DData("ver", cup.Profile.Version, "list", list);
         }
 
         /// <summary>

@@ -163,8 +163,7 @@ namespace ETHotfix
     /// <summary>
     /// 天神异域杯 on the center server: the 全服杯赛 (ZoneCupComponentSystem) of the 一骑当先 ladder,
     /// whose notices to game servers stand 7994 above the cup's (17215 reset, 17210 vote result,
-    /// 17206 standing). A vote names the player it is for; VoteCounters adds up each round's votes
-    /// by side.
+    /// 17206 standing). A vote names the player it is for.
     /// </summary>
     public static class ZoneDestinyArenaCupComponentSystem
     {
@@ -176,22 +175,10 @@ namespace ETHotfix
         {
             self.Timer?.Dispose();
             self.Data = await GameplayDomain.Create<ZoneDestinyArenaCup>(App.AppId);
-            self.VoteCounters.Clear();
-            for (int round = 1; round <= CommonConfig.ZoneCupRounds; round++)
-            {
-                if (self.Data.VoteMatches.GetMatch(round) is ZoneCupMatch match)
-                {
-                    self.VoteCounters[round] = new Dictionary<int, int> { [1] = match.Vote1, [2] = match.Vote2 };
-                }
-            }
             self.Timer = ZoneCupComponentSystem.StartTimer(nameof(ZoneDestinyArenaCupComponent), round => round == 0 ? Reset(self) : PlayRound(self, round));
         }
 
-        public static ETTask Reset(ZoneDestinyArenaCupComponent self)
-        {
-            self.VoteCounters.Clear();
-            return ZoneCupComponentSystem.Reset(self.Data, Ladder, Shift);
-        }
+        public static ETTask Reset(ZoneDestinyArenaCupComponent self) => ZoneCupComponentSystem.Reset(self.Data, Ladder, Shift);
 
         public static ETTask PlayRound(ZoneDestinyArenaCupComponent self, int round) => ZoneCupComponentSystem.PlayRound(self.Data, Ladder, Shift, round);
 
@@ -203,24 +190,14 @@ namespace ETHotfix
         /// <summary>
         /// args.id puts args.num on args.target, a player of the open match, once a round.
         /// </summary>
-        public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE(ZoneDestinyArenaCupComponent self, DData args)
+        public static ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE(ZoneDestinyArenaCupComponent self, DData args)
         {
-            int round = self.Data.Profile.State + 1;
-            ZoneCupMatch match = self.Data.VoteMatches.GetMatch(round);
+            ZoneCupMatch match = self.Data.VoteMatches.GetMatch(self.Data.Profile.State + 1);
             string target = args.QueryString("target");
             int side = target != null && target == match?.Guid1 ? 1 : target != null && target == match?.Guid2 ? 2 : 0;
             DData vote = new DData(args);
             vote.SetInt("target", side);
-            DData reply = await ZoneCupComponentSystem.CMD_G2CS_ZONECUP_VOTE(self.Data, vote);
-            if (ErrType.IsSuccess(reply))
-            {
-                if (!self.VoteCounters.TryGetValue(round, out Dictionary<int, int> counter))
-                {
-                    self.VoteCounters[round] = counter = new Dictionary<int, int>();
-                }
-                counter[side] = counter.GetValueOrDefault(side) + vote.QueryInt("num");
-            }
-            return reply;
+            return ZoneCupComponentSystem.CMD_G2CS_ZONECUP_VOTE(self.Data, vote);
         }
 
         public static ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE_LIST(ZoneDestinyArenaCupComponent self, DData args) => ZoneCupComponentSystem.CMD_G2CS_ZONECUP_VOTE_LIST(self.Data, args);
