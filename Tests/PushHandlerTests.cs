@@ -34,7 +34,6 @@ namespace Tests
 					Player offline = await PlayerComponent.Instance.GetOrLoad(RadixHelper.UID(guid));
 					Assert.Equal(4, offline.Role.GetTaskProg(1129));
 					Assert.False(offline.Role.Profile.GetData("castleTrainCamp").ContainsKey("train"));
-					await offline.Role.SaveAsync();
 
 					await Push(guid, 10, "TrainBalanceResult", new DData("s", 3, "f", 2, "b", true, "time", 123));
 					await Push(guid, 2, "NoSuchHandler", new DData("s", 5));

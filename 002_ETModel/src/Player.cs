@@ -148,7 +148,8 @@ namespace ETModel
 
 		/// <summary>
 		/// The online player of uid, or else the role loaded from Redis as a player without a
-		/// session (not kept here); null when nothing of the role is stored.
+		/// session (not kept here), saved once its load (RoleLoadSystem) has run; null when nothing
+		/// of the role is stored.
 		/// </summary>
 		public async ETTask<Player> GetOrLoad(long uid)
 		{
@@ -163,6 +164,7 @@ namespace ETModel
 				return null;
 			}
 			await ETHotfix.RoleLoadSystem.Load(role);
+			await role.SaveAsync();
 			return Get(uid) ?? ComponentFactory.Create<Player, Role>(role);
 		}
 
