@@ -38,13 +38,7 @@ namespace ETModel
 			public static Mail Create(string title, string content, object extra = null) => new Mail(title, content, extra);
 		}
 
-		public Mail SetAttach(List<BonusInfo> attach, string reason, bool log = true)
-		{
-			data.Set("attach", attach.Select(b => new DData("id", b.ClassId, "num", b.Amount)).ToList());
-			data.SetString("reason", reason);
-			Logged = log;
-			return this;
-		}
+		public Mail SetAttach(List<BonusInfo> attach, string reason, bool log = true) => SetAttach(attach.Select(b => BonusInfo.Export(b.ClassId, b.Amount)).ToArray(), reason, log);
 
 		/// <summary>
 		/// Attachments already as {id, num} records (BonusInfo.Export).
