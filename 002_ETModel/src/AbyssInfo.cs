@@ -155,12 +155,7 @@ namespace ETModel
 		/// <summary>
 		/// Changes the abyss data and sets the field again, so it is saved with the role.
 		/// </summary>
-		private void Update(Action<DData> change)
-		{
-			DData data = Data;
-			change(data);
-			profile.SetData(Key, data);
-		}
+		private void Update(Action<DData> change) => profile.SetData(Key, profile.Part(Key, change));
 	}
 
 	/// <summary>

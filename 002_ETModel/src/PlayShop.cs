@@ -70,12 +70,7 @@ namespace ETModel
 
 		private DData Bought() => profile.GetData(Key)?.QueryData(index.ToString()) ?? new DData();
 
-		private void Save(DData bought)
-		{
-			DData shops = profile.GetData(Key) ?? new DData();
-			shops.SetData(index.ToString(), bought);
-			profile.SetData(Key, shops);
-		}
+		private void Save(DData bought) => profile.SetData(Key, profile.Part(Key, d => d.SetData(index.ToString(), bought)));
 	}
 
 	/// <summary>

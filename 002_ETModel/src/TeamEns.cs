@@ -211,9 +211,7 @@ namespace ETModel
 			{
 				return;
 			}
-			DData pool = profile.GetData(Key) ?? new DData();
-			pool.SetInt(iid.ToString(), teamNo);
-			profile.SetData(Key, pool);
+			profile.SetData(Key, profile.Part(Key, d => d.SetInt(iid.ToString(), teamNo)));
 		}
 	}
 
