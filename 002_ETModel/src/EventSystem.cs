@@ -295,14 +295,7 @@ namespace ETModel
 			}
 			foreach (Delegate action in list.ToArray())
 			{
-				try
-				{
-					(action as Action<A, B>)?.Invoke(a, b);
-				}
-				catch (Exception e)
-				{
-					Log.Error(e);
-				}
+				Run(() => (action as Action<A, B>)?.Invoke(a, b));
 			}
 		}
 
