@@ -13,11 +13,7 @@ namespace ETModel
 		{
 			lock (paid)
 			{
-				if (!paid.TryGetValue(guid, out var amounts))
-				{
-					paid[guid] = amounts = new List<int>();
-				}
-				amounts.Add(amount);
+				paid.Add(guid, amount);
 			}
 		}
 
