@@ -16,7 +16,7 @@ namespace ETHotfix
 		{
 			if (!self.SerProfile.TrySetFixed(key)) return;
 			RepairConfig config = RepairConfigCategory.Instance.Get(key);
-			if (config == null || config.UnitId > 0 && !self.UnitContainer.Values.Any(u => ((UnitEns)u).UnitId == config.UnitId)) return;
+			if (config == null || config.UnitId > 0 && self.GetUnitByClassId(config.UnitId) == null) return;
 			MailComponentSystem.Post(Mail.Personal.Create(config.Title, config.Content).SetAttach(config.GetBonusInfos(), "GM", false), self.Guid);
 		}
 
