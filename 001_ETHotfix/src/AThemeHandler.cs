@@ -53,9 +53,14 @@ namespace ETHotfix
 		/// A theme of a run that has ended is settled (DoExpiredBonus) and dropped; a role meeting
 		/// the open activity gets a new theme (OnOpen); a theme not stepped on this game day is
 		/// stepped (OnStep) and its daily tasks start again. Then shared progress is copied in.
+		/// Before the window is set (modules still loading at start) the role is left as it is.
 		/// </summary>
 		public void Refresh(Role role)
 		{
+			if (Scheduler == null)
+			{
+				return;
+			}
 			long now = DateMgr.Game.Now;
 			long today = DateMgr.Game.GetDayStartTime();
 			Theme theme = role.GetTheme(Index);
