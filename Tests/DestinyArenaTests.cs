@@ -72,7 +72,10 @@ namespace Tests
 			Assert.Equal(("A", rankA), (check.QueryData("target").QueryData("team").QueryString("name"), check.QueryData("target").QueryInt("rank")));
 			Assert.Equal(Localize.ZoneDan_Busy, Err(await Inner(17203, new DData("id", g[2], "target", g[1]))));
 			Assert.DoesNotContain((await Inner(17201, new DData("id", g[2]))).QueryDataArray("list"), m => m.QueryString("guid") == g[0] || m.QueryString("guid") == g[1]);
-			Assert.Equal(1, (await Inner(17221, new DData("id", g[0]))).QueryInt("battle"));
+			// As before any settlement (Settle below sets it again): nothing is swept yet.
+			ZoneDestinyArenaComponent.Instance.PreviousSeasonVersion = 0;
+			DData busy = await Inner(17221, new DData("id", g[0]));
+			Assert.Equal((1, 0), (busy.QueryInt("battle"), busy.QueryInt("swept")));
 
 			DData balance = await Inner(17204, new DData("id", g[1], "target", g[0], "res", 1));
 			Assert.Equal((rankA, rankA + 1), (balance.QueryInt("rank"), balance.QueryInt("oldRank")));
@@ -80,6 +83,7 @@ namespace Tests
 			DData report = (await Inner(17202, new DData("id", g[0]))).QueryDataArray("list").Single();
 			Assert.Equal((g[1], 0, 0, rankA + 1), (report.QueryString("guid"), report.QueryInt("win"), report.QueryInt("attack"), report.QueryInt("rank")));
 			Assert.Equal(rankA, (await Inner(17218, new DData("id", g[1]))).QueryInt("rank"));
+			Assert.Equal(0, (await Inner(17218, new DData())).QueryInt("rank"));
 
 			// A lost duel moves nobody.
 			await Inner(17203, new DData("id", g[0], "target", g[1]));
@@ -98,6 +102,21 @@ namespace Tests
 			Assert.Equal((rankA, rankA, 1), (info.QueryInt("rank"), info.QueryInt("dayRank"), info.QueryInt("swept")));
 			Assert.Equal(2, (await Inner(17202, new DData("id", g[1]))).QueryDataArray("list").Length);
 			Assert.Equal(Localize.Reward_Claimed, Err(await Inner(17217, new DData("id", g[1]))));
+		});
+
+		[Fact]
+		public Task ABalanceEndsOnlyTheDuelChecked() => WithGuids("da", 4, async g =>
+		{
+			foreach (string guid in g)
+			{
+				await Inner(17201, new DData("id", guid));
+			}
+			await Inner(17203, new DData("id", g[1], "target", g[0]));
+			await Inner(17203, new DData("id", g[3], "target", g[2]));
+			Assert.Equal(Localize.Data_Error, Err(await Inner(17204, new DData("id", g[3], "target", g[0], "res", 1))));
+			DData balance = await Inner(17204, new DData("id", g[3], "target", g[2], "res", 1));
+			Assert.Equal(balance.QueryInt("oldRank") - 1, balance.QueryInt("rank"));
+			Assert.Equal(1, (await Inner(17221, new DData("id", g[0]))).QueryInt("battle"));
 		});
 
 		[Fact]

@@ -105,6 +105,23 @@ namespace Tests
 		});
 
 		[Fact]
+		public Task OnlyTheFirstMeetsThoseBelow() => WithRoles("zd", 4, async (guids, s) =>
+		{
+			int rank = 0;
+			foreach (Session session in s)
+			{
+				rank = (await Command(session, 8200)).QueryInt("rank");
+			}
+			// Those above the four, if the ladder has any, are held busy as the first two will be.
+			HashSet<string> busy = ZoneDanComponent.Instance.BusyList;
+			string[] above = ZoneDanComponent.Instance.Data.Members.Members.Where(m => m.Rank < rank - 3).Select(m => m.Guid).ToArray();
+			busy.UnionWith(above);
+			Assert.Equal(guids[0], (await Command(s[1], 8201)).QueryString("def"));
+			Assert.Equal(Localize.ZoneDan_Busy, Err(await Command(s[2], 8201)));
+			busy.ExceptWith(above);
+		});
+
+		[Fact]
 		public Task ABattleEndsWhenRemovedOrExpired() => WithRoles("zd", 2, async (guids, s) =>
 		{
 			await Command(s[0], 8200);
@@ -194,6 +211,25 @@ namespace Tests
 			Assert.Equal((1, winner), (stored.Profile.State, stored.VoteMatches.GetMatch(1).Winner));
 			Assert.Equal("B", stored.Members.GetMember(guids[0]).Team.QueryString("name"));
 			Assert.Equal(a.Score, stored.Members.GetMember(guids[0]).Score);
+
+			// A new cup forgets the old cup's votes.
+			await ZoneCupComponentSystem.Reset(ZoneCupComponent.Instance);
+			Assert.Equal(0, (await Command(s[2], 8252)).QueryInt("num"));
+			Assert.Equal((0, 0), (await GameplayDomain.Create<ZoneCup>(App.AppId)).VoteUsers.GetVote(guids[2]));
+		});
+
+		[Fact]
+		public Task ARoundMissedIsPlayedAtTheNextRoundsNode() => WithRoles("zc", 2, async (guids, s) =>
+		{
+			await Command(s[0], 8200);
+			await Command(s[1], 8200);
+			ZoneCupComponent self = ZoneCupComponent.Instance;
+			await ZoneCupComponentSystem.Reset(self);
+			// Round 1's node was missed: round 2's node plays round 1, and round 2 is next.
+			await ZoneCupComponentSystem.PlayRound(self, 2);
+			await ZoneCupComponentSystem.LoadAsync(self);
+			Assert.Equal(1, self.Data.Profile.State);
+			Assert.Equal(2, (await Command(s[0], 8256)).QueryInt("round"));
 		});
 
 		[Fact]

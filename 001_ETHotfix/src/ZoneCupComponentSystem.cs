@@ -176,6 +176,7 @@ namespace ETHotfix
         {
             cup.Members.Clear();
             cup.VoteMatches.Clear();
+            cup.VoteUsers.Clear();
             foreach (ZoneDanMember dan in ladder.Members.Members.Where(m => m.Rank <= cup.Members.Members.Length))
             {
                 cup.Members.AddMember(dan.Guid, dan.Rank, 0).Team = dan.Team ?? new DData();
@@ -192,14 +193,16 @@ namespace ETHotfix
         }
 
         /// <summary>
-        /// Plays the round after the last played one.
+        /// Plays the round after the last played one, at round's node or later: a round whose node
+        /// was missed (the server down) is played at the next node.
         /// </summary>
         public static async ETTask PlayRound(ZoneCup cup, ZoneDan ladder, int shift, int round)
         {
-            if (cup.Profile.Version == 0 || cup.Profile.State != round - 1)
+            if (cup.Profile.Version == 0 || cup.Profile.State >= round)
             {
                 return;
             }
+            round = cup.Profile.State + 1;
             int[] wins = new int[cup.Members.Members.Length];
             foreach ((ZoneCupMember a, ZoneCupMember b) in Pairs(cup, round).ToList())
             {

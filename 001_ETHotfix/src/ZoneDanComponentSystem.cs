@@ -137,13 +137,13 @@ namespace ETHotfix
 
         /// <summary>
         /// The members member may challenge, nearest first: those above who are not busy (the
-        /// first: those below).
+        /// first, rank 1: those below).
         /// </summary>
         public static IEnumerable<ZoneDanMember> Opponents(ZoneDan ladder, ZoneDanMember member, Func<string, bool> busy)
         {
             List<ZoneDanMember> free = ladder.Members.Members.Where(m => m != member && !busy(m.Guid)).ToList();
             List<ZoneDanMember> above = free.Where(m => m.Rank < member.Rank).OrderByDescending(m => m.Rank).ToList();
-            return above.Count > 0 ? above : free.Where(m => m.Rank > member.Rank).OrderBy(m => m.Rank);
+            return member.Rank > 1 ? above : free.Where(m => m.Rank > member.Rank).OrderBy(m => m.Rank);
         }
 
         /// <summary>

@@ -169,7 +169,7 @@ namespace ETHotfix
 
         private static bool InBattle(ZoneDestinyArenaComponent self, string guid) => self.InBattleDict.TryGetValue(guid, out int end) && end > DateMgr.Game.Now;
 
-        private static ZoneDanMember Member(ZoneDestinyArenaComponent self, DData args, string key = "id") => self.Data.Members.GetMember(args.QueryString(key));
+        private static ZoneDanMember Member(ZoneDestinyArenaComponent self, DData args, string key = "id") => args.QueryString(key) is string guid ? self.Data.Members.GetMember(guid) : null;
 
         private static DData Export(ZoneDanMember m, int rank) => new DData("guid", m.Guid, "rank", rank, "team", m.Team ?? new DData());
 
@@ -217,23 +217,27 @@ namespace ETHotfix
             int end = (int)DateMgr.Game.Now + CommonConfig.DestinyArenaBattleTime;
             self.InBattleDict[member.Guid] = end;
             self.InBattleDict[target.Guid] = end;
+            self.DuelDict[member.Guid] = target.Guid;
+            self.DuelDict[target.Guid] = member.Guid;
             return new DData("rank", member.Rank, "target", Export(target, target.Rank));
         }
 
         /// <summary>
-        /// Ends the duel of args.id on args.target: a win (args.res 1) over a target still above
-        /// swaps their ranks, and each gets a report.
+        /// Ends the duel of args.id on args.target that 17203 checked last for both: a win (args.res
+        /// 1) over a target still above swaps their ranks, and each gets a report.
         /// </summary>
         public static async ETTask<DData> CMD_G2CS_ZONE_DESTINYARENA_BATTLE_BALANCE(ZoneDestinyArenaComponent self, DData args)
         {
             ZoneDanMember member = Member(self, args);
             ZoneDanMember target = Member(self, args, "target");
-            if (member == null || target == null || !self.InBattleDict.ContainsKey(member.Guid) || !self.InBattleDict.ContainsKey(target.Guid))
+            if (member == null || target == null || self.DuelDict.GetValueOrDefault(member.Guid) != target.Guid || self.DuelDict.GetValueOrDefault(target.Guid) != member.Guid)
             {
                 return ResponseUtil.CommonError(nameof(Localize.Data_Error));
             }
             self.InBattleDict.Remove(member.Guid);
             self.InBattleDict.Remove(target.Guid);
+            self.DuelDict.Remove(member.Guid);
+            self.DuelDict.Remove(target.Guid);
             int rank = member.Rank;
             bool win = args.QueryInt("res") == 1;
             if (win)
@@ -328,7 +332,7 @@ namespace ETHotfix
             {
                 return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
             }
-            return new DData("guid", m.Guid, "rank", m.Rank, "best", m.Best, "dayRank", m.DayRank, "team", m.Team ?? new DData(), "battle", InBattle(self, m.Guid) ? 1 : 0, "swept", m.GetLong("s") == self.PreviousSeasonVersion ? 1 : 0);
+            return new DData("guid", m.Guid, "rank", m.Rank, "best", m.Best, "dayRank", m.DayRank, "team", m.Team ?? new DData(), "battle", InBattle(self, m.Guid) ? 1 : 0, "swept", self.PreviousSeasonVersion != 0 && m.GetLong("s") == self.PreviousSeasonVersion ? 1 : 0);
         }
     }
 }

@@ -200,6 +200,15 @@ namespace ETModel
 			dirties.Add(key);
 		}
 
+		/// <summary>
+		/// Removes every field; the next save deletes them.
+		/// </summary>
+		public void Clear()
+		{
+			dirties.UnionWith(db.Keys);
+			db.Clear();
+		}
+
 		public DData Export() => new DData(db);
 
 		internal async ETTask SaveAsync()
@@ -210,10 +219,11 @@ namespace ETModel
 			}
 			string[] keys = dirties.ToArray();
 			dirties.Clear();
-			var values = keys.ToDictionary(k => k, k => DData.ToJsonValue(db[k]));
+			var values = keys.Where(db.ContainsKey).ToDictionary(k => k, k => DData.ToJsonValue(db[k]));
 			try
 			{
 				await domain.Redis.SafeSetMultiHashAsync(domain.GenerateKey(DataKey), values);
+				await domain.Redis.RemoveMultiHashAsync(domain.GenerateKey(DataKey), keys.Where(k => !db.ContainsKey(k)).ToArray());
 			}
 			catch
 			{

@@ -5,6 +5,7 @@ public class ZoneDestinyArenaComponent : SingleComponent<ZoneDestinyArenaCompone
     public ZoneDestinyArena Data;
     public ChainTimer Timer;
     public Dictionary<string, int> InBattleDict = new(); //战斗中的人
+    public Dictionary<string, string> DuelDict = new(); //战斗中的人: 对手
     public long PreviousSeasonVersion; //之前赛季的版本号,用于领取奖励
 
     /// <summary>
