@@ -17,7 +17,7 @@ namespace Tests
 			this.fixture = fixture;
 		}
 
-		private static ETTask Push(string guid, int order, string name, DData args) =>
+		internal static ETTask Push(string guid, int order, string name, DData args) =>
 			Redis.USER.SetHashAsync(RedisConst.GenerateKey(guid, "push"), order.ToString(), new DData("Name", name, "args", args).ToJson());
 
 		[Fact]

@@ -5,8 +5,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Game clients meet the activities of Config/Theme at login, make progress through the role's
-	/// own progress calls and claim through the theme commands 1860-1862.
+	/// Game clients meet the activities of Config/Theme at login, make progress through the program's
+	/// own commands, charges and pushes and claim through the theme commands 1860-1862.
 	/// </summary>
 	[Collection("Program")]
 	public class ThemeTests
@@ -91,8 +91,14 @@ namespace Tests
 				{
 					ProgramFixture.DeleteKeys($"{guid}:*");
 				}
+				ProgramFixture.DeleteKeys("ThemeRush:*");
 			}
 		}
+
+		/// <summary>
+		/// The training camp scores pushed to the role (tasks 1130 and 1129), run at its next login.
+		/// </summary>
+		private static ETTask PushTrainScores(string guid, int s, int f) => PushHandlerTests.Push(guid, 1, nameof(TrainBalanceResult), new DData("s", s, "f", f));
 
 		[Fact]
 		public Task ShapeForgeClaimsOnWorldTreeProgressAndMailsAnEndedRun() => Play(async (session, guid) =>
@@ -119,30 +125,20 @@ namespace Tests
 		}, NewGuid());
 
 		[Fact]
-		public async Task RushRowsFollowOwnProgressAndTasksTheServerWide()
+		public Task RushRowsFollowOwnProgressAndTasksTheServerWide()
 		{
 			string other = NewGuid();
-			try
-			{
-				await this.Rush(other);
-			}
-			finally
-			{
-				ProgramFixture.DeleteKeys("ThemeRush:*");
-			}
-		}
-
-		private Task Rush(string other)
-		{
 			return Play(async (session, guid) =>
 			{
 				var module = ThemeComponent.Instance.GetModule<ThemeRushModule>("ThemeRush");
 				module.GetWorking(2111).ProgValue = 0;
 				Assert.Equal("Activity_RushNone", Err(await ClaimTask(session, 2111, 1)));
 
-				RoleOf(guid).SetTaskMaxRecord(5101, 2);
+				// Charges are the progress: 2 of the role's own, 12 server-wide.
+				Billing.MarkPaid(guid, 2);
+				session = await this.Relogin(session, guid);
+				Billing.MarkPaid(other, 10);
 				await this.fixture.Login(other);
-				RoleOf(other).SetTaskMaxRecord(5101, 10);
 				Assert.Equal(12, module.GetWorking(2111).ProgValue);
 
 				Assert.Equal(nameof(Localize.Data_Error), Err(await Claim(session, 2111, 2)));
@@ -151,6 +147,7 @@ namespace Tests
 				Assert.Equal(1, Bonus(await ClaimTask(session, 2111, 1)).QueryInt("5202"));
 				Assert.Equal(12, RoleOf(guid).GetTheme(2111).ShareProgValue);
 				Assert.Equal(nameof(Localize.Data_Error), Err(await ClaimTask(session, 2111, 2)));
+				Assert.Equal(12, DData.RestoreJson(await Redis.USER.GetHashAsync(module.Name, module.GetWorking(2111).Index)).QueryInt("prog"));
 			}, NewGuid(), other);
 		}
 
@@ -205,27 +202,21 @@ namespace Tests
 		[Fact]
 		public Task TaskRoutesProgressByArgTypeAndDataKeyAndMailsDailyTasksAtTheNewDay() => Play(async (session, guid) =>
 		{
-			Role role = RoleOf(guid);
-			ThemeComponent themes = ThemeComponent.Instance;
-			themes.OnTaskProgress(role, 5112, 1, 4);
-			themes.OnTaskProgress(role, 5113, 1, 4);
-			Assert.Equal(nameof(Localize.Data_Error), Err(await ClaimTask(session, 2116, 2)));
-			Assert.Equal(nameof(Localize.Data_Error), Err(await ClaimTask(session, 2116, 3)));
-			themes.OnTaskProgress(role, 5112, 1, 3);
-			themes.OnTaskProgress(role, 5113, 1, 6);
+			// Camp scores (arg 0) finish daily task 1 and meet task 2's TaskArg 0, not task 3's 5; a
+			// charge of 2 is the one counter of tasks 4 and 5.
+			await PushTrainScores(guid, 2, 1);
+			Billing.MarkPaid(guid, 2);
+			session = await this.Relogin(session, guid);
 			Assert.Equal(2, Bonus(await ClaimTask(session, 2116, 2)).QueryInt("5209"));
-			Assert.Equal(4, Bonus(await ClaimTask(session, 2116, 3)).QueryInt("5209"));
-
-			themes.OnTaskProgress(role, 5114, 2, 0);
+			Assert.Equal(nameof(Localize.Data_Error), Err(await ClaimTask(session, 2116, 3)));
 			Assert.Equal(8, Bonus(await ClaimTask(session, 2116, 4)).QueryInt("5209"));
 			Assert.Equal(16, Bonus(await ClaimTask(session, 2116, 5)).QueryInt("5209"));
 
 			// The daily task left unclaimed is mailed when the game day turns, then starts again.
-			themes.OnTaskProgress(role, 5111, 2, 9);
-			Theme theme = role.GetTheme(2116);
+			Theme theme = RoleOf(guid).GetTheme(2116);
 			theme.StepDay -= 86400;
 			Game.EventSystem.Run("Hourly", DateMgr.Game.Now, 0);
-			Assert.Equal(1, (await Mails(guid)).Single().QueryInt("5209"));
+			Assert.Equal(1, (await Mails(guid)).Last().QueryInt("5209"));
 			Assert.Equal(0, theme.GetTaskProg(1));
 			Assert.Equal(nameof(Localize.Data_Error), Err(await ClaimTask(session, 2116, 1)));
 		}, NewGuid());
@@ -233,34 +224,30 @@ namespace Tests
 		[Fact]
 		public Task TaskGroupCountsOneCounterPerTaskType() => Play(async (session, guid) =>
 		{
-			Role role = RoleOf(guid);
-			ThemeComponent.Instance.OnTaskProgress(role, 5121, 3, 0);
+			// Tasks 1 and 2 count the 3 of task type 1130 only, task 3 the 1 of 1129.
+			await PushTrainScores(guid, 3, 1);
+			session = await this.Relogin(session, guid);
 			Assert.Equal(1, Bonus(await ClaimTask(session, 2117, 1)).QueryInt("5210"));
 			Assert.Equal(nameof(Localize.Data_Error), Err(await ClaimTask(session, 2117, 2)));
-
-			ThemeComponent.Instance.OnTaskProgress(role, 5122, 1, 7);
-			Assert.Equal(nameof(Localize.Data_Error), Err(await ClaimTask(session, 2117, 3)));
-			ThemeComponent.Instance.OnTaskProgress(role, 5122, 1, 5);
 			Assert.Equal(4, Bonus(await ClaimTask(session, 2117, 3)).QueryInt("5210"));
 		}, NewGuid());
 
 		[Fact]
 		public Task TaskTrainClaimsAGroupAndMailsTheOpenGroupsAtTheEnd() => Play(async (session, guid) =>
 		{
-			Role role = RoleOf(guid);
-			ThemeComponent.Instance.OnTaskProgress(role, 5131, 1, 0);
-			ThemeComponent.Instance.OnTaskProgress(role, 5132, 1, 0);
+			await PushTrainScores(guid, 1, 1);
+			session = await this.Relogin(session, guid);
 			Assert.Equal(3, Bonus(await ClaimTask(session, 2118, 1)).QueryInt("5212"));
 
-			// The run began yesterday and has just ended: groups 1 and 2 are open, 3 is not.
-			Theme theme = role.GetTheme(2118);
+			// The run began yesterday and has just ended: groups 1 and 2 are open, 3 is not (mail 0 is the camp's).
+			Theme theme = RoleOf(guid).GetTheme(2118);
 			theme.Set("start", (long)DateMgr.Game.GetDayStartTime() - 86400);
 			theme.Set("end", DateMgr.Game.Now);
 			session = await this.Relogin(session, guid);
 			List<DData> mails = await Mails(guid);
-			Assert.Equal(1, mails[0].QueryInt("5211"));
-			Assert.Equal(8, mails[1].QueryInt("5212"));
-			Assert.Equal(2, mails.Count);
+			Assert.Equal(1, mails[1].QueryInt("5211"));
+			Assert.Equal(8, mails[2].QueryInt("5212"));
+			Assert.Equal(3, mails.Count);
 		}, NewGuid());
 	}
 }
