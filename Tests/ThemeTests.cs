@@ -174,6 +174,8 @@ namespace Tests
 			var wish = (SpringOutingWish)RoleOf(guid).GetTheme(2114);
 			Assert.Equal(6, RoleOf(guid).GetTaskProg(Role.ChargeTask));
 			Assert.Equal(2, wish.SelectBonus);
+			Assert.Equal(nameof(Localize.Data_Error), Err(await Claim(session, 2114, 1)));
+			Assert.Equal(0, RoleOf(guid).GetItemNum(5207));
 
 			wish.StepDay -= 86400;
 			session = await this.Relogin(session, guid);
