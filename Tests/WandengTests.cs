@@ -65,6 +65,16 @@ namespace Tests
 			await Task.Delay(50);
 		}
 
+		/// <summary>
+		/// The legion component added again as the start adds it, until it has loaded the legion.
+		/// </summary>
+		internal static async ETTask RestartLegions(string legion)
+		{
+			LegionComponent.Instance.Dispose();
+			Game.Scene.AddComponent<LegionComponent>();
+			await Until(() => LegionComponent.Instance.GetLegion(legion) != null);
+		}
+
 		private Task Run(int count, int members, Func<Ctx, ETTask> test) => Run(this.fixture, count, members, test);
 
 		internal static async Task Run(ProgramFixture fixture, int count, int members, Func<Ctx, ETTask> test)
@@ -220,6 +230,14 @@ namespace Tests
 		{
 			return (await Redis.USER.GetHashAllAsync(RedisMailBox.GetHashId(guid, "m"))).Values.Select(v => RepairTests.Attach(DData.RestoreJson(v))).ToArray();
 		}
+
+		[Fact]
+		public Task AGuardWinAfterARestartAddsToTheDaysRoster() => Run(1, 1, async ctx =>
+		{
+			await RestartLegions(ctx.Legion);
+			DData guard = await PlayAndBalance(ctx, 0, "guard");
+			Assert.True(guard.QueryData("guard").QueryBoolean("contributionAdded"), guard.ToString());
+		});
 
 		[Fact]
 		public Task CommandsNeedTheOpenActivity() => Run(1, 0, async ctx =>

@@ -132,6 +132,34 @@ namespace Tests
 		});
 
 		[Fact]
+		public async Task AStoredLegionIsKeptOnItsHomeServerFromTheStart()
+		{
+			string legion = NewGuid(), guid = NewGuid();
+			try
+			{
+				await this.fixture.Run(async () =>
+				{
+					try
+					{
+						long day = DateMgr.Game.GetDayStartTime();
+						await Redis.USER.SafeSetHashAsync($"legion:{legion}:members", guid, new DData("joinTime", day, "dist", App.DistId).ToRedis());
+						await RestartLegions(legion);
+						DData identity = await Send(17413, new DData("legion", legion, "guid", guid, "id", Activity, "start", day, "end", day + 86400, "day", day));
+						Assert.Equal((legion + ":1", day), (identity.QueryString("token"), identity.QueryLong("joinTime")));
+					}
+					finally
+					{
+						LegionComponent.Instance.Legions.Remove(legion);
+					}
+				});
+			}
+			finally
+			{
+				ProgramFixture.DeleteKeys($"legion:{legion}:*");
+			}
+		}
+
+		[Fact]
 		public Task TheGameServerFencesItsDeliveriesAndWritesRankMailsOnce() => Run(this.fixture, 1, 0, async ctx =>
 		{
 			DData fence = Args(ctx, "through", ctx.Day + 72000);

@@ -150,6 +150,7 @@ namespace ETHotfix
                     "members", members, "name", legion.Name);
                 records.SetData(guid, WandengSettings.Copy(snapshot));
                 ((DObject)legion.Profile).SetData("wdSnapshots", records);
+                legion.SaveAsync().Coroutine();
                 SendMemberEvent(SnapshotOpcode, snapshot).Coroutine();
             }
         }

@@ -73,6 +73,7 @@ namespace ETHotfix
             }
             members.SetData(guid, member);
             ((DObject)legion.Profile).SetData("wdGuardAuthority", state);
+            legion.SaveAsync().Coroutine();
             return Identity(legion, member);
         }
 
@@ -91,6 +92,7 @@ namespace ETHotfix
                 SetIdentity(legion, state, member, joinTime);
                 members.SetData(guid, member);
                 ((DObject)legion.Profile).SetData("wdGuardAuthority", state);
+                legion.SaveAsync().Coroutine();
             }
             return Identity(legion, member);
         }

@@ -57,7 +57,7 @@ namespace ETModel
 		/// Whether the legion was made on this server: its guid is a UID of this app (at most 12
 		/// base 36 digits).
 		/// </summary>
-		private static bool IsHome(string guid) => guid.Length <= 12 && guid.All(char.IsAsciiLetterOrDigit) && RadixHelper.AppId(guid) == App.AppId;
+		public static bool IsHome(string guid) => guid.Length <= 12 && guid.All(char.IsAsciiLetterOrDigit) && RadixHelper.AppId(guid) == App.AppId;
 
 		protected override void Import(DData data)
 		{
@@ -66,7 +66,8 @@ namespace ETModel
 		}
 
 		/// <summary>
-		/// The role joins now; the caller saves the legion and the role.
+		/// The role joins now; the caller saves the role. On its home server the legion is saved
+		/// with the change (WandengGameBridge.Member); elsewhere the caller saves it.
 		/// </summary>
 		public void Join(Role role)
 		{
@@ -78,7 +79,8 @@ namespace ETModel
 		}
 
 		/// <summary>
-		/// The role leaves; the caller saves the legion and the role.
+		/// The role leaves; the caller saves the role. On its home server the legion is saved with
+		/// the change (WandengGameBridge.Member); elsewhere the caller saves it.
 		/// </summary>
 		public void Leave(Role role)
 		{
@@ -195,7 +197,8 @@ namespace ETModel
 	}
 
 	/// <summary>
-	/// The legions whose home server this is, by guid, as loaded (Legion.LoadAsync).
+	/// The legions whose home server this is, by guid: the stored ones loaded at the start
+	/// (LegionSystem.LoadAsync), a new one as Legion.LoadAsync first loads it.
 	/// </summary>
 	public class LegionComponent : SingleComponent<LegionComponent>
 	{

@@ -83,6 +83,23 @@ namespace ETModel
 			return fields.Select(f => (string)f).ToList();
 		}
 
+		/// <summary>
+		/// The keys that match pattern (e.g. "legion:*"), scanned a batch at a time.
+		/// </summary>
+		public async ETTask<List<string>> ScanKeysAsync(string pattern)
+		{
+			var keys = new List<string>();
+			string cursor = "0";
+			do
+			{
+				var reply = (RedisResult[])await db.ExecuteAsync("SCAN", cursor, "MATCH", pattern, "COUNT", 1000);
+				cursor = (string)reply[0];
+				keys.AddRange(((RedisResult[])reply[1]).Select(k => (string)k));
+			}
+			while (cursor != "0");
+			return keys;
+		}
+
 		public async ETTask<Dictionary<string, string>> GetHashAllAsync(string key)
 		{
 			HashEntry[] entries = await db.HashGetAllAsync(key);
