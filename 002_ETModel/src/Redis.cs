@@ -84,19 +84,16 @@ namespace ETModel
 		}
 
 		/// <summary>
-		/// The keys that match pattern (e.g. "legion:*"), scanned a batch at a time.
+		/// The keys that match pattern (e.g. "legion:*"), scanned a page at a time.
 		/// </summary>
 		public async ETTask<List<string>> ScanKeysAsync(string pattern)
 		{
 			var keys = new List<string>();
-			string cursor = "0";
-			do
+			IServer server = db.Multiplexer.GetServer(db.Multiplexer.GetEndPoints()[0]);
+			await foreach (RedisKey key in server.KeysAsync(db.Database, pattern))
 			{
-				var reply = (RedisResult[])await db.ExecuteAsync("SCAN", cursor, "MATCH", pattern, "COUNT", 1000);
-				cursor = (string)reply[0];
-				keys.AddRange(((RedisResult[])reply[1]).Select(k => (string)k));
+				keys.Add(key);
 			}
-			while (cursor != "0");
 			return keys;
 		}
 
