@@ -90,12 +90,16 @@ namespace Tests
 			HttpResponseMessage prefix = await client.PostAsync(root + "cmd/Nope", new StringContent("{}", System.Text.Encoding.UTF8, "application/json"));
 			HttpResponseMessage missing = await client.GetAsync(root + "cmd/Get");
 			HttpResponseMessage wrongMethod = await client.PutAsync(root + "cmd/Get", new StringContent("{}"));
+			// A form's encoded & and = stay in their values.
+			HttpResponseMessage form = await client.PostAsync(root + "cmd/Set", new StringContent("key=a%26b&value=c%3Dd", System.Text.Encoding.UTF8, "application/x-www-form-urlencoded"));
 
 			Assert.Equal(HttpStatusCode.OK, exact.StatusCode);
 			Assert.NotNull(DData.RestoreJson(await exact.Content.ReadAsStringAsync()).QueryString("RemoteEndPoint"));
 			Assert.Equal("unknown cmd Nope", DData.RestoreJson(await prefix.Content.ReadAsStringAsync()).QueryString("msg"));
 			Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
 			Assert.Equal(HttpStatusCode.MethodNotAllowed, wrongMethod.StatusCode);
+			DData set = DData.RestoreJson(await form.Content.ReadAsStringAsync());
+			Assert.Equal(("a&b", "c=d"), (set.QueryString("key"), set.QueryString("value")));
 		}
 
 		private static void DeleteLoginKeys(int dist, params string[] accounts)

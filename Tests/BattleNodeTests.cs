@@ -67,6 +67,17 @@ namespace Tests
 		});
 
 		[Fact]
+		public Task AChargeStoppedInItsDelayGivesBackTheCastersState() => Battle(Team(117), Team(1), (battle, own, enemy) =>
+		{
+			Frames(battle, 1);
+			Assert.Equal(UnitState.Run, own(0).UnitState);
+			enemy(0).ForceDead(own(0).Id, 0);
+			Frames(battle, 1);
+			Assert.True(battle.IsOver);
+			Assert.Equal(UnitState.Idle, own(0).UnitState);
+		});
+
+		[Fact]
 		public Task CostShieldTakesHalfTheShieldAndCountsItForTheCaster() => Battle(Team(102), Team(6), (battle, own, enemy) =>
 		{
 			Frames(battle, 1);
@@ -190,6 +201,16 @@ namespace Tests
 			Assert.False(target.BuffComponent.ExistBuffByRefId(1001));
 			Assert.Equal(0, own(0).UnitData.MutinyNum);
 			Assert.Null(own(0).BattleData.QueryString("Motion_Idle"));
+		});
+
+		[Fact]
+		public Task MutinyWithoutBuffsTurnsTheTargetAndUndoesIt() => Battle(Team(116), Team(1, 1), (battle, own, enemy) =>
+		{
+			Frames(battle, 1);
+			var target = enemy(0);
+			Assert.False(target.IsEnemy);
+			Frames(battle, 5);
+			Assert.True(target.IsEnemy);
 		});
 
 		[Fact]

@@ -80,7 +80,7 @@ namespace Tests
 		[Fact]
 		public void HttpParamsAreReadAsStrings()
 		{
-			DData data = DData.RestoreHttpParam("a=1&b=x y&c=");
+			DData data = DData.RestoreHttpParam("a=1&b=x y&c=", System.Text.Encoding.UTF8);
 			Assert.Equal(1, data.QueryInt("a"));
 			Assert.Equal("x y", data.QueryString("b"));
 			Assert.Equal("", data.QueryString("c"));

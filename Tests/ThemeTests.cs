@@ -237,9 +237,13 @@ namespace Tests
 		[Fact]
 		public Task TaskTrainClaimsAGroupAndMailsTheOpenGroupsAtTheEnd() => Play(async (session, guid) =>
 		{
+			// Task 4 (type 34, met by the run's progress) is claimed on its own, once it is finished and only once.
+			Assert.Equal(nameof(Localize.Data_Error), Err(await ClaimTask(session, 2118, 4)));
 			await PushTrainScores(guid, 1, 1);
 			session = await this.Relogin(session, guid);
 			Assert.Equal(3, Bonus(await ClaimTask(session, 2118, 1)).QueryInt("5212"));
+			Assert.Equal(32, Bonus(await ClaimTask(session, 2118, 4)).QueryInt("5212"));
+			Assert.Equal(nameof(Localize.Data_Error), Err(await ClaimTask(session, 2118, 4)));
 
 			// The run began yesterday and has just ended: groups 1 and 2 are open, 3 is not (mail 0 is the camp's).
 			Theme theme = RoleOf(guid).GetTheme(2118);

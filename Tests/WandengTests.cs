@@ -328,6 +328,23 @@ namespace Tests
 		});
 
 		[Fact]
+		public Task BlessingsSetWhileTheZoneIsAskedAreKept() => Run(1, 1, async ctx =>
+		{
+			// While the login's refresh deals the guards, and while info asks for the day.
+			Player player = ctx.Role(0).Player;
+			ETTask refresh = WandengService.RefreshDaily(ctx.Role(0));
+			ETTask<DData> prepare = RoleCommand.Dispatch(player, 1831, new DData("blessings", new[] { 11, 0, 0, 0, 0, 0, 0 }));
+			await refresh;
+			await prepare;
+			DData state = ((Wandeng)ctx.Role(0).GetThemeByType(263)).State;
+			Assert.Equal((3, 11), (state.QueryData("guards").Count, state.QueryIntArray("blessings")[0]));
+			ETTask<DData> info = RoleCommand.Dispatch(player, 1830, new DData());
+			prepare = RoleCommand.Dispatch(player, 1831, new DData("blessings", new[] { 11, 21, 0, 0, 0, 0, 0 }));
+			await prepare;
+			Assert.Equal(new[] { 11, 21, 0, 0, 0, 0, 0 }, (await info).QueryData("state").QueryIntArray("blessings"));
+		});
+
+		[Fact]
 		public Task ALoginInTheGuardWindowDealsTheGuards() => Run(1, 1, async ctx =>
 		{
 			Assert.Equal(0, ((Wandeng)ctx.Role(0).GetThemeByType(263)).State.QueryData("guards").Count);

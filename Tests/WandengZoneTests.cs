@@ -50,16 +50,17 @@ namespace Tests
 				Assert.Equal("invalid_day", Reason(await Send(msgId, Args(ctx, "day", ctx.Day + 1))));
 				Assert.Equal("invalid_day", Reason(await Send(msgId, Args(ctx, "day", ctx.Start + 7 * 86400))));
 			}
-			foreach (ushort msgId in new ushort[] { 17406, 17407, 17412 })
-			{
-				Assert.Equal("wrong_period", Reason(await Send(msgId, new DData("id", Activity, "start", 0L))));
-			}
+			// Start 0 is the running period.
+			Assert.Equal(ctx.Day + 72000, (await Send(17412, new DData("id", Activity, "start", 0L, "through", ctx.Day + 72000))).QueryLong("through"));
 		});
 
 		[Fact]
 		public Task ScoresRankUntilTheWeeksEndLocksThem() => Run(this.fixture, 2, 0, async ctx =>
 		{
 			string[] g = ctx.Guids;
+			// The first is of a server the zone does not know: its mail fails, the others' go out.
+			string stranger = RadixHelper.Guid((99L << 47) | Random.Shared.NextInt64(1L << 32));
+			Assert.False((await Send(17407, Args(ctx, "guid", stranger, "level", 3, "at", ctx.Day + 50))).QueryBoolean("duplicate"));
 			Assert.False((await Send(17407, Args(ctx, "guid", g[0], "level", 2, "at", ctx.Day + 100))).QueryBoolean("duplicate"));
 			Assert.True((await Send(17407, Args(ctx, "guid", g[0], "level", 1, "at", ctx.Day + 200))).QueryBoolean("duplicate"));
 			Assert.Equal("invalid_score", Reason(await Send(17407, Args(ctx, "guid", g[1], "level", 0, "at", ctx.Day + 100))));
@@ -67,8 +68,8 @@ namespace Tests
 			Assert.False((await Send(17407, Args(ctx, "guid", g[1], "level", 3, "at", ctx.Day + 300))).QueryBoolean("duplicate"));
 			Assert.Equal("invalid_rank_kind", Reason(await Send(17406, Args(ctx, "kind", "dist"))));
 			DData ranks = await Send(17406, Args(ctx, "kind", "player", "target", g[0]));
-			Assert.Equal(new[] { g[1], g[0] }, ranks.QueryDataArray("entries").Select(e => e.QueryString("guid")));
-			Assert.Equal((2, 2L), (ranks.QueryData("self").QueryInt("rank"), ranks.QueryData("self").QueryLong("score")));
+			Assert.Equal(new[] { stranger, g[1], g[0] }, ranks.QueryDataArray("entries").Select(e => e.QueryString("guid")));
+			Assert.Equal((3, 2L), (ranks.QueryData("self").QueryInt("rank"), ranks.QueryData("self").QueryLong("score")));
 
 			DateMgr.Game.Offset += ctx.Start + 7 * 86400 + 5 - DateMgr.Game.Now;
 			await Until(() => Zone.Module.GetValue(Activity, ctx.Start).GetRankState().QueryData("rewardSent")?.Count == 2);

@@ -80,8 +80,17 @@ namespace ETHotfix
 
             if (Data.DelayTime > 0)
             {
-                if (!await tree.BattleField.FrameTimer.WaitAsync(FixHelper.MicroSec(Data.DelayTime))) return false;
-                if (UnAvailable) return false;
+                // A charge stopped during its delay gives the target back its state, as at the end.
+                if (!await tree.BattleField.FrameTimer.WaitAsync(FixHelper.MicroSec(Data.DelayTime)) || UnAvailable)
+                {
+                    if (!target.IsDie)
+                    {
+                        if (!string.IsNullOrEmpty(Data.AnimName)) target.BattleData.SetOther("Motion_Move", string.Empty);
+                        target.SetUnitState(UnitState.Idle);
+                        target.RefreshCustomeAI(false);
+                    }
+                    return false;
+                }
             }
 
             #region 移动端更新逻辑

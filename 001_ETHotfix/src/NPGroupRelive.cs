@@ -109,9 +109,8 @@ namespace ETHotfix
                 else
                 {
                     reliveDieCounts[i] = target.DieCount;
+                    reliveNum++;
                 }
-
-                reliveNum++;
             }
 
             startRelive?.Invoke();
@@ -228,9 +227,9 @@ namespace ETHotfix
                 target.BattleField.BattleInfo.AddLog($"复活{SingleComponent<UnitHelper>.Instance.GetUnitFullName(target.UnitId)}用时{LiveTime}秒");
             }
 
-            // A revived armour unit widens the castle display by its body width, and the battle
-            // limits are recalculated.
-            if (target.IsArmor)
+            // A revived armour unit, alive since Execute2, widens the castle display by its body
+            // width, and the battle limits are recalculated.
+            if (target.IsArmor && !target.IsDie && target.DieCount == reliveDieCount)
             {
                 var dis = target.Castle?.UnitData.DisplayCfg;
                 if (dis != null)

@@ -54,10 +54,10 @@ namespace ETHotfix
 			// Otherwise only the duration below is refreshed.
 			if (battleField.BattleUnit.GetMutinyTime(target.Id) < 0)
 			{
-				SingleComponent<SkillHelper>.Instance.AddBuffs(runtimeTree, skillData, target, BuffList.List, skillData.Unit);
-				// IsAdd is false for this start trigger and is set true before the matching end
+				SingleComponent<SkillHelper>.Instance.AddBuffs(runtimeTree, skillData, target, BuffList?.List, skillData.Unit);
+				// IsAdd is true for this start trigger and is set false before the matching end
 				// trigger.
-				releaseData.SetBoolean("IsAdd", false);
+				releaseData.SetBoolean("IsAdd", true);
 				skillData.SkillComponent?.OnTriggerSkill(RefTriggerType.Buff, releaseID, target);
 				skillData.Unit.UnitData.Ability.AddAbility(AbilityTag.倒戈状态, 1);
 				bool existAnim = !string.IsNullOrEmpty(ChangeAnim.IdleAnim);
@@ -72,7 +72,7 @@ namespace ETHotfix
 				target.UnitData.MutinyOverAction = () => 
 				{
 					// The buffs are removed first, even if the release or skill is already gone.
-					SingleComponent<SkillHelper>.Instance.RemoveBuffs(target, BuffList.List, true);
+					SingleComponent<SkillHelper>.Instance.RemoveBuffs(target, BuffList?.List, true);
 					if (GlobalConstant.PrintBattleLog)
 					{
 						battleField.BattleInfo.AddLog($"[{SingleComponent<UnitHelper>.Instance.GetUnitFullName(target.UnitId)}]结束倒戈", target.IsEnemy);
@@ -102,7 +102,7 @@ namespace ETHotfix
 					{
 						return;
 					}
-					releaseData.SetBoolean("IsAdd", true);
+					releaseData.SetBoolean("IsAdd", false);
 					skillData.SkillComponent?.OnTriggerSkill(RefTriggerType.Buff, releaseID, target);
 					battleField.SkillRelease?.RefRelease(releaseID);
 				};

@@ -198,8 +198,9 @@ namespace ETHotfix
             }
             var teamGroups = unit.TeamData.Groups;
             // The raw steps are applied in bulk only when the group count and value count equal
-            // those captured in Create. Otherwise the team has values the plan did not see.
-            if (teamGroups.Groups.Count == m_GroupCount && CountAttrs(teamGroups) == m_Values.Count)
+            // those captured in Create and every value is covered. Otherwise the team has values
+            // the plan did not see.
+            if (teamGroups.Groups.Count == m_GroupCount && CountAttrs(teamGroups) == m_Values.Count && CountCovered(teamGroups) == m_Values.Count)
             {
                 var rawSteps = view.RawSteps;
                 for (int i = 0; i < rawSteps.Count; i++)
@@ -260,11 +261,27 @@ namespace ETHotfix
                     }
                 }
             }
-            // Raw steps whose values were not reached in the walk are still applied.
+            // Raw steps whose values were not reached in the walk are still applied, while the
+            // team still holds their values.
             for (; index < rawSteps.Count; ++index)
             {
-                ApplyRaw(unitAttr, attrs, rawSteps[index]);
+                if (HasValue(groups, rawSteps[index].Value))
+                {
+                    ApplyRaw(unitAttr, attrs, rawSteps[index]);
+                }
             }
+        }
+
+        private static bool HasValue(AttrGroups groups, PropertyValue value)
+        {
+            foreach (var kv in groups.Groups)
+            {
+                if (kv.Value.Attrs.ContainsValue(value))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>对方案未覆盖的队伍属性走原刷新路径。</summary>
@@ -302,6 +319,22 @@ namespace ETHotfix
             foreach (var kv in groups.Groups)
             {
                 count += kv.Value.Attrs.Count;
+            }
+            return count;
+        }
+
+        private int CountCovered(AttrGroups groups)
+        {
+            int count = 0;
+            foreach (var kv in groups.Groups)
+            {
+                foreach (var kv2 in kv.Value.Attrs)
+                {
+                    if (m_Covered.ContainsKey(kv2.Value.IID))
+                    {
+                        count++;
+                    }
+                }
             }
             return count;
         }

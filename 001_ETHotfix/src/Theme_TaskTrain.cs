@@ -59,8 +59,10 @@ namespace ETHotfix
             if (theme == null) return "Activity_Expired";
 
             var target = theme.GetTaskConfig(task);
+            if (target == null) return Localize.Data_Error;
             if (target.TaskId == 34)
             {
+                if (theme.IsTaskBonused(task) || !theme.IsTaskFinish(task)) return Localize.Data_Error;
                 theme.SetTaskBonused(task);
                 role.GiveBonus(target.GetBonusInfos(), Name);
 

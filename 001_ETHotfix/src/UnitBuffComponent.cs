@@ -230,7 +230,6 @@ namespace ETHotfix
                     if (m_Unit.UnitData.IsCastle)
                     {
                         buffs = refBuffs.GetBuffs(AttrBuffType.EnemyCastleBuff);
-						AddTeamBuff(buffs, teamData);
 					}
                     else if (m_Unit.UnitData.IsHero)
                     {
@@ -656,12 +655,12 @@ namespace ETHotfix
                     }
                     BattleField.MsgManager.Publish<long, int>("RefreshResistControl", m_Unit.Id, value);
                     m_Unit.BattleUnitData.UpdateBuff(buffId, value, true);
-					buffData?.Dispose();
                     if (GlobalConstant.PrintBattleLog)
                     {
                         string appendStr = isVerify ? $", 剩余次数： {value}" : string.Empty;
 						m_Unit.BattleField.BattleInfo.AddLog($"[{SingleComponent<UnitHelper>.Instance.GetUnitFullName(m_Unit.UnitId)}]抵挡控制 {buffData?.Config.BuffType.ToString() ?? "击退"}{appendStr}", m_Unit.IsEnemy);
 					}
+					buffData?.Dispose();
 				}
 				if (value <= 0)
 				{
@@ -1209,7 +1208,8 @@ namespace ETHotfix
             List<long> list = GetBuffList(buffType);
             if(list != null)
             {
-                for (int i = 0; i < list.Count; i++)
+                // Backwards, as a disposed buff leaves the list and an emptied list is pooled.
+                for (int i = list.Count - 1; i >= 0; i--)
                 {
                     BuffData buffData = GetBuff(list[i]);
                     if (buffData != null && buffData.IsActive)

@@ -120,7 +120,8 @@ namespace ETHotfix
             DData today = await QueryDaily(role, theme, day);
             if (!Accepted(today)) return Error("万灯战区数据暂不可用：" + today?.QueryString("reason"));
             // Daily wins and the win count are taken from the zone on every Info call, overriding
-            // the local values.
+            // the local values; the rest is the state as it is after the query.
+            state = WandengSettings.Copy(theme.State);
             state.SetInt("dailyWins", today.QueryData("dayInfo").QueryInt("dailyWins"));
             state.SetInt("wins", today.QueryData("role").QueryInt("wins"));
             theme.State = state;
@@ -301,6 +302,10 @@ namespace ETHotfix
                     // The version comes from an id generator, so every newly generated guard
                     // differs from any version a client already holds.
                     guard.SetString("version", ETModel.IdGenerater.GenerateId().ToString());
+                    // The guard goes into the state as it is now, keeping what changed during the
+                    // creation.
+                    state = WandengSettings.Copy(theme.State);
+                    guards = WandengSettings.Copy(state.QueryData("guards"));
                     guards.SetData(key, guard);
                     state.SetString("lastGuard", guard.QueryString("fingerprint"));
                     state.SetData("guards", guards);
@@ -666,6 +671,11 @@ namespace ETHotfix
             // The claimed result is saved to the theme's Redis hash before the state changes and
             // the bonus is given.
             await SaveRewardMark(hash, new DData(theme.Index, themeUpdate));
+            // The claim goes into the state as it is after the save.
+            state = WandengSettings.Copy(theme.State);
+            boxBonuses = WandengSettings.Copy(state.QueryData("boxBonuses"));
+            boxBonuses.SetData(dayKey, WandengSettings.Copy(result));
+            state.SetData("boxBonuses", boxBonuses);
             theme.State = state;
             WandengSettings.Give(role, result.QueryData("bonus"));
             return result;

@@ -61,6 +61,7 @@ namespace ETHotfix
 		private WandengData GetRequestData(DData args)
 		{
 			long start = args.QueryLong("start", 0);
+			if(start <= 0) args.SetLong("start", start = StartTime);
 			WandengData data = GetData(start);
 			if(data == null || Config.Disable || !Api.Zone.IsWorking(start)) return null;
 			return data;
@@ -863,7 +864,16 @@ namespace ETHotfix
 								"guid", member.Key, "dist", ((DData)member.Value).QueryInt("dist", 0), "rank", ranked.QueryInt("rank", 0), "score", ranked.QueryLong("score", 0),
 								"legion", kind == "legion" ? ranked.QueryString("guid", null) : string.Empty);
 							// 邮件送达未确认返回前不持久保存已发送；重启后的同一地址会继续重试。
-							await SendRankMail(record);
+							// A recipient that fails is left unsent for the next scan; the others go on.
+							try
+							{
+								await SendRankMail(record);
+							}
+							catch (Exception e)
+							{
+								Log.Error(e);
+								continue;
+							}
 							// Reached only after the target server confirmed the write, or when
 							// the rank had no reward row, so such recipients are marked too.
 							sent.SetBoolean(key, true);

@@ -95,7 +95,7 @@ namespace ETModel
 
 		private static DData ParseFormData(string rawData, Encoding encoding)
 		{
-			return DData.RestoreHttpParam(System.Web.HttpUtility.UrlDecode(rawData, encoding));
+			return DData.RestoreHttpParam(rawData, encoding);
 		}
 	
 		protected static string GetPostData(HttpListenerRequest request)

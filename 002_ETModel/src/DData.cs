@@ -673,9 +673,10 @@ namespace ETModel
 		}
 
 		/// <summary>
-		/// Reads an already URL-decoded form such as "a=1&amp;b=x"; every value is a string.
+		/// Reads a URL-encoded form such as "a=1&amp;b=x%26y", each key and value decoded after the
+		/// split; every value is a string.
 		/// </summary>
-		public static DData RestoreHttpParam(string query)
+		public static DData RestoreHttpParam(string query, Encoding encoding)
 		{
 			var data = new DData();
 			foreach (string pair in query.Split('&', StringSplitOptions.RemoveEmptyEntries))
@@ -683,11 +684,11 @@ namespace ETModel
 				int eq = pair.IndexOf('=');
 				if (eq < 0)
 				{
-					data.map[pair] = "";
+					data.map[System.Web.HttpUtility.UrlDecode(pair, encoding)] = "";
 				}
 				else
 				{
-					data.map[pair.Substring(0, eq)] = pair.Substring(eq + 1);
+					data.map[System.Web.HttpUtility.UrlDecode(pair.Substring(0, eq), encoding)] = System.Web.HttpUtility.UrlDecode(pair.Substring(eq + 1), encoding);
 				}
 			}
 			return data;

@@ -280,7 +280,7 @@ namespace ETModel
 				        {
 					        // Only this case sets ContentType; every other result type leaves it
 					        // unset.
-					        context.Response.ContentType = content.Headers.ContentType.ToString();
+					        context.Response.ContentType = content.Headers.ContentType?.ToString();
 					        responseStr = await content.ReadAsStringAsync();
 				        }
 
