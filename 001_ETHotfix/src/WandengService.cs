@@ -115,13 +115,12 @@ namespace ETHotfix
         public static async ETModel.ETTask<DData> Info(ETModel.Player player, ETModel.Wandeng theme, DData args)
         {
             ETModel.Role role = player.Role;
-            DData state = WandengSettings.Copy(theme.State);
-            long day = state.QueryLong("day");
+            long day = theme.State.QueryLong("day");
             DData today = await QueryDaily(role, theme, day);
             if (!Accepted(today)) return Error("万灯战区数据暂不可用：" + today?.QueryString("reason"));
             // Daily wins and the win count are taken from the zone on every Info call, overriding
             // the local values; the rest is the state as it is after the query.
-            state = WandengSettings.Copy(theme.State);
+            DData state = WandengSettings.Copy(theme.State);
             state.SetInt("dailyWins", today.QueryData("dayInfo").QueryInt("dailyWins"));
             state.SetInt("wins", today.QueryData("role").QueryInt("wins"));
             theme.State = state;
