@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_A2M_ADMIN_OPER : AInnerCommand
     {
-        public override ushort MsgID => 1006;
+        public override ushort MsgID => IMSGID.CMD_A2M_ADMIN_OPER;
 
         public override ETTask<DData> Handle(DData args)
         {

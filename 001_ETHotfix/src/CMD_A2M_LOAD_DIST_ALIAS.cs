@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_A2M_LOAD_DIST_ALIAS : AInnerCommand
 	{
-		public override ushort MsgID => 1010;
+		public override ushort MsgID => IMSGID.CMD_A2M_LOAD_DIST_ALIAS;
 
 		/// <summary>
 		/// The dist alias component builds the reply. The payload is passed through unchanged.

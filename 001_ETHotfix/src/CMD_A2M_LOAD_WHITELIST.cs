@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_A2M_LOAD_WHITELIST : AInnerCommand
 	{
-		public override ushort MsgID => 1008;
+		public override ushort MsgID => IMSGID.CMD_A2M_LOAD_WHITELIST;
 
 		/// <summary>
 		/// The whitelist component builds the reply. The payload is passed through unchanged.

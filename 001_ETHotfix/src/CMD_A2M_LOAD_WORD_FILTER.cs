@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_A2M_LOAD_WORD_FILTER : AInnerCommand
 	{
-		public override ushort MsgID => 1009;
+		public override ushort MsgID => IMSGID.CMD_A2M_LOAD_WORD_FILTER;
 
 		/// <summary>
 		/// The word filter component builds the reply. The payload is passed through unchanged.

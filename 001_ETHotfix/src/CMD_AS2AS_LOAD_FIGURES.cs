@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_AS2AS_LOAD_FIGURES : AInnerCommand
     {
-        public override ushort MsgID => 10001;
+        public override ushort MsgID => IMSGID.CMD_AS2AS_LOAD_FIGURES;
 
         /// <summary>
         /// Raw payload passed through. The figure component does the loading and builds the reply.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_AS2AS_REFRESH_LATEST_FIGURES : AInnerCommand
     {
-        public override ushort MsgID => 10027;
+        public override ushort MsgID => IMSGID.CMD_AS2AS_REFRESH_LATEST_FIGURES;
 
         /// <summary>
         /// Server-to-server form. 10029 is the game-server form of the same refresh.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_CS2G_WANDENG_FENCE : AInnerCommand
     {
-        public override ushort MsgID => 17402;
+        public override ushort MsgID => IMSGID.CMD_CS2G_WANDENG_FENCE;
         public override ETTask<DData> Handle(DData args) { return WandengGameBridge.Fence(args); }
     }
 }

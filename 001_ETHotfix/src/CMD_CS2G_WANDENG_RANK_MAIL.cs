@@ -30,7 +30,7 @@ return version
     /// </summary>
     public sealed class CMD_CS2G_WANDENG_RANK_MAIL : AInnerCommand
     {
-        public override ushort MsgID => 17403;
+        public override ushort MsgID => IMSGID.CMD_CS2G_WANDENG_RANK_MAIL;
 
         public override async ETTask<DData> Handle(DData args)
         {

@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_D2L_LOGIN_USER : AInnerCommand
 	{
-		public override ushort MsgID => 4015;
+		public override ushort MsgID => IMSGID.CMD_D2L_LOGIN_USER;
 
 		/// <summary>
 		/// Raw payload passed through. The login component decides and replies.

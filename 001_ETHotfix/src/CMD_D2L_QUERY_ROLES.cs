@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_D2L_QUERY_ROLES : AInnerCommand
 	{
-		public override ushort MsgID => 4010;
+		public override ushort MsgID => IMSGID.CMD_D2L_QUERY_ROLES;
 
 		/// <summary>
 		/// Raw payload passed through. The login component builds the role-count reply.

@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_G2AS_QUERY_FIGURES : AInnerCommand
 	{
-		public override ushort MsgID => 10004;
+		public override ushort MsgID => IMSGID.CMD_G2AS_QUERY_FIGURES;
 
 		/// <summary>
 		/// Query only. The refreshing variant is 10029.

@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_G2AS_REFRESH_LATEST_FIGURES : AInnerCommand
 	{
-		public override ushort MsgID => 10029;
+		public override ushort MsgID => IMSGID.CMD_G2AS_REFRESH_LATEST_FIGURES;
 
 		/// <summary>
 		/// Game-server form of 10027. The reply is whatever the figure component returns.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_TACTICAL_TRIAL_BATTLE : AInnerCommand
     {
-        public override ushort MsgID => 17307;
+        public override ushort MsgID => IMSGID.CMD_G2CS_TACTICAL_TRIAL_BATTLE;
 
         /// <summary>
         /// Battle start is delegated. Battle results are submitted separately through 17308.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_TACTICAL_TRIAL_CANCEL : AInnerCommand
     {
-        public override ushort MsgID => 17309;
+        public override ushort MsgID => IMSGID.CMD_G2CS_TACTICAL_TRIAL_CANCEL;
 
         /// <summary>
         /// Cancels a match requested through 17302. The trial system's reply is returned.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_TACTICAL_TRIAL_DAILY : AInnerCommand
     {
-        public override ushort MsgID => 17305;
+        public override ushort MsgID => IMSGID.CMD_G2CS_TACTICAL_TRIAL_DAILY;
 
         /// <summary>
         /// Daily settlement runs in the trial system. This handler only awaits and returns.

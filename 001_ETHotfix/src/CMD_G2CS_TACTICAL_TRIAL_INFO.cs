@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_TACTICAL_TRIAL_INFO : AInnerCommand
     {
-        public override ushort MsgID => 17301;
+        public override ushort MsgID => IMSGID.CMD_G2CS_TACTICAL_TRIAL_INFO;
 
         /// <summary>
         /// Status is read through the zone theme component, and the reply is returned unchanged.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_TACTICAL_TRIAL_LIST : AInnerCommand
     {
-        public override ushort MsgID => 17303;
+        public override ushort MsgID => IMSGID.CMD_G2CS_TACTICAL_TRIAL_LIST;
 
         /// <summary>
         /// The candidate list comes straight from the trial system and is not altered here.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_TACTICAL_TRIAL_MATCH : AInnerCommand
     {
-        public override ushort MsgID => 17302;
+        public override ushort MsgID => IMSGID.CMD_G2CS_TACTICAL_TRIAL_MATCH;
 
         /// <summary>
         /// The result is returned as produced. Cancelling a match is handled separately by 17309.

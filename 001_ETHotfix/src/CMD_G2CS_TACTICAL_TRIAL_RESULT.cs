@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_TACTICAL_TRIAL_RESULT : AInnerCommand
     {
-        public override ushort MsgID => 17308;
+        public override ushort MsgID => IMSGID.CMD_G2CS_TACTICAL_TRIAL_RESULT;
 
         /// <summary>
         /// Settles a battle started through 17307. The reply is returned unchanged.

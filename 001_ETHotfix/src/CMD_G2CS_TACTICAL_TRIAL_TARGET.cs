@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_TACTICAL_TRIAL_TARGET : AInnerCommand
     {
-        public override ushort MsgID => 17306;
+        public override ushort MsgID => IMSGID.CMD_G2CS_TACTICAL_TRIAL_TARGET;
 
         /// <summary>
         /// Target reward settlement is done by the trial system, and the reply is passed through.

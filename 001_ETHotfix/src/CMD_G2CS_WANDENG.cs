@@ -9,7 +9,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2CS_WANDENG_QUERY : AInnerCommand
     {
-        public override ushort MsgID => 17405;
+        public override ushort MsgID => IMSGID.CMD_G2CS_WANDENG_QUERY;
 
         public override async ETTask<DData> Handle(DData args)
         {
@@ -24,7 +24,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2CS_WANDENG_RANK : AInnerCommand
     {
-        public override ushort MsgID => 17406;
+        public override ushort MsgID => IMSGID.CMD_G2CS_WANDENG_RANK;
 
         public override async ETTask<DData> Handle(DData args)
         {
@@ -38,7 +38,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2CS_WANDENG_SCORE : AInnerCommand
     {
-        public override ushort MsgID => 17407;
+        public override ushort MsgID => IMSGID.CMD_G2CS_WANDENG_SCORE;
 
         public override async ETTask<DData> Handle(DData args)
         {
@@ -52,7 +52,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2CS_WANDENG_BOX_BONUS : AInnerCommand
     {
-        public override ushort MsgID => 17408;
+        public override ushort MsgID => IMSGID.CMD_G2CS_WANDENG_BOX_BONUS;
 
         public override async ETTask<DData> Handle(DData args)
         {
@@ -66,7 +66,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2CS_WANDENG_SNAPSHOT : AInnerCommand
     {
-        public override ushort MsgID => 17409;
+        public override ushort MsgID => IMSGID.CMD_G2CS_WANDENG_SNAPSHOT;
 
         public override async ETTask<DData> Handle(DData args)
         {
@@ -80,7 +80,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2CS_WANDENG_MEMBER : AInnerCommand
     {
-        public override ushort MsgID => 17410;
+        public override ushort MsgID => IMSGID.CMD_G2CS_WANDENG_MEMBER;
 
         public override async ETTask<DData> Handle(DData args)
         {
@@ -94,7 +94,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2CS_WANDENG_GUARD_WIN : AInnerCommand
     {
-        public override ushort MsgID => 17411;
+        public override ushort MsgID => IMSGID.CMD_G2CS_WANDENG_GUARD_WIN;
 
         public override async ETTask<DData> Handle(DData args)
         {
@@ -108,7 +108,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2CS_WANDENG_FENCE_ACK : AInnerCommand
     {
-        public override ushort MsgID => 17412;
+        public override ushort MsgID => IMSGID.CMD_G2CS_WANDENG_FENCE_ACK;
 
         public override async ETTask<DData> Handle(DData args)
         {

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2G_WANDENG_CONFIRM : AInnerCommand
     {
-        public override ushort MsgID => 17414;
+        public override ushort MsgID => IMSGID.CMD_G2G_WANDENG_CONFIRM;
         public override ETTask<DData> Handle(DData args) { return WandengLegionService.Confirm(args); }
     }
 }

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public sealed class CMD_G2G_WANDENG_IDENTITY : AInnerCommand
     {
-        public override ushort MsgID => 17413;
+        public override ushort MsgID => IMSGID.CMD_G2G_WANDENG_IDENTITY;
         public override ETTask<DData> Handle(DData args) { return WandengLegionService.GetIdentity(args); }
     }
 }

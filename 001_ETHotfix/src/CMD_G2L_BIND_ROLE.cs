@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_G2L_BIND_ROLE : AInnerCommand
 	{
-		public override ushort MsgID => 4013;
+		public override ushort MsgID => IMSGID.CMD_G2L_BIND_ROLE;
 
 		public override ETTask<DData> Handle(DData args)
 		{

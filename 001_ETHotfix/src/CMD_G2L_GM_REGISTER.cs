@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_G2L_GM_REGISTER : AInnerCommand
 	{
-		public override ushort MsgID => 4002;
+		public override ushort MsgID => IMSGID.CMD_G2L_GM_REGISTER;
 
 		public override ETTask<DData> Handle(DData args)
 		{

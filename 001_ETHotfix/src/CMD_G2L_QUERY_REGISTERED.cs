@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_G2L_QUERY_REGISTERED : AInnerCommand
 	{
-		public override ushort MsgID => 4007;
+		public override ushort MsgID => IMSGID.CMD_G2L_QUERY_REGISTERED;
 
 		/// <summary>
 		/// Marked async but never awaits, so it completes synchronously. The reply is num set to

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2L_TRANSFER_ROLE : AInnerCommand
     {
-        public override ushort MsgID => 4014;
+        public override ushort MsgID => IMSGID.CMD_G2L_TRANSFER_ROLE;
 
         public override ETTask<DData> Handle(DData args)
         {

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_M2A_ADMIN_OPER : AInnerCommand
     {
-        public override ushort MsgID => 1005;
+        public override ushort MsgID => IMSGID.CMD_M2A_ADMIN_OPER;
 
         /// <summary>
         /// Request form of 1007. The admin handler's result goes back to the caller.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_M2A_QUERY_STATE : AInnerCommand
     {
-        public override ushort MsgID => 1002;
+        public override ushort MsgID => IMSGID.CMD_M2A_QUERY_STATE;
 
         /// <summary>
         /// The request payload is ignored, and the reply is built from server state alone.

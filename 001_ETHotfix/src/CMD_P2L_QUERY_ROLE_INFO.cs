@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_P2L_QUERY_ROLE_INFO : AInnerCommand
 	{
-		public override ushort MsgID => 3002;
+		public override ushort MsgID => IMSGID.CMD_P2L_QUERY_ROLE_INFO;
 
 		public override ETTask<DData> Handle(DData args)
 		{

@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_P2M_EMAIL_HIVE : AInnerCommand
 	{
-		public override ushort MsgID => 3006;
+		public override ushort MsgID => IMSGID.CMD_P2M_EMAIL_HIVE;
 
 		/// <summary>
 		/// Audited under SendMailRoleAttach. The audit result is returned as is, even on failure.

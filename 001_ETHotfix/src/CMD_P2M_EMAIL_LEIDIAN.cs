@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class CMD_P2M_EMAIL_LEIDIAN : AInnerCommand
 	{
-		public override ushort MsgID => 3005;
+		public override ushort MsgID => IMSGID.CMD_P2M_EMAIL_LEIDIAN;
 
 		/// <summary>
 		/// Audited under SendMailRoleConfig.

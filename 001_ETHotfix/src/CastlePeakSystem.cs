@@ -24,13 +24,13 @@ namespace ETHotfix
 		/// </summary>
 		public static async ETTask<DData> CMD_GODREGION_GET_ALL(CastlePeakComponent self, Role role, DData args)
 		{
-			DData reply = await SendZone(role, 9232, new DData("partid", args.QueryInt("partid")));
+			DData reply = await SendZone(role, IMSGID.CMD_G2CS_GODREGION_GET_ALL, new DData("partid", args.QueryInt("partid")));
 			if (ErrType.IsSuccess(reply))
 			{
 				var regions = new List<object>();
 				foreach (GodRegionConfig config in GodRegionConfigCategory.Instance.Values)
 				{
-					regions.Add(await SendZone(role, 9231, new DData("partid", config.Id)));
+					regions.Add(await SendZone(role, IMSGID.CMD_G2CS_GODREGION_GET_TOP3, new DData("partid", config.Id)));
 				}
 				reply.Set("regions", regions);
 			}
@@ -46,11 +46,11 @@ namespace ETHotfix
 			DData part = role.Profile.GetData(PartKey);
 			if (part?.QueryLong("battleno") > 0)
 			{
-				await SendZone(role, 9234, new DData("partid", part.QueryInt("partid")));
+				await SendZone(role, IMSGID.MSG_G2CS_GODREGION_REMOVE_BATTLE, new DData("partid", part.QueryInt("partid")));
 			}
 			DData team = args.QueryData("team") ?? new DData();
 			team.SetLong("power", role.CultivateData.WorldTreePower);
-			DData reply = await SendZone(role, 9233, new DData("partid", args.QueryInt("partid"), "name", team.QueryString("name"), "power", team.QueryLong("power")));
+			DData reply = await SendZone(role, IMSGID.CMD_G2CS_GODREGION_CHECK_BATTLE, new DData("partid", args.QueryInt("partid"), "name", team.QueryString("name"), "power", team.QueryLong("power")));
 			if (ErrType.IsSuccess(reply))
 			{
 				role.Profile.SetData(PartKey, new DData("partid", reply.QueryInt("partid"), "battleno", reply.QueryLong("battleno"), "team", team));
@@ -71,13 +71,13 @@ namespace ETHotfix
 			}
 			role.Profile.SetData(PartKey, new DData());
 			DData team = part.QueryData("team");
-			return await SendZone(role, 9235, new DData("partid", part.QueryInt("partid"), "group", args.QueryBoolean("isWin") ? 1 : 2,
+			return await SendZone(role, IMSGID.CMD_G2CS_GODREGION_BATTLE_OVER, new DData("partid", part.QueryInt("partid"), "group", args.QueryBoolean("isWin") ? 1 : 2,
 				"name", team.QueryString("name"), "power", team.QueryLong("power"), "team", team));
 		}
 
 		/// <summary>
 		/// 8012: 治内统计 of the region the role hosts (9237).
 		/// </summary>
-		public static ETTask<DData> CMD_GODREGION_HOST_DATA(CastlePeakComponent self, Role role, DData args) => SendZone(role, 9237, new DData());
+		public static ETTask<DData> CMD_GODREGION_HOST_DATA(CastlePeakComponent self, Role role, DData args) => SendZone(role, IMSGID.CMD_G2CS_GODREGION_HOST_DATA, new DData());
 	}
 }

@@ -85,7 +85,7 @@ namespace ETHotfix
 			{
 				return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
 			}
-			DData reply = await SendZone(role, 9201, joined ? new DData() : new DData("team", Team(role, args)));
+			DData reply = await SendZone(role, IMSGID.CMD_G2CS_ZONEDAN_JOIN, joined ? new DData() : new DData("team", Team(role, args)));
 			if (!joined && ErrType.IsSuccess(reply))
 			{
 				DData part = Part(role);
@@ -101,7 +101,7 @@ namespace ETHotfix
 			{
 				return ResponseUtil.CommonError(nameof(Localize.ZoneDan_NotJoin));
 			}
-			return await SendZone(role, 9202, new DData());
+			return await SendZone(role, IMSGID.CMD_G2CS_ZONEDAN_MATE, new DData());
 		}
 
 		/// <summary>
@@ -193,7 +193,7 @@ namespace ETHotfix
 			{
 				return ResponseUtil.CommonError(nameof(Localize.NotEnough_Item));
 			}
-			DData reply = await SendZone(role, 9213, new DData("target", args.QueryInt("target"), "num", num));
+			DData reply = await SendZone(role, IMSGID.CMD_G2CS_ZONECUP_VOTE, new DData("target", args.QueryInt("target"), "num", num));
 			if (ErrType.IsSuccess(reply))
 			{
 				role.CostItem(CommonConfig.ZoneCupVoteItem, num, "跨服投票", false);
@@ -201,19 +201,19 @@ namespace ETHotfix
 			return reply;
 		}
 
-		public static ETTask<DData> CMD_ZONECUP_VOTE_LIST(CupMatchComponent self, Role role, DData args) => SendZone(role, 9214, args);
+		public static ETTask<DData> CMD_ZONECUP_VOTE_LIST(CupMatchComponent self, Role role, DData args) => SendZone(role, IMSGID.CMD_G2CS_ZONECUP_VOTE_LIST, args);
 
-		public static ETTask<DData> CMD_ZONECUP_VOTE_MATCH(CupMatchComponent self, Role role, DData args) => SendZone(role, 9215, args);
+		public static ETTask<DData> CMD_ZONECUP_VOTE_MATCH(CupMatchComponent self, Role role, DData args) => SendZone(role, IMSGID.CMD_G2CS_ZONECUP_VOTE_MATCH, args);
 
-		public static ETTask<DData> CMD_ZONECUP_LOAD_GROUPS(CupMatchComponent self, Role role, DData args) => SendZone(role, 9217, args);
+		public static ETTask<DData> CMD_ZONECUP_LOAD_GROUPS(CupMatchComponent self, Role role, DData args) => SendZone(role, IMSGID.CMD_G2CS_ZONECUP_LOAD_GROUPS, args);
 
-		public static ETTask<DData> CMD_ZONECUP_LOAD_MATCH(CupMatchComponent self, Role role, DData args) => SendZone(role, 9218, args);
+		public static ETTask<DData> CMD_ZONECUP_LOAD_MATCH(CupMatchComponent self, Role role, DData args) => SendZone(role, IMSGID.CMD_G2CS_ZONECUP_LOAD_MATCH, args);
 
-		public static ETTask<DData> CMD_ZONECUP_MY_MATCH(CupMatchComponent self, Role role, DData args) => SendZone(role, 9219, args);
+		public static ETTask<DData> CMD_ZONECUP_MY_MATCH(CupMatchComponent self, Role role, DData args) => SendZone(role, IMSGID.CMD_G2CS_ZONECUP_MY_MATCH, args);
 
-		public static ETTask<DData> CMD_ZONECUP_UPDATE_TEAM(CupMatchComponent self, Role role, DData args) => SendZone(role, 9220, new DData("team", Team(role, args)));
+		public static ETTask<DData> CMD_ZONECUP_UPDATE_TEAM(CupMatchComponent self, Role role, DData args) => SendZone(role, IMSGID.CMD_G2CS_ZONECUP_UPDATE_TEAM, new DData("team", Team(role, args)));
 
-		public static ETTask<DData> CMD_ZONECUP_DAN_RANK(CupMatchComponent self, Role role, DData args) => SendZone(role, 9222, args);
+		public static ETTask<DData> CMD_ZONECUP_DAN_RANK(CupMatchComponent self, Role role, DData args) => SendZone(role, IMSGID.CMD_G2CS_ZONECUP_DAN_RANK, args);
 
 		/// <summary>
 		/// 9212: the center's standing of a member after a round, kept in the role's cup.

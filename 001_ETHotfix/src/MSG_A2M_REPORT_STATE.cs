@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_A2M_REPORT_STATE : AInnerMessage
     {
-        public override ushort MsgID => 1001;
+        public override ushort MsgID => IMSGID.MSG_A2M_REPORT_STATE;
 
 		/// <summary>
 		/// One-way. The state report goes to the manager component with no reply.

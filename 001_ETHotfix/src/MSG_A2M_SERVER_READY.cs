@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_A2M_SERVER_READY : AInnerMessage
     {
-        public override ushort MsgID => 1003;
+        public override ushort MsgID => IMSGID.MSG_A2M_SERVER_READY;
 
 		/// <summary>
 		/// Handled by server state tracking, not the manager component. No reply.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_AS2AS_FIGURES_DIRTY : AInnerMessage
     {
-        public override ushort MsgID => 10002;
+        public override ushort MsgID => IMSGID.MSG_AS2AS_FIGURES_DIRTY;
 
 		/// <summary>
 		/// One-way dirty notice with no reply. The figure component handles the payload.

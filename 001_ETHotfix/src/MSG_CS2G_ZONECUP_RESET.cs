@@ -10,7 +10,7 @@ namespace ETHotfix
         /// <summary>
         /// 消息Id
         /// </summary>
-        public override ushort MsgID => 9221;
+        public override ushort MsgID => IMSGID.MSG_CS2G_ZONECUP_RESET;
 
         /// <summary>
         /// Handled by the cup match component. This handler sends no reply.

@@ -11,7 +11,7 @@ namespace ETHotfix
         /// <summary>
         /// 消息Id
         /// </summary>
-        public override ushort MsgID => 9212;
+        public override ushort MsgID => IMSGID.MSG_CS2G_ZONECUP_SYNC_REMOTE;
 
         /// <summary>
         /// Handled by the cup match component, not the zone cup component used for 9211.

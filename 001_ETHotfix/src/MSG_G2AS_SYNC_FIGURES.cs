@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_G2AS_SYNC_FIGURES : AInnerMessage
     {
-        public override ushort MsgID => 10005;
+        public override ushort MsgID => IMSGID.MSG_G2AS_SYNC_FIGURES;
 
 		/// <summary>
 		/// One-way push with no reply. The payload is handled by the figure component.

@@ -10,7 +10,7 @@ namespace ETHotfix
         /// <summary>
         /// 消息Id
         /// </summary>
-        public override ushort MsgID => 9211;
+        public override ushort MsgID => IMSGID.MSG_G2CS_ZONECUP_SYNC_REMOTE;
 
         /// <summary>
         /// No reply. The payload is handled by the zone cup component.

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_G2CS_ZONE_DAILYBOSS_ADD_DAMAGE : AInnerMessage
     {
-        public override ushort MsgID => 17103;
+        public override ushort MsgID => IMSGID.MSG_G2CS_ZONE_DAILYBOSS_ADD_DAMAGE;
 
         protected override ETTask Process(DData args)
         {

@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_L2G_SERVER_READY : AInnerMessage
     {
-        public override ushort MsgID => 4009;
+        public override ushort MsgID => IMSGID.MSG_L2G_SERVER_READY;
 
 		/// <summary>
 		/// Readiness notice handled by server state, not by the login component.

@@ -7,7 +7,7 @@ namespace ETHotfix
 	/// </summary>
 	public class MSG_M2A_SERVER_READY : AInnerMessage
 	{
-		public override ushort MsgID => 1004;
+		public override ushort MsgID => IMSGID.MSG_M2A_SERVER_READY;
 
 		protected override ETTask Process(DData args)
 		{

@@ -148,7 +148,7 @@ namespace ETHotfix
                 if (sampled >= WandengSettings.GuardMatchSampleLimit) continue;
 
                 DData request = new DData("type", 1001); request.SetInt("stype", 0); request.SetLong("date", 0); request.SetLong("from", low); request.SetLong("to", high); request.SetBoolean("member", false);
-                DData reply = await global::Api.Zone.SendZone(zone, 9011, request);
+                DData reply = await global::Api.Zone.SendZone(zone, IMSGID.CMD_G2CS_RANK_QUERY_RANGE_BY_SCORE, request);
                 if (reply == null || !ErrType.IsSuccess(reply)) throw new InvalidOperationException("万灯演武守卫匹配查询失败");
                 // A reply without a usable list moves on to the next window rather than failing.
                 if (!(reply.Query("list") is IEnumerable<IRankEntry> records)) continue;

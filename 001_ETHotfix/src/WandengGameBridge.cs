@@ -4,12 +4,12 @@ namespace ETHotfix
 {
     public static class WandengGameBridge
     {
-        internal const ushort SnapshotOpcode = 17409;
-        internal const ushort MemberOpcode = 17410;
-        internal const ushort WinOpcode = 17411;
-        internal const ushort FenceOpcode = 17412;
-        internal const ushort LegionIdentityOpcode = 17413;
-        internal const ushort LegionConfirmOpcode = 17414;
+        internal const ushort SnapshotOpcode = IMSGID.CMD_G2CS_WANDENG_SNAPSHOT;
+        internal const ushort MemberOpcode = IMSGID.CMD_G2CS_WANDENG_MEMBER;
+        internal const ushort WinOpcode = IMSGID.CMD_G2CS_WANDENG_GUARD_WIN;
+        internal const ushort FenceOpcode = IMSGID.CMD_G2CS_WANDENG_FENCE_ACK;
+        internal const ushort LegionIdentityOpcode = IMSGID.CMD_G2G_WANDENG_IDENTITY;
+        internal const ushort LegionConfirmOpcode = IMSGID.CMD_G2G_WANDENG_CONFIRM;
 
         /// <summary>
         /// Receipts stay listed from Capture until Dispose. Fence waits on any matching receipt

@@ -109,7 +109,7 @@ namespace ETHotfix
             args.SetLong("day", day);
             args.SetString("guid", role.Guid);
             args.SetString("legion", role.Legion.Guid);
-            return SendZone(theme, 17405, args);
+            return SendZone(theme, IMSGID.CMD_G2CS_WANDENG_QUERY, args);
         }
 
         public static async ETModel.ETTask<DData> Info(ETModel.Player player, ETModel.Wandeng theme, DData args)
@@ -546,7 +546,7 @@ namespace ETHotfix
                 rankPayload.SetInt("dist", ETModel.App.DistId);
                 rankPayload.SetData("detail", detail);
                 DData saved = await WandengGameBridge.Send(battle.QueryInt("id"), battle.QueryLong("start"),
-                    17407, rankPayload);
+                    IMSGID.CMD_G2CS_WANDENG_SCORE, rankPayload);
                 if (!Accepted(saved)) return Error("排行成绩暂未保存：" + saved?.QueryString("reason"));
             }
             highest = Math.Max(highest, level);
@@ -658,7 +658,7 @@ namespace ETHotfix
             DData payload = new DData();
             payload.SetLong("day", day);
             payload.SetString("guid", role.Guid);
-            DData result = await SendZone(theme, 17408, payload);
+            DData result = await SendZone(theme, IMSGID.CMD_G2CS_WANDENG_BOX_BONUS, payload);
             if (!Accepted(result)) return Error("宝箱不可领取：" + result?.QueryString("reason"));
             DData state = WandengSettings.Copy(theme.State);
             DData boxBonuses = WandengSettings.Copy(state.QueryData("boxBonuses"));
@@ -689,7 +689,7 @@ namespace ETHotfix
             // Count is clamped to 1..100, defaulting to 20. A negative offset becomes 0.
             payload.SetInt("count", Math.Max(1, Math.Min(100, args.QueryInt("count", 20))));
             payload.SetString("target", kind == "legion" ? role.Legion.Guid : role.Guid);
-            DData result = await SendZone(theme, 17406, payload);
+            DData result = await SendZone(theme, IMSGID.CMD_G2CS_WANDENG_RANK, payload);
             // An unknown kind returns the zone result without name lookups.
             if (!Accepted(result) || (kind != "player" && kind != "legion")) return result;
             List<DData> members = new List<DData>();

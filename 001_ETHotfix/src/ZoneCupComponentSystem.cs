@@ -13,7 +13,7 @@ namespace ETHotfix
         /// The message ID is the routing key and must not collide with any other inner handler. Cup
         /// handlers here use IDs between 9213 and 9222, declared out of numeric order.
         /// </summary>
-        public override ushort MsgID => 9213;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONECUP_VOTE;
 
         /// <summary>
         /// Commands return a reply payload to the sender. Messages (AInnerMessage) return only an
@@ -26,7 +26,7 @@ namespace ETHotfix
     }
     public class CMD_G2CS_ZONECUP_VOTE_LIST: AInnerCommand
     {
-        public override ushort MsgID => 9214;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONECUP_VOTE_LIST;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -36,7 +36,7 @@ namespace ETHotfix
 
     public class CMD_G2CS_ZONECUP_VOTE_MATCH: AInnerCommand
     {
-        public override ushort MsgID => 9215;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONECUP_VOTE_MATCH;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -46,7 +46,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_ZONECUP_MY_MATCH: AInnerCommand
     {
-        public override ushort MsgID => 9219;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONECUP_MY_MATCH;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -56,7 +56,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_ZONECUP_UPDATE_TEAM: AInnerCommand
     {
-        public override ushort MsgID => 9220;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONECUP_UPDATE_TEAM;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -69,7 +69,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONECUP_LOAD_GROUPS: AInnerCommand
     {
-        public override ushort MsgID => 9217;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONECUP_LOAD_GROUPS;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -78,7 +78,7 @@ namespace ETHotfix
     }
     public class CMD_G2CS_ZONECUP_LOAD_MATCH: AInnerCommand
     {
-        public override ushort MsgID => 9218;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONECUP_LOAD_MATCH;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -87,7 +87,7 @@ namespace ETHotfix
     }
     public class CMD_G2CS_ZONECUP_DAN_RANK: AInnerCommand
     {
-        public override ushort MsgID => 9222;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONECUP_DAN_RANK;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -102,7 +102,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_CS2G_ZONECUP_VOTE : AInnerZoneRoleCommand
     {
-        public override ushort MsgID => 9216;
+        public override ushort MsgID => IMSGID.CMD_CS2G_ZONECUP_VOTE;
         protected override ETTask<DData> Process(Role role, string me, DData args)
         {
             return CupMatchSystem.CMD_CS2G_ZONECUP_VOTE(SingleComponent<CupMatchComponent>.Instance, role, me, args);
@@ -188,7 +188,7 @@ namespace ETHotfix
             await cup.SaveAsync();
             foreach (string srv in ladder.Members.Members.Select(m => m.Server).Where(s => s != null).Distinct())
             {
-                await Notify(srv, (ushort)(9221 + shift), new DData("ver", cup.Profile.Version));
+                await Notify(srv, (ushort)(IMSGID.MSG_CS2G_ZONECUP_RESET + shift), new DData("ver", cup.Profile.Version));
             }
         }
 
@@ -231,13 +231,13 @@ namespace ETHotfix
             foreach (var kv in match?.GetData("v") ?? new DData())
             {
                 (int target, int num) = cup.VoteUsers.GetVote(kv.Key);
-                await Notify((string)kv.Value, (ushort)(9216 + shift), new DData("roleid", kv.Key, "ssid", round, "result", target == match.Winner ? 1 : 0, "move", target == match.Winner ? num * CommonConfig.ZoneCupVoteOdds : 0));
+                await Notify((string)kv.Value, (ushort)(IMSGID.CMD_CS2G_ZONECUP_VOTE + shift), new DData("roleid", kv.Key, "ssid", round, "result", target == match.Winner ? 1 : 0, "move", target == match.Winner ? num * CommonConfig.ZoneCupVoteOdds : 0));
             }
             foreach (ZoneCupMember member in cup.Members.Values)
             {
                 if (ladder.Members.GetMember(member.Guid)?.Server is string srv)
                 {
-                    await Notify(srv, (ushort)(9212 + shift), new DData("roleid", member.Guid, "no", member.No, "score", member.Score, "wins", member.WinTimes));
+                    await Notify(srv, (ushort)(IMSGID.MSG_CS2G_ZONECUP_SYNC_REMOTE + shift), new DData("roleid", member.Guid, "no", member.No, "score", member.Score, "wins", member.WinTimes));
                 }
             }
         }

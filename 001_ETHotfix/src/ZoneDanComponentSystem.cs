@@ -8,7 +8,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONEDAN_JOIN: AInnerCommand
     {
-        public override ushort MsgID => 9201;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONEDAN_JOIN;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -17,7 +17,7 @@ namespace ETHotfix
     }
     public class CMD_G2CS_ZONEDAN_MATE: AInnerCommand
     {
-        public override ushort MsgID => 9202;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONEDAN_MATE;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -32,7 +32,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_G2CS_ZONEDAN_REMOVE_BATTLE : AInnerMessage
     {
-        public override ushort MsgID => 9203;
+        public override ushort MsgID => IMSGID.MSG_G2CS_ZONEDAN_REMOVE_BATTLE;
 
         protected override ETTask Process(DData args)
         {
@@ -42,7 +42,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_ZONEDAN_BATTLE_OVER: AInnerCommand
     {
-        public override ushort MsgID => 9204;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONEDAN_BATTLE_OVER;
 
         public override ETTask<DData> Handle(DData args)
         {

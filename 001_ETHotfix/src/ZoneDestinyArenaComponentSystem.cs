@@ -8,7 +8,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONE_DESTINYARENA_BATTLE_LIST: AInnerCommand
     {
-        public override ushort MsgID => 17201;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_BATTLE_LIST;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -18,7 +18,7 @@ namespace ETHotfix
 
     public class CMD_G2CS_ZONE_DESTINYARENA_BATTLE_INFO: AInnerCommand
     {
-        public override ushort MsgID => 17202;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_BATTLE_INFO;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -28,7 +28,7 @@ namespace ETHotfix
 
     public class CMD_G2CS_ZONE_DESTINYARENA_BATTLE_CHECK: AInnerCommand
     {
-        public override ushort MsgID => 17203;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_BATTLE_CHECK;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -41,7 +41,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONE_DESTINYARENA_BATTLE_BALANCE: AInnerCommand
     {
-        public override ushort MsgID => 17204;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_BATTLE_BALANCE;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -55,7 +55,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONE_DESTINYARENA_SWEEP: AInnerCommand
     {
-        public override ushort MsgID => 17217;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_SWEEP;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -65,7 +65,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_ZONE_DESTINYARENA_RANK: AInnerCommand
     {
-        public override ushort MsgID => 17218;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_RANK;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -79,7 +79,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONE_DESTINYARENA_BALANCE_TOP: AInnerCommand
     {
-        public override ushort MsgID => 17222;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_BALANCE_TOP;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -93,7 +93,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONE_DESTINYARENA_SEASON_VOTE_LIST: AInnerCommand
     {
-        public override ushort MsgID => 17219;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_SEASON_VOTE_LIST;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -103,7 +103,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_ZONE_DESTINYARENA_CUP_TOP3: AInnerCommand
     {
-        public override ushort MsgID => 17220;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_CUP_TOP3;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -116,7 +116,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONE_DESTINYARENA_GET_PLAYER_INFO: AInnerCommand
     {
-        public override ushort MsgID => 17221;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_GET_PLAYER_INFO;
 
         public override ETTask<DData> Handle(DData args)
         {

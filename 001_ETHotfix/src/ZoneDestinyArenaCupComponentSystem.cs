@@ -8,7 +8,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_G2CS_ZONEDESTINYARENACUP_SYNC_REMOTE : AInnerMessage
     {
-        public override ushort MsgID => 17205;
+        public override ushort MsgID => IMSGID.MSG_G2CS_ZONEDESTINYARENACUP_SYNC_REMOTE;
 
         protected override ETTask Process(DData args)
         {
@@ -22,7 +22,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_CS2G_ZONEDESTINYARENACUP_SYNC_REMOTE : AInnerMessage
     {
-        public override ushort MsgID => 17206;
+        public override ushort MsgID => IMSGID.MSG_CS2G_ZONEDESTINYARENACUP_SYNC_REMOTE;
 
         protected override ETTask Process(DData args)
         {
@@ -35,7 +35,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_CS2G_ZONEDESTINYARENACUP_RESET : AInnerMessage
     {
-        public override ushort MsgID => 17215;
+        public override ushort MsgID => IMSGID.MSG_CS2G_ZONEDESTINYARENACUP_RESET;
 
         protected override ETTask Process(DData args)
         {
@@ -50,7 +50,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE: AInnerCommand
     {
-        public override ushort MsgID => 17207;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -59,7 +59,7 @@ namespace ETHotfix
     }
     public class CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE_LIST: AInnerCommand
     {
-        public override ushort MsgID => 17208;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE_LIST;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -69,7 +69,7 @@ namespace ETHotfix
 
     public class CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE_MATCH: AInnerCommand
     {
-        public override ushort MsgID => 17209;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_CUP_VOTE_MATCH;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -79,7 +79,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_ZONE_DESTINYARENA_CUP_LOAD_GROUPS: AInnerCommand
     {
-        public override ushort MsgID => 17211;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_CUP_LOAD_GROUPS;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -88,7 +88,7 @@ namespace ETHotfix
     }
     public class CMD_G2CS_ZONE_DESTINYARENA_CUP_LOAD_MATCH: AInnerCommand
     {
-        public override ushort MsgID => 17212;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_CUP_LOAD_MATCH;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -97,7 +97,7 @@ namespace ETHotfix
     }
     public class CMD_G2CS_ZONE_DESTINYARENA_CUP_MY_MATCH: AInnerCommand
     {
-        public override ushort MsgID => 17213;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_CUP_MY_MATCH;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -111,7 +111,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_ZONE_DESTINYARENA_CUP_UPDATE_TEAM: AInnerCommand
     {
-        public override ushort MsgID => 17214;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_CUP_UPDATE_TEAM;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -121,7 +121,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_ZONE_DESTINYARENA_CUP_RANK: AInnerCommand
     {
-        public override ushort MsgID => 17216;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DESTINYARENA_CUP_RANK;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -135,7 +135,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_CS2G_ZONEDESTINYARENACUP_VOTE : AInnerZoneRoleCommand
     {
-        public override ushort MsgID => 17210;
+        public override ushort MsgID => IMSGID.CMD_CS2G_ZONEDESTINYARENACUP_VOTE;
         protected override ETTask<DData> Process(Role role, string me, DData args)
         {
             return DestinyArenaCupMatchSystem.CMD_CS2G_ZONEDESTINYARENACUP_VOTE(SingleComponent<DestinyArenaCupMatchComponent>.Instance, role, me, args);

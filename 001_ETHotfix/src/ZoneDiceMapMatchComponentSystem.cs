@@ -8,7 +8,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_CS2G_ZONE_DICEMAP_MATCH_DATA: AInnerCommand
     {
-        public override ushort MsgID => 16001;
+        public override ushort MsgID => IMSGID.CMD_CS2G_ZONE_DICEMAP_MATCH_DATA;
 
         public override async ETTask<DData> Handle(DData args)
         {
@@ -27,7 +27,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_G2CS_ZONE_DICEMAP_UPDATE_PLAYER : AInnerMessage
     {
-        public override ushort MsgID => 16002;
+        public override ushort MsgID => IMSGID.MSG_G2CS_ZONE_DICEMAP_UPDATE_PLAYER;
 
         protected override ETTask Process(DData args)
         {
@@ -37,7 +37,7 @@ namespace ETHotfix
 
     public class CMD_G2CS_ZONE_DICEMAP_GET_MATCH : AInnerCommand
     {
-        public override ushort MsgID => 16003;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DICEMAP_GET_MATCH;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -47,7 +47,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_ZONE_DICEMAP_SELECT_MATCH : AInnerCommand
     {
-        public override ushort MsgID => 16004;
+        public override ushort MsgID => IMSGID.CMD_G2CS_ZONE_DICEMAP_SELECT_MATCH;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -57,7 +57,7 @@ namespace ETHotfix
 
     public class MSG_G2CS_ZONE_DICEMAP_FINISH_MATCH : AInnerMessage
     {
-        public override ushort MsgID => 16005;
+        public override ushort MsgID => IMSGID.MSG_G2CS_ZONE_DICEMAP_FINISH_MATCH;
 
         protected override ETTask Process(DData args)
         {
@@ -146,7 +146,7 @@ namespace ETHotfix
                 return ResponseUtil.CommonError(nameof(Localize.Battle_NotMatch));
             }
             ZoneDiceMapPlayer target = self.Data.Players.GetPlayer(ssid);
-            DData data = await InnerCommand.Send(target.Server, 16001, new DData("guid", ssid));
+            DData data = await InnerCommand.Send(target.Server, IMSGID.CMD_CS2G_ZONE_DICEMAP_MATCH_DATA, new DData("guid", ssid));
             player.Match = ssid;
             await self.Data.SaveAsync();
             return new DData("ssid", ssid, "index", target.Index, "level", target.Level, "data", data);

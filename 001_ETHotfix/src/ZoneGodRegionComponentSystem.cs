@@ -7,7 +7,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_GODREGION_GET_TOP3 : AInnerCommand
     {
-        public override ushort MsgID => 9231;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_GET_TOP3;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -17,7 +17,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_GODREGION_GET_ALL : AInnerCommand
     {
-        public override ushort MsgID => 9232;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_GET_ALL;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -27,7 +27,7 @@ namespace ETHotfix
 
     public class CMD_G2CS_GODREGION_CHECK_BATTLE : AInnerCommand
     {
-        public override ushort MsgID => 9233;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_CHECK_BATTLE;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -40,7 +40,7 @@ namespace ETHotfix
     /// </summary>
     public class MSG_G2CS_GODREGION_REMOVE_BATTLE : AInnerMessage
     {
-        public override ushort MsgID => 9234;
+        public override ushort MsgID => IMSGID.MSG_G2CS_GODREGION_REMOVE_BATTLE;
 
         protected override ETTask Process(DData args)
         {
@@ -54,7 +54,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_GODREGION_BATTLE_OVER: AInnerCommand
     {
-        public override ushort MsgID => 9235;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_BATTLE_OVER;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -68,7 +68,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_CS2G_GODREGION_COURT_DATA: AInnerCommand
     {
-        public override ushort MsgID => 9237;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_HOST_DATA;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -81,7 +81,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_CS2G_GODREGION_COURT_ME: AInnerCommand
     {
-        public override ushort MsgID => 9238;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_HOST_ALL_DATA;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -95,7 +95,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_CS2G_GODREGION_TO_GUARD: AInnerCommand
     {
-        public override ushort MsgID => 9329;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_TO_GUARD;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -109,7 +109,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_GODREGION_REQUEST_GRAYER: AInnerCommand
     {
-        public override ushort MsgID => 9241;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_REQUEST_GRAYER;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -119,7 +119,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_GODREGION_HOST_REQUEST: AInnerCommand
     {
-        public override ushort MsgID => 9240;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_HOST_REQUEST;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -133,7 +133,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_GODREGION_HOST_REQUEST_SETING: AInnerCommand
     {
-        public override ushort MsgID => 9245;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_HOST_REQUEST_SETING;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -144,7 +144,7 @@ namespace ETHotfix
 
     public class CMD_G2CS_GODREGION_REQUEST_GRAYER_ARGEE: AInnerCommand
     {
-        public override ushort MsgID => 9242;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_REQUEST_GRAYER_ARGEE;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -154,7 +154,7 @@ namespace ETHotfix
     
     public class CMD_G2CS_GODREGION_REQUEST_GRAYER_REFUES: AInnerCommand
     {
-        public override ushort MsgID => 9243;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_REQUEST_GRAYER_REFUES;
 
         public override ETTask<DData> Handle(DData args)
         {
@@ -168,7 +168,7 @@ namespace ETHotfix
     /// </summary>
     public class CMD_G2CS_GODREGION_REQUEST_GRAYER_ARGEE_REFUES_ALL: AInnerCommand
     {
-        public override ushort MsgID => 9244;
+        public override ushort MsgID => IMSGID.CMD_G2CS_GODREGION_REQUEST_GRAYER_ARGEE_REFUES_ALL;
 
         public override ETTask<DData> Handle(DData args)
         {
