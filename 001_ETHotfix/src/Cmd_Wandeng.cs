@@ -6,7 +6,7 @@ namespace ETHotfix
         public override ushort GetMsgID() { return 1830; }
         public override async ETModel.ETTask<ETModel.DData> ProcessCommand(ETModel.Player player, ETModel.DData args)
         {
-            var wd = player.Role.GetThemeByType(263) as ETModel.Wandeng;
+            var wd = player.Role.GetThemeByType(ETModel.ThemeType.Wandeng) as ETModel.Wandeng;
             if (wd == null || !wd.IsOpening()) return ETModel.ResponseUtil.CommonError("Activity_Over");
             WandengService.EnsureDay(player.Role, wd);
             return await WandengService.Info(player, wd, args);
@@ -20,7 +20,7 @@ namespace ETHotfix
         public override async ETModel.ETTask<ETModel.DData> ProcessCommand(ETModel.Player player, ETModel.DData args)
         {
             await ETModel.ETTask.CompletedTask;
-            var wd = player.Role.GetThemeByType(263) as ETModel.Wandeng;
+            var wd = player.Role.GetThemeByType(ETModel.ThemeType.Wandeng) as ETModel.Wandeng;
             if (wd == null || !wd.IsOpening()) return ETModel.ResponseUtil.CommonError("Activity_Over");
             WandengService.EnsureDay(player.Role, wd);
             return WandengService.Prepare(wd, args);
@@ -33,7 +33,7 @@ namespace ETHotfix
         public override ushort GetMsgID() { return 1832; }
         public override async ETModel.ETTask<ETModel.DData> ProcessCommand(ETModel.Player player, ETModel.DData args)
         {
-            var wd = player.Role.GetThemeByType(263) as ETModel.Wandeng;
+            var wd = player.Role.GetThemeByType(ETModel.ThemeType.Wandeng) as ETModel.Wandeng;
             if (wd == null || !wd.IsOpening()) return ETModel.ResponseUtil.CommonError("Activity_Over");
             WandengService.EnsureDay(player.Role, wd);
             return await WandengService.Play(player, wd, args);
@@ -57,7 +57,7 @@ namespace ETHotfix
         public override ushort GetMsgID() { return 1835; }
         public override async ETModel.ETTask<ETModel.DData> ProcessCommand(ETModel.Player player, ETModel.DData args)
         {
-            var wd = player.Role.GetThemeByType(263) as ETModel.Wandeng;
+            var wd = player.Role.GetThemeByType(ETModel.ThemeType.Wandeng) as ETModel.Wandeng;
             if (wd == null || !wd.IsOpening()) return ETModel.ResponseUtil.CommonError("Activity_Over");
             WandengService.EnsureDay(player.Role, wd);
             return await WandengService.BoxBonus(player.Role, wd, args);
@@ -70,7 +70,7 @@ namespace ETHotfix
         public override ushort GetMsgID() { return 1836; }
         public override async ETModel.ETTask<ETModel.DData> ProcessCommand(ETModel.Player player, ETModel.DData args)
         {
-            var wd = player.Role.GetThemeByType(263) as ETModel.Wandeng;
+            var wd = player.Role.GetThemeByType(ETModel.ThemeType.Wandeng) as ETModel.Wandeng;
             if (wd == null || !wd.IsOpening()) return ETModel.ResponseUtil.CommonError("Activity_Over");
             WandengService.EnsureDay(player.Role, wd);
             return await WandengService.Rank(player.Role, wd, args);
