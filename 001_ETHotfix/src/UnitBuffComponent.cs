@@ -543,13 +543,11 @@ namespace ETHotfix
         {
             bool isAllControl = true;
             bool isControl = true;
-            bool hartControl = true;
             bool isLimitControl = true;
             if (buffData != null)
             {
                 isAllControl = buffData.IsAllControl;
                 isControl = buffData.IsControl;
-                hartControl = buffData.HartControl;
                 isLimitControl = buffData.IsLimitControl;
             }
 
@@ -559,22 +557,22 @@ namespace ETHotfix
 			{
 				if (isAllControl)
 				{
-                    bool isLog = true;
+                    bool isBlocked = true;
 					if (buffData != null)
                     {
 						if (m_Unit.UnitData.IsGuard)
 						{
 							if (buffData.UnlimitedControl)
 							{
-                                isLog = false;
+                                isBlocked = false;
                             }
 						}
 						else if (m_Unit.UnitData.IsArmor)
 						{
-							isLog = !buffData.Other.QueryBoolean("ContainArmor");
+							isBlocked = !buffData.Other.QueryBoolean("ContainArmor");
 						}
 					}
-                    if (isLog)
+                    if (isBlocked)
                     {
                         if (buffData != null)
                         {
@@ -643,21 +641,21 @@ namespace ETHotfix
             // ResistControl buffs are removed. With 0 charges on entry, nothing is blocked.
             if (isControl && ExistBuff(BuffType.ResistControl))
             {
-                int buffId = 328;
-                int value = m_Unit.UnitData.GetBuffValue(buffId).int_value;
-                var isExit = value > 0;
-                if (isExit)
+                int key = (int)BuffType.ResistControl;
+                int value = m_Unit.UnitData.GetBuffValue(key).int_value;
+                var hasCharges = value > 0;
+                if (hasCharges)
                 {
-                    var isVerify = value < 9999;
-                    if (isVerify)
+                    var isLimited = value < 9999;
+                    if (isLimited)
                     {
                         value -= 1;
                     }
                     BattleField.MsgManager.Publish<long, int>("RefreshResistControl", m_Unit.Id, value);
-                    m_Unit.BattleUnitData.UpdateBuff(buffId, value, true);
+                    m_Unit.BattleUnitData.UpdateBuff(key, value, true);
                     if (GlobalConstant.PrintBattleLog)
                     {
-                        string appendStr = isVerify ? $", 剩余次数： {value}" : string.Empty;
+                        string appendStr = isLimited ? $", 剩余次数： {value}" : string.Empty;
 						m_Unit.BattleField.BattleInfo.AddLog($"[{SingleComponent<UnitHelper>.Instance.GetUnitFullName(m_Unit.UnitId)}]抵挡控制 {buffData?.Config.BuffType.ToString() ?? "击退"}{appendStr}", m_Unit.IsEnemy);
 					}
 					buffData?.Dispose();
@@ -666,7 +664,7 @@ namespace ETHotfix
 				{
 					RemoveBuffByType(BuffType.ResistControl);
 				}
-				if (isExit)
+				if (hasCharges)
 				{
 					return true;
 				}
@@ -715,7 +713,7 @@ namespace ETHotfix
             }
             // With no persistent marker but persistent ResistControl charges, the charges handle
             // the control and no one-time marker is spent.
-            if (markerToUse == null && ExistBuff(BuffType.ResistControl) && HeroControlResistOnceContract.IsPersistent(m_Unit.UnitData.GetBuffValue(328).int_value))
+            if (markerToUse == null && ExistBuff(BuffType.ResistControl) && HeroControlResistOnceContract.IsPersistent(m_Unit.UnitData.GetBuffValue((int)BuffType.ResistControl).int_value))
             {
                 return false;
             }
@@ -1515,8 +1513,8 @@ namespace ETHotfix
                 List<long> list = m_TypeBuffs[key];
                 list.SortQ(BuffScoreSort, false);
             }
-            BuffData buffS2 = GetBuff(buffType);
-            long useBuffId = buffS2?.Id ?? 0;
+            BuffData winnerBuff = GetBuff(buffType);
+            long useBuffId = winnerBuff?.Id ?? 0;
 			if (m_TypeUseBuffs == null)
 			{
 				m_TypeUseBuffs = Pools.GetDict<int, long>();
@@ -1525,14 +1523,14 @@ namespace ETHotfix
 			{
 				m_TypeUseBuffs[key] = 0;
 			}
-			// state1: nothing of the type was applied and a buff is added. state2: the applied
+			// firstApplied: nothing of the type was applied and a buff is added. lastRemoved: the applied
 			// buff is removed and no active buff of the type is left.
-			bool state1 = (m_TypeUseBuffs[key] == 0) && isAdd;
-            bool state2 = !isAdd && (buffS2 == null || !buffS2.IsActive) && m_TypeUseBuffs[key] == buffData.Id;
+			bool firstApplied = (m_TypeUseBuffs[key] == 0) && isAdd;
+            bool lastRemoved = !isAdd && (winnerBuff == null || !winnerBuff.IsActive) && m_TypeUseBuffs[key] == buffData.Id;
 			// Only top-level types below 50 feed the abnormal and control counters.
 			if ((int)buffData.Config.BuffType < 50)
             {
-                if (state1)
+                if (firstApplied)
                 {
                     if ((int)buffData.Config.BuffType < 200)
                     {
@@ -1543,7 +1541,7 @@ namespace ETHotfix
 						m_ControlNum++;
 					}
                 }
-                else if (state2)
+                else if (lastRemoved)
                 {
                     if ((int)buffData.Config.BuffType < 200)
                     {
@@ -1563,7 +1561,7 @@ namespace ETHotfix
                 {
                     if (buffData.IsReuse)
                     {
-                        InvokeBuff(buffType, buffS2, true);
+                        InvokeBuff(buffType, winnerBuff, true);
                     }
                     return;
                 }
@@ -1592,10 +1590,10 @@ namespace ETHotfix
             }
 
             // isFirst makes InvokeBuff count from 0, so the winner is applied with all its stacks.
-            if (m_TypeUseBuffs[key] != useBuffId && buffS2 != null && buffS2.IsActive)
+            if (m_TypeUseBuffs[key] != useBuffId && winnerBuff != null && winnerBuff.IsActive)
             {
                 m_TypeUseBuffs[key] = useBuffId;
-                InvokeBuff(buffType, buffS2, true, true);
+                InvokeBuff(buffType, winnerBuff, true, true);
             }
         }
 
@@ -1738,9 +1736,7 @@ namespace ETHotfix
 
         private static bool InvokeBuffWithProfile(BuffData buffData, bool isAdd)
         {
-            bool result = SingleComponent<BuffHelper>.Instance.Invoke(buffData.Config.BuffType, buffData, isAdd);
-
-            return result;
+            return SingleComponent<BuffHelper>.Instance.Invoke(buffData.Config.BuffType, buffData, isAdd);
         }
 
         private void InvokeOnceBuffCore(BuffData buffData, bool isAdd, bool autoDiscard = true, long damageType = 0)
