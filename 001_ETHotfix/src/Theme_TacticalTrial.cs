@@ -8,16 +8,16 @@ namespace ETHotfix
     {
         protected override void OnOpen(Role role, Theme theme)
         {
-            TacticalTrial module = (TacticalTrial)theme;
-            if (module.UnlockTime > 0)
+            TacticalTrial trial = (TacticalTrial)theme;
+            if (trial.UnlockTime > 0)
             {
-                RefreshRole(role, module);
+                RefreshRole(role, trial);
                 return;
             }
 
-            if (!module.IsDefenseInitialized)
+            if (!trial.IsDefenseInitialized)
             {
-                ResetAttackTeam(role, module);
+                ResetAttackTeam(role, trial);
                 ResetDefenseTeam(role);
             }
         }

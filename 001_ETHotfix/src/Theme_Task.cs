@@ -23,9 +23,9 @@ namespace ETHotfix
                 return;
             }
 
-            foreach (var pair in category.Values) {
-                m_Tasks.Add(pair.TaskId, pair);
-                m_TaskTypes[pair.TaskId] = pair.Task;
+            foreach (var config in category.Values) {
+                m_Tasks.Add(config.TaskId, config);
+                m_TaskTypes[config.TaskId] = config.Task;
             }
 
             // 通知任务达成
@@ -36,14 +36,14 @@ namespace ETHotfix
         private void Validate(ThemeTaskConfigCategory category)
         {
             var task2Arg = new Dictionary<int, int>();
-            foreach (var pair in category.Values)
+            foreach (var config in category.Values)
             {
-                if (string.IsNullOrEmpty(pair.Task.DataKey)) continue;  // 普通任务不需要验证
-                if (task2Arg.TryGetValue(pair.TaskId, out int value) && pair.TaskArg != value)
+                if (string.IsNullOrEmpty(config.Task.DataKey)) continue;  // 普通任务不需要验证
+                if (task2Arg.TryGetValue(config.TaskId, out int value) && config.TaskArg != value)
                 {
-                    Log.Error($"主题任务配置{category.ConfigType.Name}不支持同时配置多个任务类型{pair.TaskId}");
+                    Log.Error($"主题任务配置{category.ConfigType.Name}不支持同时配置多个任务类型{config.TaskId}");
                 }
-                task2Arg[pair.TaskId] = pair.TaskArg;
+                task2Arg[config.TaskId] = config.TaskArg;
             }
         }
 

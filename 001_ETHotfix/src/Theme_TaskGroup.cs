@@ -24,10 +24,10 @@ namespace ETHotfix
                 return;
             }
 
-            foreach (var pair in category.Values)
+            foreach (var config in category.Values)
             {
-                m_Tasks[pair.TaskId] = pair;
-                m_TaskTypes[pair.TaskId] = pair.Task;
+                m_Tasks[config.TaskId] = config;
+                m_TaskTypes[config.TaskId] = config.Task;
             }
 
             // 通知任务达成
@@ -38,14 +38,14 @@ namespace ETHotfix
         private void Validate(ThemeTaskConfigCategory category)
         {
             var task2Arg = new Dictionary<int, int>();
-            foreach (var pair in category.Values)
+            foreach (var config in category.Values)
             {
-                if (pair.Task.IsSpecific || pair.TaskId == 34) continue;  // 特殊需求跳过验证
-                if (task2Arg.TryGetValue(pair.TaskId, out int value))
+                if (config.Task.IsSpecific || config.TaskId == 34) continue;  // 特殊需求跳过验证
+                if (task2Arg.TryGetValue(config.TaskId, out int value))
                 {
-                    if (value != pair.TaskArg) Log.Error($"主题任务配置{category.ConfigType.Name}任务类型{pair.TaskId}不支持不同任务参数({value}/{pair.TaskArg})");
+                    if (value != config.TaskArg) Log.Error($"主题任务配置{category.ConfigType.Name}任务类型{config.TaskId}不支持不同任务参数({value}/{config.TaskArg})");
                 }
-                else task2Arg.Add(pair.TaskId, pair.TaskArg);
+                else task2Arg.Add(config.TaskId, config.TaskArg);
             }
         }
 
