@@ -89,13 +89,13 @@ namespace ETHotfix
                     return true;
                 }
 
-                List<HeroPoetryLevelConfig> lastChapters = GetConfigs(id, chapter - 1);
-                if (lastChapters.Count == 0)
+                List<HeroPoetryLevelConfig> previousLevels = GetConfigs(id, chapter - 1);
+                if (previousLevels.Count == 0)
                 {
                     return false;
                 }
 
-                return player.HeroPoetryInfo.CheckClearanceBit(id, chapter - 1, lastChapters[lastChapters.Count - 1].LevelId);
+                return player.HeroPoetryInfo.CheckClearanceBit(id, chapter - 1, previousLevels[previousLevels.Count - 1].LevelId);
             }
             else
             {
@@ -104,39 +104,39 @@ namespace ETHotfix
                 if (chapter == 1)
                 {
                     int lastHeroChapterNum = GetChapterNum(id - 1);
-                    List<HeroPoetryLevelConfig> lastHeroChapters = GetConfigs(id - 1, lastHeroChapterNum);
-                    if (lastHeroChapters.Count == 0)
+                    List<HeroPoetryLevelConfig> previousHeroLevels = GetConfigs(id - 1, lastHeroChapterNum);
+                    if (previousHeroLevels.Count == 0)
                     {
                         return false;
                     }
 
-                    return player.HeroPoetryInfo.CheckClearanceBit(id - 1, lastHeroChapterNum, lastHeroChapters[lastHeroChapters.Count - 1].LevelId);
+                    return player.HeroPoetryInfo.CheckClearanceBit(id - 1, lastHeroChapterNum, previousHeroLevels[previousHeroLevels.Count - 1].LevelId);
                 }
                 else
                 {
                     // Any later chapter needs the final level of the previous chapter of the same
                     // hero.
-                    List<HeroPoetryLevelConfig> lastChapters = GetConfigs(id, chapter - 1);
-                    if (lastChapters.Count == 0)
+                    List<HeroPoetryLevelConfig> previousLevels = GetConfigs(id, chapter - 1);
+                    if (previousLevels.Count == 0)
                     {
                         return false;
                     }
 
-                    return player.HeroPoetryInfo.CheckClearanceBit(id, chapter - 1, lastChapters[lastChapters.Count - 1].LevelId);
+                    return player.HeroPoetryInfo.CheckClearanceBit(id, chapter - 1, previousLevels[previousLevels.Count - 1].LevelId);
                 }
             }
         }
 
         public bool CheckChapterOver(Player player, int id, int chapter)
         {
-            List<HeroPoetryLevelConfig> chapters = GetConfigs(id, chapter);
-            if (chapters.Count == 0)
+            List<HeroPoetryLevelConfig> levels = GetConfigs(id, chapter);
+            if (levels.Count == 0)
             {
                 return false;
             }
 
             // A chapter is over when its final level is cleared; an empty chapter is never over.
-            return player.HeroPoetryInfo.CheckClearanceBit(id, chapter, chapters[chapters.Count - 1].LevelId);
+            return player.HeroPoetryInfo.CheckClearanceBit(id, chapter, levels[levels.Count - 1].LevelId);
         }
 
         public bool CheckHeroBattleOver(Player player, int id)
@@ -188,13 +188,13 @@ namespace ETHotfix
 
         public int GetMap(Player player, int id, int chapter, int level)
         {
-            List<HeroPoetryLevelConfig> chapters = GetConfigs(id, chapter);
+            List<HeroPoetryLevelConfig> levels = GetConfigs(id, chapter);
             // Level is a 1-based list position, not a LevelId; out of range gives map 1.
-            if (chapters == null || level < 1 || level > chapters.Count)
+            if (levels == null || level < 1 || level > levels.Count)
             {
                 return 1;
             }
-            return chapters[level - 1].Map;
+            return levels[level - 1].Map;
         }
 
         public override Type ConfigType
@@ -384,13 +384,13 @@ namespace ETHotfix
                 }
                 else
                 {
-                    List<HeroPoetryLevelConfig> chapters = HeroPoetryLevelConfigCategory.Instance.GetConfigs(MaxId, ChapterId - 1);
-                    if (chapters.Count == 0)
+                    List<HeroPoetryLevelConfig> previousLevels = HeroPoetryLevelConfigCategory.Instance.GetConfigs(MaxId, ChapterId - 1);
+                    if (previousLevels.Count == 0)
                     {
                         return false;
                     }
 
-                    return player.HeroPoetryInfo.CheckClearanceBit(MaxId, ChapterId - 1, chapters[chapters.Count - 1].LevelId);
+                    return player.HeroPoetryInfo.CheckClearanceBit(MaxId, ChapterId - 1, previousLevels[previousLevels.Count - 1].LevelId);
                 }
             }
 

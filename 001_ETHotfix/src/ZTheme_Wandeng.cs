@@ -227,7 +227,7 @@ namespace ETHotfix
 			if (rewards == null || rewards.Length == 0) throw new InvalidOperationException("万灯排名奖励为空");
 			// 邮件必须由收件角色所在的游戏服内部接口写入，避免向当前协调区误投数据库。
 			string guid = record.QueryString("guid", null);
-			GameServerConfig server = ((AServerConfigCategory<GameServerConfig>)GameServerConfigCategory.Instance).Get(RadixHelper.AppId(guid));
+			GameServerConfig server = GameServerConfigCategory.Instance.Get(RadixHelper.AppId(guid));
 			if (server == null) throw new InvalidOperationException("万灯排名收件角色找不到游戏服：" + guid);
 			// 每份邮件的Important只属于其所对应的角色，避免整批继承第一个收件角色。
 			DData mail = Mail.Personal.Create(MailTitle,
@@ -251,8 +251,8 @@ namespace ETHotfix
 			if(now < data.StartTime || now >= end) return;
 			int dayStart = DateMgr.Game.GetDayStartTime(now);
 			long cutoff = dayStart + 72000;
-			long first = Math.Min((long)(dayStart + 86400 + 72000), end);
-			if(first > cutoff) WandengDailyLedger.EnsureDay(data, dayStart, cutoff, first, WandengSettings.GuardDailyWins);
+			long expire = Math.Min(dayStart + 86400 + 72000, end);
+			if(expire > cutoff) WandengDailyLedger.EnsureDay(data, dayStart, cutoff, expire, WandengSettings.GuardDailyWins);
 		}
 		private DData CheckRequest(WandengData data, DData args, bool daily)
 		{
@@ -289,8 +289,8 @@ namespace ETHotfix
 		private DData FenceAck(WandengData data, DData args, long now)
 		{
 			DData state = data.GetCoordinationState();
-			DData env = CheckRequest(data, args, false);
-			if(env != null) return env;
+			DData check = CheckRequest(data, args, false);
+			if(check != null) return check;
 			long through = args.QueryLong("through", 0);
 			DData pending = state.QueryData("pendingMembers");
 			// Refused while any deferred member event is older than the barrier, so a server
@@ -411,7 +411,7 @@ namespace ETHotfix
 			DData state = data.GetCoordinationState(), rank = data.GetRankState();
 			DData members = args.QueryData("members");
 			string legion = args.QueryString("legion", null);
-			long day = args.QueryLong("day", 0), now = args.QueryLong("snapshotAt", 0);
+			long day = args.QueryLong("day", 0), snapshotAt = args.QueryLong("snapshotAt", 0);
 			DData normalized = new DData();
 			if (members == null || string.IsNullOrEmpty(legion)) return Reject("invalid_snapshot");
 			DData current = GetMap(state, "members");
@@ -420,26 +420,26 @@ namespace ETHotfix
 				DData member = pair.Value as DData;
 				// One member with a joinTime after snapshotAt rejects the whole snapshot before
 				// anything is written.
-				if (member == null || member.QueryLong("joinTime", 0) > now) return Reject("invalid_member");
+				if (member == null || member.QueryLong("joinTime", 0) > snapshotAt) return Reject("invalid_member");
 				DData clone = WandengDailyLedger.Clone(member);
 				DData old = current.QueryData(pair.Key);
 				// The stored version survives only when the stored record is not newer than the
 				// snapshot and matches legion, joinTime and a non-empty token; otherwise it resets
 				// to 0.
-				clone.SetLong("version", old != null && old.QueryLong("changedAt", 0) <= now
+				clone.SetLong("version", old != null && old.QueryLong("changedAt", 0) <= snapshotAt
 					&& old.QueryString("legion", null) == legion && old.QueryLong("joinTime", 0) == member.QueryLong("joinTime", 0)
 					&& SameMembershipToken(old, member) ? old.QueryLong("version", 0) : (long)0);
 				normalized.SetData(pair.Key, clone);
 			}
 			// 新服首日截点后到达的快照不写入当日台账。
 			bool newServerFirstDay = args.QueryBoolean("newServerFirstDay", false)
-				&& now >= day + 72000L
-				&& now < day + 86400L;
+				&& snapshotAt >= day + 72000L
+				&& snapshotAt < day + 86400L;
 			// A late first-day snapshot skips only the ledger write; the live table below is still
 			// updated.
 			DData result = newServerFirstDay
 				? new DData("accepted", true, "duplicate", false, "dailySnapshotSkipped", true)
-				: WandengDailyLedger.Snapshot(data, day, legion, now,
+				: WandengDailyLedger.Snapshot(data, day, legion, snapshotAt,
 					args.QueryBoolean("newServerFirstDay", false), normalized);
 			// Rejected or duplicate snapshots return before the live member table is touched.
 			if (!result.QueryBoolean("accepted", false) || result.QueryBoolean("duplicate", false)) return result;
@@ -450,11 +450,11 @@ namespace ETHotfix
 				if (oldMember == null)
 				{
 					DData created = new DData("legion", legion, "joinTime", member.QueryLong("joinTime", 0), "version", (long)0,
-						"changedAt", now, "dist", member.QueryInt("dist", 0), "token", member.QueryString("token", string.Empty));
+						"changedAt", snapshotAt, "dist", member.QueryInt("dist", 0), "token", member.QueryString("token", string.Empty));
 					current.SetData(pair.Key, created);
 					AddMembershipHistory(data, pair.Key, created);
 				}
-				else if (oldMember.QueryLong("changedAt", 0) <= now
+				else if (oldMember.QueryLong("changedAt", 0) <= snapshotAt
 					&& oldMember.QueryString("legion", null) == legion && member.QueryInt("dist", 0) > 0)
 					oldMember.SetInt("dist", member.QueryInt("dist", 0));
 			}
@@ -474,16 +474,16 @@ namespace ETHotfix
 			string eventId = args.QueryString("eventId", null), guid = args.QueryString("guid", null);
 			long changedAt = args.QueryLong("at", 0);
 			if (string.IsNullOrEmpty(eventId) || string.IsNullOrEmpty(guid)) return Reject("invalid_member_change");
-			DData members = GetMap(state, "memberEvents");
+			DData memberEvents = GetMap(state, "memberEvents");
 			// eventId makes changes idempotent: a repeat is reported as duplicate and any deferred
 			// copy of it is dropped.
-			if (members.QueryBoolean(eventId, false))
+			if (memberEvents.QueryBoolean(eventId, false))
 			{
 				if (GetMap(state, "pendingMembers").Remove(eventId)) data.SetDirty();
 				return new DData("accepted", true, "duplicate", true);
 			}
-			DData memberData = GetMap(state, "members");
-			DData oldMember = memberData.QueryData(guid);
+			DData members = GetMap(state, "members");
+			DData oldMember = members.QueryData(guid);
 			// Each applied change raises the version by one. A snapshot-created member starts at
 			// 0, so the first change makes version 1, which is why the first history entry is
 			// looked up under "0" and then "1".
@@ -500,7 +500,7 @@ namespace ETHotfix
 					args.QueryString("token", null),
 					args.QueryBoolean("newServerFirstDay", false), args.QueryInt("graceSeconds", 0));
 				if (!historical.QueryBoolean("accepted", false)) return historical;
-				members.SetBoolean(eventId, true);
+				memberEvents.SetBoolean(eventId, true);
 				GetMap(state, "pendingMembers").Remove(eventId);
 				data.SetDirty();
 				if (replayPending) ReplayPending(data, guid);
@@ -512,7 +512,7 @@ namespace ETHotfix
 					&& oldMember.QueryLong("joinTime", 0) == args.QueryLong("joinTime", 0)
 					&& SameMembershipToken(oldMember, args))
 			{
-				members.SetBoolean(eventId, true);
+				memberEvents.SetBoolean(eventId, true);
 				GetMap(state, "pendingMembers").Remove(eventId);
 				data.SetDirty();
 				return new DData("accepted", true, "duplicate", true, "version", oldMember.QueryLong("version", 0));
@@ -532,10 +532,10 @@ namespace ETHotfix
 			DData next = new DData("legion", newLegion, "joinTime", args.QueryLong("joinTime", 0), "changedAt", changedAt,
 				"version", version, "dist", args.QueryInt("dist", oldMember?.QueryInt("dist", 0) ?? 0),
 				"token", args.QueryString("token", string.Empty));
-			memberData.SetData(guid, next);
+			members.SetData(guid, next);
 			AddMembershipHistory(data, guid, next);
 			ReconcileSnapshotMembership(data, guid);
-			members.SetBoolean(eventId, true);
+			memberEvents.SetBoolean(eventId, true);
 			GetMap(state, "pendingMembers").Remove(eventId);
 			// Both legions are rebuilt so a leaving member's score drops out of the old total;
 			// skipped after lock so final totals stay fixed.
@@ -689,22 +689,22 @@ namespace ETHotfix
 		}
 		private DData QueryRank(WandengData data, DData args, long now)
 		{
-			DData env = CheckRequest(data, args, false);
-			if (env != null) return env;
+			DData check = CheckRequest(data, args, false);
+			if (check != null) return check;
 			return QueryRank(data, args.QueryString("kind", "player"),
 				args.QueryInt("offset", 0), args.QueryInt("count", 20), args.QueryString("target", null));
 		}
 		private DData UpdateScore(WandengData data, DData args, long now)
 		{
-			DData env = CheckRequest(data, args, false);
-			if (env != null) return env;
+			DData check = CheckRequest(data, args, false);
+			if (check != null) return check;
 			return Score(data, args);
 		}
 		private DData SealRanks(WandengData data, DData args, long now)
 		{
 			long end = data.GetLong("periodEnd");
-			DData env = CheckRequest(data, args, false);
-			if (env != null) return env;
+			DData check = CheckRequest(data, args, false);
+			if (check != null) return check;
 			// Ranks lock only with a barrier that reaches periodEnd.
 			return args.QueryLong("through", 0) >= end ? LockRanks(data, now) : Reject("incomplete_barrier");
 		}

@@ -14,7 +14,7 @@ namespace ETHotfix
         {
             // guid arrives as a string and is converted by RadixHelper.UID before lookup. When
             // guid is absent, null is what gets converted.
-            var askPlayer = await SingleComponent<PlayerComponent>.Instance.GetOrLoad(RadixHelper.UID(args.QueryString("guid", (string)null)));
+            var askPlayer = await SingleComponent<PlayerComponent>.Instance.GetOrLoad(RadixHelper.UID(args.QueryString("guid", null)));
             // The reply comes from the player's own dice map info, not from
             // ZoneDiceMapMatchComponent.
             return askPlayer.DiceMapInfo.ExportMatchData();
