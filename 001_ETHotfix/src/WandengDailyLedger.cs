@@ -119,12 +119,12 @@ namespace ETHotfix
             newLegion = newLegion ?? string.Empty;
             // Changes at or after the cutoff still update membership, but they cannot forfeit or
             // grant eligibility.
-            bool sameDay = changedAt < d.QueryLong("cutoff", 0L);
+            bool beforeCutoff = changedAt < d.QueryLong("cutoff", 0L);
             // Only the first post-cutoff change records which legion the player held at the
             // cutoff.
-            if (!sameDay && !role.ContainsKey("cutoffLegion")) role.SetString("cutoffLegion", oldLegion);
+            if (!beforeCutoff && !role.ContainsKey("cutoffLegion")) role.SetString("cutoffLegion", oldLegion);
             SetMembership(role, newLegion, joinTime, version, changedAt, token);
-            if (sameDay && !d.QueryBoolean("frozen", false))
+            if (beforeCutoff && !d.QueryBoolean("frozen", false))
             {
                 // Leaving a legion before the cutoff forfeits the day, and the first forfeiture is
                 // kept. Re-joining the same legion does not forfeit.
@@ -312,8 +312,8 @@ namespace ETHotfix
                     // after the snapshot qualifies through the proof's eligibility time.
                     if (role.QueryString("eligibleLegion", null) != legion)
                     {
-                        DData sm = l.QueryData("snapshotMembers")?.QueryData(guid);
-                        if (sm != null && sm.QueryLong("joinTime", 0L) == proof.QueryLong("joinTime", 0L) && SameToken(sm, proof)) eligibleAt = l.QueryLong("snapshotAt", 0L);
+                        DData snapshotMember = l.QueryData("snapshotMembers")?.QueryData(guid);
+                        if (snapshotMember != null && snapshotMember.QueryLong("joinTime", 0L) == proof.QueryLong("joinTime", 0L) && SameToken(snapshotMember, proof)) eligibleAt = l.QueryLong("snapshotAt", 0L);
                         else if (l.QueryBoolean("firstDay", false) && proof.QueryLong("joinTime", 0L) >= l.QueryLong("snapshotAt", 0L)) eligibleAt = proof.QueryLong("eligibleAt", 0L);
                         else reason = "not_in_daily_roster";
                     }
@@ -392,16 +392,16 @@ namespace ETHotfix
                 {
                     foreach (KeyValuePair<string, object> c in contributions)
                     {
-                        DData verified = roles.QueryData(c.Key);
+                        DData role = roles.QueryData(c.Key);
                         // A box needs positive contribution, no forfeiture, and eligibility for
                         // this legion before the cutoff. The player must also have been in this
                         // legion at the cutoff. Without a post-cutoff change, the current legion
                         // is taken as the cutoff legion. Boxes are keyed by guid, so a player gets
                         // at most one box per day.
-                        if (verified != null && contributions.QueryInt(c.Key, 0) > 0 && !verified.QueryBoolean("forfeited", false) &&
-                            verified.QueryString("eligibleLegion", null) == pair.Key &&
-                            verified.QueryLong("eligibleAt", 0L) < d.QueryLong("cutoff", 0L) &&
-                            verified.QueryString("cutoffLegion", verified.QueryString("legion", string.Empty)) == pair.Key &&
+                        if (role != null && contributions.QueryInt(c.Key, 0) > 0 && !role.QueryBoolean("forfeited", false) &&
+                            role.QueryString("eligibleLegion", null) == pair.Key &&
+                            role.QueryLong("eligibleAt", 0L) < d.QueryLong("cutoff", 0L) &&
+                            role.QueryString("cutoffLegion", role.QueryString("legion", string.Empty)) == pair.Key &&
                             !boxes.ContainsKey(c.Key))
                         {
                             boxes.SetData(c.Key, new DData("day", day, "legion", pair.Key, "quality", quality,

@@ -40,7 +40,7 @@ namespace ETHotfix
             long now = DateMgr.Game.Now;
             args.SetLong("_wdReceive", now);
             Wandeng wandeng = player.Role.GetThemeByType(ThemeType.Wandeng) as Wandeng;
-            DData startedBattle = ((DObject)player.Role.Record).GetData("wandengBattle");
+            DData startedBattle = player.Role.Record.GetData("wandengBattle");
             if (wandeng == null && startedBattle == null) return null;
             // A matching battleId takes id and start from the started battle. Otherwise the theme
             // is used, falling back to the started battle.
@@ -110,9 +110,9 @@ namespace ETHotfix
             {
                 // The "id:start" key must match the lookup in ContributionReason, or confirmations
                 // report missing_daily_snapshot.
-                string guid = handler.ID.ToString() + ":" + handler.StartTime.ToString();
-                DData records = WandengSettings.Copy(((DObject)legion.Profile).GetData("wdSnapshots"));
-                DData existing = records.QueryData(guid);
+                string activityKey = handler.ID.ToString() + ":" + handler.StartTime.ToString();
+                DData records = WandengSettings.Copy(legion.Profile.GetData("wdSnapshots"));
+                DData existing = records.QueryData(activityKey);
                 // A snapshot already stored for this day is resent as stored, never rebuilt. A
                 // roster change later in the day cannot replace the day's roster. The resend
                 // reuses the same delivery key.
@@ -121,12 +121,12 @@ namespace ETHotfix
                     SendMemberEvent(SnapshotOpcode, WandengSettings.Copy(existing)).Coroutine();
                     continue;
                 }
-                long formationLastChanged = System.Math.Max(legion.Profile.CreateTime, handler.StartTime);
+                long firstSnapshotAt = System.Math.Max(legion.Profile.CreateTime, handler.StartTime);
                 // Only a capture exactly at the day start is stored. The one exception is the
                 // server's open day with capturedAt equal to max(CreateTime, StartTime). Anything
                 // else is logged and skipped, so no roster is built from current members after the
                 // fact.
-                if (capturedAt != day && !(newServerFirstDay && capturedAt == formationLastChanged))
+                if (capturedAt != day && !(newServerFirstDay && capturedAt == firstSnapshotAt))
                 {
                     Log.Warning("万灯缺少真实零点成员快照，无法以当前名单补造：" + legion.Guid);
                     continue;
@@ -148,8 +148,8 @@ namespace ETHotfix
                     "firstSnapshotAt", System.Math.Max(legion.Profile.CreateTime, handler.StartTime),
                     "newServerFirstDay", newServerFirstDay,
                     "members", members, "name", legion.Name);
-                records.SetData(guid, WandengSettings.Copy(snapshot));
-                ((DObject)legion.Profile).SetData("wdSnapshots", records);
+                records.SetData(activityKey, WandengSettings.Copy(snapshot));
+                legion.Profile.SetData("wdSnapshots", records);
                 legion.SaveAsync().Coroutine();
                 SendMemberEvent(SnapshotOpcode, snapshot).Coroutine();
             }
@@ -202,14 +202,14 @@ namespace ETHotfix
         /// </summary>
         internal static async ETTask<DData> SendMemberEvent(ushort msgId, DData args)
         {
-            WandengComponent email = WandengComponent.Instance;
-            if (email == null || !email.Initialized) throw new System.InvalidOperationException("万灯军团数据尚未初始化");
+            WandengComponent self = WandengComponent.Instance;
+            if (self == null || !self.Initialized) throw new System.InvalidOperationException("万灯军团数据尚未初始化");
             bool snapshot = msgId == SnapshotOpcode;
             string key = snapshot
                 ? "snapshot:" + args.QueryInt("id") + ":" + args.QueryLong("start") + ":" + args.QueryLong("day") + ":" + args.QueryString("legion")
                 : "member:" + args.QueryInt("id") + ":" + args.QueryLong("start") + ":" + args.QueryString("eventId");
             long at = args.QueryLong(snapshot ? "snapshotAt" : "at");
-            email.Data.Delivery.Register(key, msgId, args, at);
+            self.Data.Delivery.Register(key, msgId, args, at);
             return await Deliver(key);
         }
 

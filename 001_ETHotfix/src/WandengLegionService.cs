@@ -61,7 +61,7 @@ namespace ETHotfix
             if (legion == null || !legion.IsMaster) throw new System.InvalidOperationException("万灯确认只能使用军团主实体");
             if (string.IsNullOrEmpty(guid) || day <= 0 || at < day || at >= day + 86400
                 || (joined && (joinTime < 0 || joinTime > at))) return Reject("invalid_member_change");
-            DData state = WandengSettings.Copy(((DObject)legion.Profile).GetData("wdGuardAuthority"));
+            DData state = WandengSettings.Copy(legion.Profile.GetData("wdGuardAuthority"));
             DData members = GetMap(state, "members");
             DData member = members.QueryData(guid) ?? new DData();
             if (joined) SetIdentity(legion, state, member, joinTime);
@@ -72,7 +72,7 @@ namespace ETHotfix
                 member.SetLong("leftAt", at);
             }
             members.SetData(guid, member);
-            ((DObject)legion.Profile).SetData("wdGuardAuthority", state);
+            legion.Profile.SetData("wdGuardAuthority", state);
             legion.SaveAsync().Coroutine();
             return Identity(legion, member);
         }
@@ -82,7 +82,7 @@ namespace ETHotfix
         {
             if (legion == null || !legion.IsMaster) throw new System.InvalidOperationException("万灯确认只能使用军团主实体");
             if (string.IsNullOrEmpty(guid) || joinTime < 0) return Reject("invalid_member");
-            DData state = WandengSettings.Copy(((DObject)legion.Profile).GetData("wdGuardAuthority"));
+            DData state = WandengSettings.Copy(legion.Profile.GetData("wdGuardAuthority"));
             DData members = GetMap(state, "members");
             DData member = members.QueryData(guid);
             if (member == null || !member.QueryBoolean("active") || member.QueryLong("joinTime") != joinTime
@@ -91,7 +91,7 @@ namespace ETHotfix
                 member ??= new DData();
                 SetIdentity(legion, state, member, joinTime);
                 members.SetData(guid, member);
-                ((DObject)legion.Profile).SetData("wdGuardAuthority", state);
+                legion.Profile.SetData("wdGuardAuthority", state);
                 legion.SaveAsync().Coroutine();
             }
             return Identity(legion, member);
@@ -161,8 +161,8 @@ namespace ETHotfix
             long day = proof.QueryLong("day"); long confirmedAt = proof.QueryLong("confirmedAt");
             long joinTime = proof.QueryLong("joinTime"); string guid = proof.QueryString("guid");
             string token = proof.QueryString("token");
-            DData identity = ((DObject)legion.Profile).GetData("wdGuardAuthority")?.QueryData("members")?.QueryData(guid);
-            DData record = ((DObject)legion.Profile).GetData("wdSnapshots")?.QueryData(id + ":" + start);
+            DData identity = legion.Profile.GetData("wdGuardAuthority")?.QueryData("members")?.QueryData(guid);
+            DData record = legion.Profile.GetData("wdSnapshots")?.QueryData(id + ":" + start);
             if (confirmedAt < start) return "activity_not_open";
             if (confirmedAt >= end) return "activity_ended";
             if (confirmedAt >= day + 72000) return "after_cutoff";

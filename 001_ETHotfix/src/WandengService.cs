@@ -142,9 +142,9 @@ namespace ETHotfix
             List<DData> figures = new List<DData>();
             DData[] todayLegion = today.QueryData("legion")?.QueryDataArray("contributionList");
             if (todayLegion != null) figures.AddRange(todayLegion);
-            foreach (DData box2 in boxes)
+            foreach (DData listedBox in boxes)
             {
-                DData[] members = box2.QueryDataArray("contributionList");
+                DData[] members = listedBox.QueryDataArray("contributionList");
                 if (members != null) figures.AddRange(members);
             }
             if (figures.Count > 0)
@@ -569,14 +569,14 @@ namespace ETHotfix
             // zoneResult is checked.
             if (confirmation == null || !Accepted(confirmation.QueryData("zoneResult")))
             {
-                ETModel.CrossServerConfig gameServer =
+                ETModel.CrossServerConfig zone =
                     ETModel.App.GameServerConfig.GetZoneServer(battle.QueryLong("start"));
                 // The zone server is chosen by the activity start recorded on the battle.
-                if (gameServer == null) return Error("守卫所属战区暂不可用，请稍后重试");
+                if (zone == null) return Error("守卫所属战区暂不可用，请稍后重试");
                 confirmation = await WandengGameBridge.ConfirmLegionWin(new DData(
                     "legion", battle.QueryString("startLegion"), "guid", role.Guid,
                     "id", battle.QueryInt("id"), "start", battle.QueryLong("start"),
-                    "end", battle.QueryLong("end"), "zoneId", gameServer.Id, "day", battle.QueryLong("day"),
+                    "end", battle.QueryLong("end"), "zoneId", zone.Id, "day", battle.QueryLong("day"),
                     "battleId", battleId, "token", battle.QueryString("startToken"),
                     "contribution", battle.QueryInt("contribution"), "quitAt", role.Legion.QuitTime));
                 if (!Accepted(confirmation)) return Error("军团结算暂不可用，请稍后重试");

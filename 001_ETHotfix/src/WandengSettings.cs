@@ -24,9 +24,9 @@ namespace ETHotfix
         /// </summary>
         public static DData Copy(DData source)
         {
-            DData rewards = new DData();
-            if (source != null) DDataHelper.CopyEx(rewards, source);
-            return rewards;
+            DData copy = new DData();
+            if (source != null) DDataHelper.CopyEx(copy, source);
+            return copy;
         }
 
         /// <summary>
@@ -386,8 +386,7 @@ namespace ETHotfix
         {
             foreach (ThemeRushData progress in self.SyncDirties)
             {
-                ThemeRushData current = progress;
-                SingleComponent<PlayerComponent>.Instance.BroadcastAction(role => self.OnUpdate(role, current),
+                SingleComponent<PlayerComponent>.Instance.BroadcastAction(role => self.OnUpdate(role, progress),
                     nameof(ThemeRushModule));
             }
             self.SyncDirties.Clear();
