@@ -60,7 +60,6 @@ namespace ETHotfix
         /// </summary>
         public static bool MatchesContent(int group, DData snapshot)
         {
-            // Here expectedHero holds the live config and actualHero holds the snapshot entry.
             if (snapshot == null) return false;
             var expectedGroup = snapshot.QueryList<DData>("heroes");
             var actualGroup = Heroes(group);
@@ -68,21 +67,21 @@ namespace ETHotfix
             if (expectedGroup == null || actualGroup.Count == 0 || expectedGroup.Count != actualGroup.Count) return false;
             for (int i = 0; i < actualGroup.Count; i++)
             {
-                var expectedHero = actualGroup[i];
-                var actualHero = expectedGroup[i];
-                if (actualHero == null || actualHero.QueryInt("Id") != expectedHero.Id || actualHero.QueryInt("HeroId") != expectedHero.HeroId
-                    || actualHero.QueryInt("Group") != expectedHero.Group || actualHero.QueryInt("Sort") != expectedHero.Sort
-                    || actualHero.QueryInt("BonusId1") != expectedHero.BonusId1 || actualHero.QueryInt("BonusNum1") != expectedHero.BonusNum1)
+                var actualHero = actualGroup[i];
+                var expectedHero = expectedGroup[i];
+                if (expectedHero == null || expectedHero.QueryInt("Id") != actualHero.Id || expectedHero.QueryInt("HeroId") != actualHero.HeroId
+                    || expectedHero.QueryInt("Group") != actualHero.Group || expectedHero.QueryInt("Sort") != actualHero.Sort
+                    || expectedHero.QueryInt("BonusId1") != actualHero.BonusId1 || expectedHero.QueryInt("BonusNum1") != actualHero.BonusNum1)
                     return false;
-                var expectedItems = actualHero.QueryList<DData>("items");
-                var actualItems = Items(expectedHero.Id);
+                var expectedItems = expectedHero.QueryList<DData>("items");
+                var actualItems = Items(actualHero.Id);
                 // The snapshot mask must fit in one bit per item: with 5 items it must be 0..31.
-                if (actualItems == null || expectedItems == null || expectedItems.Count != actualItems.Count || actualHero.QueryInt("mask") < 0 || actualHero.QueryInt("mask") > (1 << actualItems.Count) - 1) return false;
+                if (actualItems == null || expectedItems == null || expectedItems.Count != actualItems.Count || expectedHero.QueryInt("mask") < 0 || expectedHero.QueryInt("mask") > (1 << actualItems.Count) - 1) return false;
                 for (int j = 0; j < actualItems.Count; j++)
                 {
                     var item = actualItems[j];
                     var expectedItem = expectedItems[j];
-                    if (expectedItem == null || expectedItem.QueryInt("Id") != item.Id || expectedItem.QueryInt("Hero") != expectedHero.Id || expectedItem.QueryInt("Order") != item.Order || expectedItem.QueryInt("SelfLevel") != item.SelfLevel
+                    if (expectedItem == null || expectedItem.QueryInt("Id") != item.Id || expectedItem.QueryInt("Hero") != actualHero.Id || expectedItem.QueryInt("Order") != item.Order || expectedItem.QueryInt("SelfLevel") != item.SelfLevel
                         || expectedItem.QueryInt("EnemyLevel") != item.EnemyLevel || expectedItem.QueryInt("Map") != item.Map || expectedItem.QueryInt("Seed") != item.Seed || expectedItem.QueryInt("Duration") != item.Duration
                         || expectedItem.QueryInt("HolyLevel") != item.HolyLevel || expectedItem.QueryInt("PlaybackStartTime") != item.PlaybackStartTime || expectedItem.QueryString("Name") != item.Name || expectedItem.QueryString("Desc") != item.Desc || expectedItem.QueryString("Icon") != item.Icon
                         || !HeroDrillPresentationRules.SameRules(item.SelfRules, expectedItem.QueryDataArray("SelfRules"))
