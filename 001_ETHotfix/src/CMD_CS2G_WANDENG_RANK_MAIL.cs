@@ -49,8 +49,8 @@ return version
                 || mail.QueryDataArray("attach", false).Length == 0)
                 return new DData("accepted", false, "reason", "invalid_rank_mail");
             string[] keys = { RedisMailBox.GetHashId(guid, "m"), RedisMailBox.GetVersionHash(guid), guid + ":wandeng:rankmail" };
-            string[] args2 = { "m", key, mail.ToRedis() };
-            long version = await ((RedisMailBox)SingleEntity<MailComponent>.Instance.MB).Redis.EvalAsIntAsync("RedisLua_WandengRankMail", keys, args2);
+            string[] argv = { "m", key, mail.ToRedis() };
+            long version = await SingleEntity<MailComponent>.Instance.MB.Redis.EvalAsIntAsync("RedisLua_WandengRankMail", keys, argv);
             // The script only returns a version of 1 or more, so zero or less means the write did
             // not happen.
             if (version <= 0L) throw new InvalidOperationException("万灯排名邮件写入未返回有效版本");

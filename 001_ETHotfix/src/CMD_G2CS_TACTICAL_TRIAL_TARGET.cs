@@ -14,8 +14,7 @@ namespace ETHotfix
         /// </summary>
         public override async ETTask<DData> Handle(DData args)
         {
-            DData result = await ZoneThemeTacticalTrialSystem.CMD_G2CS_TACTICAL_TRIAL_TARGET(SingleComponent<ZoneThemeComponent>.Instance, args);
-            return result;
+            return await ZoneThemeTacticalTrialSystem.CMD_G2CS_TACTICAL_TRIAL_TARGET(SingleComponent<ZoneThemeComponent>.Instance, args);
         }
     }
 }

@@ -21,18 +21,18 @@ namespace ETHotfix
             bool isWin = args.QueryBoolean("isWin");
             int level = args.QueryInt("level");
             int wave = args.QueryInt("wave");
-            bool s = args.QueryBoolean("s");
-            int currLevel = player.TrialTowerInfo.GetStorey(s);
+            bool isSingle = args.QueryBoolean("s");
+            int currLevel = player.TrialTowerInfo.GetStorey(isSingle);
             if (currLevel != level)
             {
                 return ResponseUtil.CommonError(nameof(Localize.Battle_NotMatch));
             }
-            var storeyConfg = TrialTowerRewardConfigCategory.Instance.GetConfig(s, currLevel);
+            var storeyConfg = TrialTowerRewardConfigCategory.Instance.GetConfig(isSingle, currLevel);
             if (storeyConfg == null)
             {
                 return ResponseUtil.CommonError(nameof(Localize.Data_Error));
             }
-            var battleType = s ? BattleType.TrialTowerSingle : BattleType.TrialTowerAll;
+            var battleType = isSingle ? BattleType.TrialTowerSingle : BattleType.TrialTowerAll;
 
             var battleCache= player.GetBattleInherit(battleType);
             if (battleCache == null)
@@ -49,9 +49,9 @@ namespace ETHotfix
             switch (battleType)
             {
                 case BattleType.TrialTowerSingle:
-                    var data1 = player.GetBattleTeam(battleType);
-                    data1 = TrialTowerExtension.GetTrialTowerSingleTeamDb(data1, args.QueryInt("PvpMyWave"), args.QueryInt("Shape"));
-                    args.Set("team", data1);
+                    var team = player.GetBattleTeam(battleType);
+                    team = TrialTowerExtension.GetTrialTowerSingleTeamDb(team, args.QueryInt("PvpMyWave"), args.QueryInt("Shape"));
+                    args.Set("team", team);
                     break;
                 case BattleType.TrialTowerAll:
                     DData data = player.GetBattleTeam(battleType);

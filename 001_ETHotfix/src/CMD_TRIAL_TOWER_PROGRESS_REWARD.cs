@@ -52,9 +52,9 @@ namespace ETHotfix
             }
             var group = TrialTowerRewardConfigCategory.Instance.GetGroup(config.IsSingle);
             int begin = config.Storey-1;
-            for (int i = begin; i < @group.Count; i++)
+            for (int i = begin; i < group.Count; i++)
             {
-                var currConfig = @group[i];
+                var currConfig = group[i];
                 var bonus = currConfig.GetBonusInfos();
                 int c = 0;
                 for (int j = 0; j < CommonConfig.TrialTowerStageRewardIndex.Length; j++)
@@ -99,8 +99,7 @@ namespace ETHotfix
             {
                 return ResponseUtil.CommonError(nameof(Localize.Data_Error));
             }
-            var game = GameWorld.I.Game;
-            if (GameWorldSystem.CheckTrialRankMaxStorey(game,storey, isSingle)==true)
+            if (GameWorldSystem.CheckTrialRankMaxStorey(GameWorld.I.Game,storey, isSingle)==true)
             {
                 if (player.TrialTowerInfo.CheckWaveServerBit(isSingle, storey)==false)
                 {

@@ -11,8 +11,7 @@ namespace ETHotfix
 
         public override ETTask<DData> ProcessCommand(Role role, DData args)
         {
-            SingleComponent<WildRoarComponent> comp = SingleComponent<WildRoarComponent>.Instance;
-            return WildRoarComponentSystem.CMD_WILDROAR_JOIN(comp, role, args);
+            return WildRoarComponentSystem.CMD_WILDROAR_JOIN(SingleComponent<WildRoarComponent>.Instance, role, args);
         }
     }
 
@@ -26,8 +25,7 @@ namespace ETHotfix
 
         public override ETTask<DData> ProcessCommand(Role role, DData args)
         {
-            SingleComponent<WildRoarComponent> comp = SingleComponent<WildRoarComponent>.Instance;
-            return WildRoarComponentSystem.CMD_WILDROAR_GAME_DATA(comp, role, args);
+            return WildRoarComponentSystem.CMD_WILDROAR_GAME_DATA(SingleComponent<WildRoarComponent>.Instance, role, args);
         }
     }
 
@@ -41,8 +39,7 @@ namespace ETHotfix
 
         public override ETTask<DData> ProcessCommand(Role role, DData args)
         {
-            SingleComponent<WildRoarComponent> comp = SingleComponent<WildRoarComponent>.Instance;
-            return WildRoarComponentSystem.CMD_WILDROAR_GIT_STAGE(comp, role, args);
+            return WildRoarComponentSystem.CMD_WILDROAR_GIT_STAGE(SingleComponent<WildRoarComponent>.Instance, role, args);
         }
 
 
@@ -57,8 +54,7 @@ namespace ETHotfix
 
         public override ETTask<DData> ProcessCommand(Role role, DData args)
         {
-            SingleComponent<WildRoarComponent> comp = SingleComponent<WildRoarComponent>.Instance;
-            return WildRoarComponentSystem.CMD_WILDROAR_USE_ITEM(comp, role, args);
+            return WildRoarComponentSystem.CMD_WILDROAR_USE_ITEM(SingleComponent<WildRoarComponent>.Instance, role, args);
         }
     }
 
@@ -71,8 +67,7 @@ namespace ETHotfix
 
         public override ETTask<DData> ProcessCommand(Role role, DData args)
         {
-            SingleComponent<WildRoarComponent> comp = SingleComponent<WildRoarComponent>.Instance;
-            return WildRoarComponentSystem.CMD_WILDROAR_BUY_ITEM(comp,role, args);
+            return WildRoarComponentSystem.CMD_WILDROAR_BUY_ITEM(SingleComponent<WildRoarComponent>.Instance, role, args);
         }
 
 

@@ -65,7 +65,7 @@ namespace ETHotfix
             player.Role.CultivateData.RefreshWorldTreeAttr();
             player.AddExtraMessage(11, 38L);
             player.Role.RefreshTaskProg(1090);
-            Api.Rank.TryInsert(player.Role, 30, (long)toLevel);
+            Api.Rank.TryInsert(player.Role, 30, toLevel);
             return ResponseUtil.Success;
         }
     }
