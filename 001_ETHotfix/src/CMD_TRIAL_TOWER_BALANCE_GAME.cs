@@ -1,5 +1,4 @@
 using ETModel;
-using Json;
 using System.Linq;
 
 namespace ETHotfix

@@ -1,5 +1,4 @@
 using ETModel;
-using Json;
 
 namespace ETHotfix
 {

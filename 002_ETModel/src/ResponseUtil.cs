@@ -43,7 +43,3 @@ namespace ETModel
 		public const string TacticalTrial_State = nameof(TacticalTrial_State);
 	}
 }
-
-namespace Json
-{
-}
