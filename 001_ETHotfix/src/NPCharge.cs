@@ -60,7 +60,6 @@ namespace ETHotfix
             if (target == null || target.IsDie) return true;
 
             var tree = OwnerRuntimeTree as ETRuntimeTree;
-            var data = battleField.SkillRelease.Get(releaseID);
 
             // The custom-AI flag stays on for the whole charge and is switched back off at the end
             // only if the target survived.

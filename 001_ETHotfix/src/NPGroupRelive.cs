@@ -165,7 +165,7 @@ namespace ETHotfix
 
             // This call also advances the row counters, which is why DoArray resets them before
             // Execute2.
-            var livePos = GetLivePos(releaseData, target);
+            GetLivePos(releaseData, target);
             // The InRelive check above stops another revive from taking this unit meanwhile.
             target.InRelive = true;
             return true;

@@ -236,7 +236,7 @@ namespace ETHotfix
             {
                 if (GlobalConstant.PrintBattleLog)
                 {
-                    unit.BattleField.BattleInfo.AddLog($"{SingleComponent<UnitHelper>.Instance.GetUnitFullName(unit.UnitId)} 蓄力技能被打断！", unit.IsEnemy); ;
+                    unit.BattleField.BattleInfo.AddLog($"{SingleComponent<UnitHelper>.Instance.GetUnitFullName(unit.UnitId)} 蓄力技能被打断！", unit.IsEnemy);
                 }
                 releaseData.SetBoolean("IsInterrupt", true);
             }

@@ -120,7 +120,7 @@ namespace ETHotfix
                 {
                     binder.m_Keys.Add(kv2.Key);
                     binder.m_Values.Add(kv2.Value);
-                    binder.m_Covered[kv2.Value.IID] = (byte)1;
+                    binder.m_Covered[kv2.Value.IID] = 1;
                 }
             }
             binder.m_GroupCount = groups.Groups.Count;

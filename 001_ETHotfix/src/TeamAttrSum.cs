@@ -74,7 +74,7 @@ namespace ETHotfix
             m_SourceIds = null;
             if (Value != null)
             {
-                ((Pool<PropertyValue>)Value).Dispose();
+                Value.Dispose();
                 Value = null;
             }
         }
