@@ -9,7 +9,7 @@ namespace ETModel
         {
             // Relies on enum order: the calendar units must stay declared contiguously from
             // MonthFirstAndFifteenth to MonthFirstSunday.
-            return (int)unit >= (int)TimeUnitType.MonthFirstAndFifteenth && (int)unit <= (int)TimeUnitType.MonthFirstSunday;
+            return unit >= TimeUnitType.MonthFirstAndFifteenth && unit <= TimeUnitType.MonthFirstSunday;
         }
 
         [Conditional("DEBUG")]

@@ -8,9 +8,9 @@ namespace ETModel
         /// <summary>
         /// Passes the newly opened channel to the session's own Awake.
         /// </summary>
-        public override void Awake(Session self, AChannel b)
+        public override void Awake(Session self, AChannel channel)
         {
-            self.Awake(b);
+            self.Awake(channel);
         }
     }
 }

@@ -214,10 +214,7 @@ namespace ETModel
             return $"guard:{id}:{start}:{battleId}";
         }
     }
-}
 
-namespace ETModel
-{
     /// <summary>
     /// The activity kinds (ThemePoolConfig ids) the code names.
     /// </summary>

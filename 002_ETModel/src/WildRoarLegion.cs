@@ -219,12 +219,12 @@ namespace ETModel
         public long GetRecently()
         {
             // The earlier of the two nonzero times. It is 0 only when both are 0.
-            long res = GetDownRecently();
-            long res2 = GetBuffRecently();
-            if (res == 0) return res2;
-            if (res2 == 0) return res;
-            if (res > res2) return res2;
-            return res;
+            long downTime = GetDownRecently();
+            long buffTime = GetBuffRecently();
+            if (downTime == 0) return buffTime;
+            if (buffTime == 0) return downTime;
+            if (downTime > buffTime) return buffTime;
+            return downTime;
         }
 
         /// <summary>
@@ -236,13 +236,13 @@ namespace ETModel
         {
             // Buff keys are item ids as strings. Returns that buff's "num", or 0 when the buff is
             // absent.
-            var data = 0;
+            var num = 0;
             if (Buffs == null) return 0;
             foreach (var kv in Buffs)
                 if (kv.Key == id.ToString())
-                    data = (kv.Value as DData).QueryInt("num");
+                    num = (kv.Value as DData).QueryInt("num");
 
-            return data;
+            return num;
         }
     }
 }

@@ -52,10 +52,9 @@ namespace ETModel
             return Members[no - 1];
         }
 
-        public ZoneCupMember AddMember(string index, int dan, int score)
+        public ZoneCupMember AddMember(string index, int no, int score)
         {
-            // The dan argument is stored as No ("p1").
-            return New(index, new DData("p1", dan, "p2", score)) as ZoneCupMember;
+            return New(index, new DData("p1", no, "p2", score)) as ZoneCupMember;
         }
     }
 }

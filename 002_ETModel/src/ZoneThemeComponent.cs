@@ -35,9 +35,8 @@ public class ZoneThemeComponent : SingleComponent<ZoneThemeComponent>
     public async ETTask LoadDataAsync<T>(int id) where T : ZoneGameplayDomain, new()
     {
         var dict = Datas;
-        var index = id;
         var data = await GameplayDomain.Create<T>(id);
-        dict.Add(index, data);
+        dict.Add(id, data);
     }
 
     protected override void OnDisposed()
