@@ -660,22 +660,23 @@ namespace ETHotfix
             payload.SetString("guid", role.Guid);
             DData result = await SendZone(theme, IMSGID.CMD_G2CS_WANDENG_BOX_BONUS, payload);
             if (!Accepted(result)) return Error("宝箱不可领取：" + result?.QueryString("reason"));
-            DData state = WandengSettings.Copy(theme.State);
-            DData boxBonuses = WandengSettings.Copy(state.QueryData("boxBonuses"));
-            boxBonuses.SetData(dayKey, WandengSettings.Copy(result));
-            state.SetData("boxBonuses", boxBonuses);
+            // The theme state with this day's claim added.
+            DData Claimed()
+            {
+                DData state = WandengSettings.Copy(theme.State);
+                DData boxBonuses = WandengSettings.Copy(state.QueryData("boxBonuses"));
+                boxBonuses.SetData(dayKey, WandengSettings.Copy(result));
+                state.SetData("boxBonuses", boxBonuses);
+                return state;
+            }
             DData themeUpdate = new DData(theme.GetReadOnlyData());
-            themeUpdate.SetData("wd", state);
+            themeUpdate.SetData("wd", Claimed());
             string hash = ETModel.RedisConst.GenerateKey(role.DomainKey, theme.DataKey);
             // The claimed result is saved to the theme's Redis hash before the state changes and
             // the bonus is given.
             await SaveRewardMark(hash, new DData(theme.Index, themeUpdate));
             // The claim goes into the state as it is after the save.
-            state = WandengSettings.Copy(theme.State);
-            boxBonuses = WandengSettings.Copy(state.QueryData("boxBonuses"));
-            boxBonuses.SetData(dayKey, WandengSettings.Copy(result));
-            state.SetData("boxBonuses", boxBonuses);
-            theme.State = state;
+            theme.State = Claimed();
             WandengSettings.Give(role, result.QueryData("bonus"));
             return result;
         }
